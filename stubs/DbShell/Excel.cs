@@ -1,0 +1,154 @@
+// Stand-in for the maker's DbShell script library (not available): Excel workbooks (.xlsx) opened by name in scripts.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DbShell.Common;
+using DbShell.Core.Utility;
+using DbShell.Driver.Common.CommonDataLayer;
+using DbShell.Driver.Common.CommonTypeSystem;
+using DbShell.Driver.Common.Structure;
+using DbShell.Excel.ExcelModels;
+
+namespace DbShell.Excel
+{
+    public class Open : RunnableBase
+    {
+        [XamlProperty]
+        public string Name { get; set; }
+
+        [XamlProperty]
+        public string File { get; set; }
+
+        protected override void DoRun(IShellContext context) =>
+            context.SetVariable(Name, ExcelModel.OpenFile(context.ResolveFile(context.Replace(File), ResolveFileMode.All)));
+    }
+
+    public class Close : RunnableBase
+    {
+        [XamlProperty]
+        public string Name { get; set; }
+
+        protected override void DoRun(IShellContext context)
+        {
+            ((ExcelModel)context.GetVariable(Name)).Close();
+            context.SetVariable(Name, null);
+        }
+    }
+
+    public class Sheet : ITabularDataSource, ITabularDataTarget
+    {
+        public string Name { get; set; }
+        public string SheetName { get; set; }
+
+        public ICdlReader CreateReader(IShellContext context) => ((ExcelModel)context.GetVariable(Name)).CreateReader(SheetName);
+
+        public ICdlWriter CreateWriter(TableInfo rowFormat, IShellContext context) => ((ExcelModel)context.GetVariable(Name)).CreateWriter(SheetName, rowFormat);
+
+        public override string ToString() => Name + "/" + SheetName;
+    }
+}
+
+namespace DbShell.Excel.ExcelModels
+{
+    public class ExcelModel
+    {
+        private readonly OfficeOpenXml.ExcelPackage _package;
+        private bool _modified;
+
+        private ExcelModel(string path)
+        {
+            _package = new OfficeOpenXml.ExcelPackage(new FileInfo(path));
+        }
+
+        public static ExcelModel OpenFile(string path) => new ExcelModel(path);
+
+        public IEnumerable<string> GetSheetNames() => _package.Workbook.Worksheets.Select(s => s.Name).ToList();
+
+        public TableInfo GetSheetStructure(string sheet)
+        {
+            var ws = _package.Workbook.Worksheets[sheet];
+            var res = new TableInfo { FullName = new NameWithSchema(null, sheet) };
+            if (ws.Dimension == null)
+                return res;
+            for (int col = 1; col <= ws.Dimension.End.Column; col++)
+            {
+                var values = Enumerable.Range(2, Math.Max(0, ws.Dimension.End.Row - 1)).Select(r => ws.Cells[r, col].Value).Where(v => v != null).ToList();
+                var type = values.Count > 0 && values.All(v => v is DateTime) ? new DbTypeDatetime()
+                         : values.Count > 0 && values.All(v => v is double) ? new DbTypeNumeric()
+                         : values.Count > 0 && values.All(v => v is bool) ? (DbTypeBase)new DbTypeLogical() : new DbTypeString();
+                res.Columns.Add(new ColumnInfo { Name = ws.Cells[1, col].Text is string t && t.Length > 0 ? t : "Column" + col, CommonType = type });
+            }
+            return res;
+        }
+
+        internal ICdlReader CreateReader(string sheet) => new SheetReader(_package.Workbook.Worksheets[sheet], GetSheetStructure(sheet));
+
+        internal ICdlWriter CreateWriter(string sheet, TableInfo format)
+        {
+            var ws = _package.Workbook.Worksheets[sheet];
+            if (ws != null)
+                _package.Workbook.Worksheets.Delete(ws);
+            ws = _package.Workbook.Worksheets.Add(sheet);
+            for (int i = 0; i < format.ColumnCount; i++)
+                ws.Cells[1, i + 1].Value = format.Columns[i].Name;
+            _modified = true;
+            return new SheetWriter(ws);
+        }
+
+        public void Close()
+        {
+            if (_modified)
+                _package.Save();
+            _package.Dispose();
+        }
+
+        private class SheetReader : ICdlReader
+        {
+            private readonly OfficeOpenXml.ExcelWorksheet _sheet;
+            private int _row = 1;
+
+            public SheetReader(OfficeOpenXml.ExcelWorksheet sheet, TableInfo structure)
+            {
+                _sheet = sheet;
+                Structure = structure;
+            }
+
+            public TableInfo Structure { get; }
+            public int FieldCount => Structure.ColumnCount;
+            public object this[int index] => _sheet.Cells[_row, index + 1].Value;
+            public bool Read() => _sheet.Dimension != null && ++_row <= _sheet.Dimension.End.Row;
+
+            public void Dispose()
+            {
+            }
+        }
+
+        private class SheetWriter : ICdlWriter
+        {
+            private readonly OfficeOpenXml.ExcelWorksheet _sheet;
+            private int _row = 1;
+
+            public SheetWriter(OfficeOpenXml.ExcelWorksheet sheet)
+            {
+                _sheet = sheet;
+            }
+
+            public void Write(ICdlRecord row)
+            {
+                _row++;
+                for (int i = 0; i < row.FieldCount; i++)
+                {
+                    var cell = _sheet.Cells[_row, i + 1];
+                    cell.Value = row[i];
+                    if (row[i] is DateTime)
+                        cell.Style.Numberformat.Format = "yyyy-mm-dd hh:mm:ss";
+                }
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}
