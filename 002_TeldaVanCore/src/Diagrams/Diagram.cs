@@ -13,7 +13,7 @@ namespace TeldaVan.Core.Diagrams
     /// <summary>
     /// Edge in the diagram graph, pointing from the referencing table to the referenced one.
     /// </summary>
-    public class DiagramReference : DiagramItemBase, QuickGraph.IEdge<DiagramTable>
+    public class DiagramReference : DiagramItemBase, QuikGraph.IEdge<DiagramTable>
     {
         public DiagramTable FromTable, ToTable;
 
@@ -74,7 +74,7 @@ namespace TeldaVan.Core.Diagrams
     /// Tables as vertices and references as edges, so incoming and outgoing references of a table
     /// can both be queried.
     /// </summary>
-    public class DiagramGraph : QuickGraph.BidirectionalGraph<DiagramTable, DiagramReference>
+    public class DiagramGraph : QuikGraph.BidirectionalGraph<DiagramTable, DiagramReference>
     {
         public DiagramViewModel Model;
         public DiagramGraph(DiagramViewModel model)

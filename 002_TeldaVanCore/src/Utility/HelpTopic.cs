@@ -5,6 +5,8 @@ namespace TeldaVan.Core.Utility {
     public enum HelpTopic {
         None = 0,
         Filters = 1,
-        GeoSQL = 2
+        GeoSQL = 2,
+        ColumnFilter = 3,
+        FilteringRowByExpression = 4
     }
 }

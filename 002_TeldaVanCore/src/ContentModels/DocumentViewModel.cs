@@ -1,0 +1,95 @@
+using System.Linq;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.Utility;
+
+namespace TeldaVan.Core.ContentModels
+{
+    public enum DocumentConnectionMode
+    {
+        MultipleConnection
+    }
+
+    public abstract class DocumentViewModel : ViewModelBase
+    {
+        public bool IsModified { get; private set; }
+
+        public virtual string HeaderText => null;
+
+        public virtual string Image => null;
+
+        private bool _isActive;
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set
+            {
+                _isActive = value;
+                NotifyChanged("IsActive");
+            }
+        }
+
+        public void Modify()
+        {
+            IsModified = true;
+            NotifyChanged("IsModified");
+            NotifyChanged("HeaderText");
+        }
+
+        public void Unmodify()
+        {
+            IsModified = false;
+            NotifyChanged("IsModified");
+            NotifyChanged("HeaderText");
+        }
+
+        public void AllowDiscardChanges() => Unmodify();
+
+        public virtual bool SaveToFile() => true;
+
+        public virtual string GetCloseConnectionWarning() => null;
+
+        public virtual void Open()
+        {
+        }
+
+        public virtual void Close()
+        {
+        }
+
+        public virtual DocumentConnectionMode ConnectionMode => DocumentConnectionMode.MultipleConnection;
+
+        private DatabaseProjectItem _relatedConnection;
+        public DatabaseProjectItem RelatedConnection
+        {
+            get { return _relatedConnection; }
+            set
+            {
+                _relatedConnection = value;
+                NotifyChanged("ConnectionText");
+            }
+        }
+
+        public string ConnectionText => (RelatedConnection ?? DatabaseConnection.CurrentItem)?.UserFriendlyName;
+
+        public void MarkConnectionSwitched() => NotifyChanged("ConnectionText");
+
+        public virtual void HandleConnectionSwitch()
+        {
+        }
+
+        public virtual void HandleStructureChanged()
+        {
+        }
+
+        public string ContentId => GetContentKey(true);
+
+        public virtual string GetContentKey(bool includeConnection) => null;
+
+        protected string CreateContentKey(bool includeConnection, params string[] parts)
+        {
+            var conn = includeConnection ? new[] { (RelatedConnection ?? DatabaseConnection.CurrentItem)?.Name ?? "" } : new string[0];
+            return string.Join("|", conn.Concat(parts));
+        }
+    }
+}

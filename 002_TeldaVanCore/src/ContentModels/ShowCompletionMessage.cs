@@ -1,0 +1,7 @@
+namespace TeldaVan.Core.ContentModels
+{
+    public class ShowCompletionMessage
+    {
+        public object Model;
+    }
+}

@@ -1,0 +1,6 @@
+namespace TeldaVan.Core.Databases
+{
+    public class FocusQuickSearchMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TeldaVan.Core.DbShellApi.Utility
+{
+    public interface IAddonHolder
+    {
+        string AddonId { get; }
+    }
+}

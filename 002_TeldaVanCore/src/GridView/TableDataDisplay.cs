@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using DbShell.Driver.Common.CommonTypeSystem;
+using DbShell.Driver.Common.DmlFramework;
+
+namespace TeldaVan.Core.GridView
+{
+    // One column as the grid shows it; ResultIndex is its position in the loaded rows.
+    public class DisplayColumn
+    {
+        public string Name { get; set; }
+        public string Expr { get; set; }
+        public int? ResultIndex { get; set; }
+        public DbTypeBase CommonType { get; set; }
+        public string UniquePath => Name;
+        public bool IsReadOnly { get; set; }
+    }
+
+    public class DisplaySelect
+    {
+        public List<DisplayColumn> Columns { get; } = new List<DisplayColumn>();
+    }
+
+    public class SortItem
+    {
+        public string Expr { get; set; }
+        public DmlfSortOrderType OrderType { get; set; }
+    }
+
+    // Shown columns of a grid; Select stays null for a plain data browse.
+    public class TableDataDisplay
+    {
+        public TableDataDisplay(TableDataViewModelBase model)
+        {
+            Model = model;
+        }
+
+        public TableDataViewModelBase Model { get; }
+        public List<DisplayColumn> Columns { get; } = new List<DisplayColumn>();
+        public DisplaySelect Select { get; set; }
+
+        public ChooseColumnsViewModel CreateColumnChooseModel(bool sorted)
+        {
+            var res = new ChooseColumnsViewModel(this);
+            if (sorted) res.SortColumns();
+            return res;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TeldaVan.Core.Interfaces
+{
+    public interface IDockViewModel
+    {
+        void ClosedDocument(object content);
+    }
+}

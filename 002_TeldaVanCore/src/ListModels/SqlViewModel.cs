@@ -1,0 +1,162 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Input;
+using DbShell.Common;
+using DbShell.Core.Runtime;
+using DbShell.Driver.Sqlite;
+using GalaSoft.MvvmLight.Messaging;
+using ICSharpCode.AvalonEdit.Document;
+using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.DbShellApi;
+using TeldaVan.Core.DialogModels;
+using TeldaVan.Core.GridView;
+using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.Utility;
+
+namespace TeldaVan.Core.ListModels
+{
+    public class SqlProjectItem : ContentBasedProjectItem
+    {
+        public SqlProjectItem(DatabaseProject project) : base(project)
+        {
+        }
+
+        public override string Extension => "sql";
+    }
+
+    public class DbshProjectItem : ContentBasedProjectItem
+    {
+        public DbshProjectItem(DatabaseProject project) : base(project)
+        {
+        }
+
+        public override string Extension => "dbsh";
+    }
+
+    // A text document whose text is edited in Document.
+    public abstract class EditorDocumentViewModel : TextFileViewModel
+    {
+        protected EditorDocumentViewModel()
+        {
+            Document.TextChanged += (s, e) => Modify();
+        }
+
+        public TextDocument Document { get; } = new TextDocument();
+        public override string GetEditorText() => Document.Text;
+
+        public override void SetEditorText(string value)
+        {
+            Document.Text = value;
+            Unmodify();
+        }
+    }
+
+    // SQL window: Execute asks for the ${macro} values, runs the text on the current connection
+    // and shows the rows of a query in Result.
+    public class SqlViewModel : EditorDocumentViewModel
+    {
+        public SqlViewModel()
+        {
+            ExecuteCommand = new RelayCommand(x => Execute(), x => DatabaseConnection.Current != null);
+        }
+
+        public override string Extension => "sql";
+        public override string GeneratedPrefix => "Query";
+        protected override string DialogFilter => "SQL files (*.sql)|*.sql";
+        protected override ContentBasedProjectItem CreateProjectItem() => new SqlProjectItem(DatabaseProject.Instance);
+        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.FilesViewModel.Reload();
+
+        public ICommand ExecuteCommand { get; }
+        public SqliteStoragePagingModel Result { get; private set; }
+        public string Message { get; private set; }
+
+        public void Execute()
+        {
+            var sql = Document.Text;
+            foreach (var macro in Regex.Matches(sql, @"\$\{([^}]*)\}").Cast<Match>().Select(m => m.Groups[1].Value).Distinct().ToList())
+            {
+                var model = new ShowReplaceMacroDialogModel(macro);
+                if (!Injecting.Dialog.ShowReplacementMacroDialog(model)) return;
+                sql = sql.Replace("${" + macro + "}", model.Value);
+            }
+            Result?.Close();
+            Result = null;
+            try
+            {
+                using (var conn = DatabaseConnection.Current.Connect())
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    using (var reader = DatabaseConnection.CurrentFactory.CreateDataAdapter().AdaptReader(cmd.ExecuteReader()))
+                    {
+                        if (reader.Structure != null && reader.Structure.ColumnCount > 0)
+                        {
+                            var storage = new SqliteStorage(reader.Structure);
+                            while (reader.Read()) storage.Write(reader);
+                            storage.Flush();
+                            Result = new SqliteStoragePagingModel(storage);
+                            Result.Redisplay();
+                            Message = storage.RowCount + " row(s)";
+                        }
+                        else Message = "Command executed";
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Message = ex.Message;
+            }
+            NotifyChanged("Result");
+            NotifyChanged("Message");
+        }
+    }
+
+    // DbShell script window; Run starts the script as a background process.
+    public class DbshViewModel : EditorDocumentViewModel
+    {
+        public DbshViewModel()
+        {
+            RunCommand = new RelayCommand(x => MainWindowModel.Instance.RunProcess((IRunnable)ShellLoader.LoadString(Document.Text), HeaderText));
+        }
+
+        public override string Extension => "dbsh";
+        public override string GeneratedPrefix => "Script";
+        protected override string DialogFilter => "DbShell scripts (*.dbsh)|*.dbsh";
+        protected override ContentBasedProjectItem CreateProjectItem() => new DbshProjectItem(DatabaseProject.Instance);
+        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.FilesViewModel.Reload();
+
+        public ICommand RunCommand { get; }
+    }
+
+    // Shows the SQL that the modules' SQL generators make for the selected object.
+    public class SqlPreviewViewModel : ToolViewModel
+    {
+        public SqlPreviewViewModel()
+        {
+            Messenger.Default.Register<SetGlobalAppObjectSelectionMessage>(this, m => Generate());
+        }
+
+        public override string HeaderText => "SQL preview";
+        public TextDocument Document { get; } = new TextDocument();
+
+        void Generate()
+        {
+            var obj = GlobalAppObjectSelection.Items.FirstOrDefault();
+            if (obj == null || DatabaseConnection.CurrentFactory == null) return;
+            var context = TeldaVanScripting.CreateShellContext();
+            var sw = new StringWriter();
+            foreach (var generator in ModuleManager.Instance.SqlGenerators.OfType<SqlGenerator>().Where(g => g.SuitableFor(obj, context)))
+            {
+                sw.WriteLine("-- " + generator.DisplayName);
+                generator.GenerateSql(sw, obj, DatabaseConnection.CurrentFactory.CreateDumper(sw), context);
+                sw.WriteLine();
+            }
+            Document.Text = sw.ToString();
+        }
+    }
+}
