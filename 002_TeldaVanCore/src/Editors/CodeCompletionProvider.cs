@@ -16,10 +16,13 @@ namespace TeldaVan.Core.Editors
         readonly SqlEditorAnalyser _analyser;
         readonly string _before, _beforePartial;
 
-        public CodeCompletionProvider(SqlEditorAnalyser analyser, TextArea textArea)
-            : this(analyser, textArea.Text.Substring(0, Math.Min(textArea.CaretIndex, textArea.Text.Length)))
+        // The editor's TextArea comes in as object, so that the class loads without WPF.
+        public CodeCompletionProvider(SqlEditorAnalyser analyser, object textArea)
+            : this(analyser, TextBeforeCaret((TextArea)textArea))
         {
         }
+
+        static string TextBeforeCaret(TextArea textArea) => textArea.Text.Substring(0, Math.Min(textArea.CaretIndex, textArea.Text.Length));
 
         public CodeCompletionProvider(SqlEditorAnalyser analyser, string textBeforeCaret)
         {

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using DbShell.Driver.Common.Structure;
+using DbShell.Driver.Sqlite;
+using TeldaVan.Core.AppObjects;
+using TeldaVan.Core.DbShellApi;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.Utility;
+using Xunit;
+
+namespace TeldaVan.Tests
+{
+    public class ModuleScriptTests
+    {
+        const string Script = @"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
+  <KeywordSet AddonId='test.keywords' UseInCompletion='True'>WHERE
+  SELECT
+FROM</KeywordSet>
+  <SqlGenerator AddonId='test.select' DisplayName='Select all'
+    Condition='IsInstanceOf(&quot;TeldaVan.Core.AppObjects.TableAppObject, TeldaVan.Core&quot;)'
+    Template='SELECT * FROM @Model.FullName.Name' />
+</Module>";
+
+        [Fact]
+        public void ModuleScriptsRegisterKeywordsAndGenerateSqlForSuitableObjects()
+        {
+            Directory.CreateDirectory(ModuleManager.BaseModulesPath);
+            File.WriteAllText(Path.Combine(ModuleManager.BaseModulesPath, "test.dbsh"), Script);
+
+            CoreLoader.Load();
+
+            var keywords = ModuleManager.Instance.KeywordSets.Single(k => k.AddonId == "test.keywords");
+            Assert.Equal(new[] { "FROM", "SELECT", "WHERE" }, keywords.GetKeywords().ToArray());
+
+            var generator = ModuleManager.Instance.SqlGenerators.OfType<SqlGenerator>().Single(g => g.AddonId == "test.select");
+            var table = new TableAppObject(new TableInfo { FullName = new NameWithSchema("dbo", "Orders") });
+            var context = TeldaVanScripting.CreateShellContext();
+            Assert.True(generator.SuitableFor(table, context));
+            Assert.False(generator.SuitableFor(new TableColumnAppObject(new ColumnInfo { Name = "Id" }), context));
+
+            var sql = new StringWriter();
+            generator.GenerateSql(sql, table, new SqliteDatabaseFactory().CreateDumper(new StringWriter()), context);
+            Assert.Equal("SELECT * FROM Orders", sql.ToString());
+        }
+    }
+}
