@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.IO;
 using TeldaVan.Core.Utility;
 using TeldaVan.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using TeldaVan.Core;
 using TeldaVan.Core.MainWindow;
@@ -46,6 +46,7 @@ namespace TeldaVan
 		protected override void OnStartup(StartupEventArgs e)
 		{
 			base.OnStartup(e);
+			ConfigureLog();
 			Fluent.Ribbon.Localization.Culture = System.Globalization.CultureInfo.InvariantCulture;
 			// These resources and the dialog service are registered before the StartupUri window
 			// is created, so its XAML and constructor can use them. "nullCommand" can never
@@ -73,6 +74,17 @@ namespace TeldaVan
 
 			var pkg = PackageManager.Instance;
 			pkg.StartUpgradeTask();
+		}
+
+		static void ConfigureLog()
+		{
+			var appender = new log4net.Appender.FileAppender
+			{
+				File = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeldaVan", "TeldaVan.log"),
+				Layout = new log4net.Layout.PatternLayout("%date %-5level %logger - %message%newline%exception")
+			};
+			appender.ActivateOptions();
+			log4net.Config.BasicConfigurator.Configure(appender);
 		}
 
 		/// <summary>

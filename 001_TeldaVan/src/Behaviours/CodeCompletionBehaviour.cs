@@ -84,6 +84,7 @@ namespace TeldaVan.Behaviours
         {
             if (_analysing)
                 return;
+            _analysing = true;
 
             try {
                 // The text is read on the UI thread before Task.Run, because the document must not

@@ -22,11 +22,11 @@ namespace TeldaVan.Behaviours
 			DependencyProperty.RegisterAttached("IsAppObjectGrid", typeof(bool), typeof(DataGridBehavior),
 			                                    new UIPropertyMetadata(false,IsAppObjectGridChanged));
 		
-		public static bool GetIsAppObjectGrid(ListView lv) {
+		public static bool GetIsAppObjectGrid(DataGrid lv) {
 			return (bool)lv.GetValue(IsAppObjectGridProperty);
 		}
 		
-		public static void SetIsAppObjectGrid(ListView lv, bool value) {
+		public static void SetIsAppObjectGrid(DataGrid lv, bool value) {
 			lv.SetValue(IsAppObjectGridProperty, value);
 		}
 		

@@ -1,5 +1,5 @@
 using TeldaVan.Core.Interfaces;
-using TeldaVan.Core.Utility.Injecting;
+using static TeldaVan.Core.Utility.Injecting;
 using System.Windows.Controls;
 using Xceed.Wpf.AvalonDock;
 using Xceed.Wpf.AvalonDock.Layout;

@@ -88,7 +88,7 @@ namespace TeldaVan.Controls
             var itemToUse = widgets.FirstOrDefault(x => x.NameOrPredefined == e.Model.ContentId);
             if (itemToUse != null)
             {
-                PaneModelBase contentModel = itemToUse.Definition.CreateViewModel(model.Item);
+                PaneModelBase contentModel = itemToUse.Definition.CreateViewModel(model.LoadedItem);
                 contentModel.OwnerBrowser = model;
                 var holder = new PaneHolderModel(contentModel, itemToUse.NameOrPredefined, itemToUse);
                 e.Content = holder;

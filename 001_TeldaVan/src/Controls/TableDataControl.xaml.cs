@@ -114,6 +114,7 @@ namespace TeldaVan.Controls
 
         private void HandleFocusSqlFilter(FocusSqlFilterMessage obj)
         {
+            if (obj.Model != _bindedModel) return;
             // Deferred so the focus request runs after the work currently queued on the
             // dispatcher.
             Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(DoFocusSqlFilter));

@@ -64,7 +64,7 @@ namespace TeldaVan.Controls
                 TeldaVan.Core.Utility.WpfTools.DispatchFocus(gridColumns);
             }
 
-            if (obj.ItemsSource == Model.Columns)
+            if (obj.ItemsSource == Model.ForeignKeys)
             {
                 gridFks.MoveFocus(new TraversalRequest(FocusNavigationDirection.Last));
                 TeldaVan.Core.Utility.WpfTools.DispatchFocus(gridFks);

@@ -1,5 +1,4 @@
 using TeldaVan.Controls;
-using TeldaVan.Core.FileWatcher;
 using TeldaVan.Core.Jobs;
 using TeldaVan.Core.Utility;
 using ICSharpCode.AvalonEdit;

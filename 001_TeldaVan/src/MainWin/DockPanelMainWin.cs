@@ -1,4 +1,4 @@
-using Xceed.Wpf.AvalonDock.Themessss;
+using Xceed.Wpf.AvalonDock.Themes;
 
 namespace TeldaVan.MainWin
 {

@@ -10,7 +10,7 @@ using System.ComponentModel;
 using System.Windows.Threading;
 using TeldaVan.Core.Interfaces;
 using TeldaVan.Core.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.IO;
 using Fluent;
 using System.Reflection;

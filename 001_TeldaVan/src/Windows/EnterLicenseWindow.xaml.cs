@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.Project;
-using TeldaVan.Core.Utility.Injecting;
+using static TeldaVan.Core.Utility.Injecting;
 
 namespace TeldaVan.Windows
 {

@@ -1,4 +1,4 @@
-using TeldaVan.Core.Project.Licensing;
+using static TeldaVan.Core.Project.Licensing;
 using System.Windows;
 using System.Windows.Controls;
 

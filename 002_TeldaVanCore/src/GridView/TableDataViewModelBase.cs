@@ -27,7 +27,7 @@ namespace TeldaVan.Core.GridView
         readonly List<int> _loadedPages = new List<int>();
         readonly Dictionary<string, ColumnFilterModel> _filters = new Dictionary<string, ColumnFilterModel>();
         List<string> _columnLayout;
-        string _sqlFilter, _loadedWhere;
+        string _sqlFilter, _loadedFilter;
         bool _isSearching, _stopSearch, _isColumnManagerVisible;
         protected int? _checkedKeyIndex;
 
@@ -108,7 +108,7 @@ namespace TeldaVan.Core.GridView
             Display = new TableDataDisplay(this);
             var layout = _columnLayout ?? AllColumns.Select(x => x.UniquePath).ToList();
             Display.Columns.AddRange(layout.Select(p => AllColumns.FirstOrDefault(c => c.UniquePath == p)).Where(c => c != null));
-            _loadedWhere = null;
+            _loadedFilter = null;
             NotifyChanged("Display");
         }
 
@@ -120,7 +120,7 @@ namespace TeldaVan.Core.GridView
 
         public void WantData()
         {
-            if (_loadedWhere != FilterKey) Reload();
+            if (_loadedFilter != FilterKey) Reload();
         }
 
         string FilterKey => SqlFilter + "|" + string.Join("|", _filters.Values.Select(f => f.Key));
@@ -128,7 +128,7 @@ namespace TeldaVan.Core.GridView
         void Reload()
         {
             _loadedPages.Clear();
-            _loadedWhere = FilterKey;
+            _loadedFilter = FilterKey;
             _rows = Enumerable.Range(0, ReadRowCount()).Select(i => new CdlRowWrapper(this, i)).ToList();
             CurrentRow = null;
             Selection = new CdlSelectedCollection();
@@ -152,7 +152,7 @@ namespace TeldaVan.Core.GridView
 
         public void UpdateIfChangedFilters()
         {
-            if (Display == null || _loadedWhere == FilterKey) return;
+            if (Display == null || _loadedFilter == FilterKey) return;
             Reload();
             Messenger.Default.Send(new ResetFilterIconsMessage { Model = this });
         }
@@ -176,8 +176,8 @@ namespace TeldaVan.Core.GridView
         void LoadPage(int page)
         {
             var data = ReadRows(page * PageSize, PageSize, false);
-            for (int i = 0; i < data.Count && page * PageSize + i < _rows.Count; i++)
-                _rows[page * PageSize + i].Data = data[i];
+            foreach (var row in PageRows(page))
+                row.Data = row.RowIndex - page * PageSize < data.Count ? data[row.RowIndex - page * PageSize] : new object[AllColumns.Count];
             _loadedPages.Add(page);
             if (_loadedPages.Count <= KeptPages) return;
             foreach (var old in _loadedPages.Where(p => p != page).ToList())
@@ -188,7 +188,7 @@ namespace TeldaVan.Core.GridView
             }
         }
 
-        IEnumerable<CdlRowWrapper> PageRows(int page) => _rows.Skip(page * PageSize).Take(PageSize);
+        List<CdlRowWrapper> PageRows(int page) => _rows.GetRange(page * PageSize, Math.Min(PageSize, _rows.Count - page * PageSize));
 
         void UnloadPage(int page)
         {

@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace TeldaVan.Controls
+{
+    public class GifImage : Image
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using TeldaVan.Behaviours;
+
+namespace TeldaVan.Controls
+{
+    public partial class SqlControl : EditorControlBase
+    {
+        public SqlControl()
+        {
+            InitializeComponent();
+            InitializeEditor(textEditor);
+            CodeCompletionBehaviour.Attach(textEditor);
+        }
+    }
+}

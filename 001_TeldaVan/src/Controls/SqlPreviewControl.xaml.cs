@@ -1,0 +1,11 @@
+namespace TeldaVan.Controls
+{
+    public partial class SqlPreviewControl : EditorControlBase
+    {
+        public SqlPreviewControl()
+        {
+            InitializeComponent();
+            InitializeEditor(textEditor);
+        }
+    }
+}

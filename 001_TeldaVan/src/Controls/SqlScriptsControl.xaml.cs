@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace TeldaVan.Controls
+{
+    public partial class SqlScriptsControl : UserControl
+    {
+        public SqlScriptsControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace TeldaVan.Jobs
+{
+    public class EmptyControl : UserControl
+    {
+    }
+}

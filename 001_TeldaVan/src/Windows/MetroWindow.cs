@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TeldaVan.Windows
+{
+	public class MetroWindow : Window
+	{
+	}
+}
