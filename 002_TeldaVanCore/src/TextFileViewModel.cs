@@ -68,7 +68,7 @@ namespace TeldaVan.Core
                 var item = CreateProjectItem();
                 item.Name = FileName.Substring(project.ProjectFolder.Length + 1);
                 item.Content = text;
-                item.Save();
+                project.AddProjectItem(item);
                 project.UpdateProject();
                 ReloadProjectItemsViewModel();
             }

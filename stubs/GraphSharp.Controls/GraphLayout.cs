@@ -1,4 +1,4 @@
-// Stand-in for the GraphSharp graph layout controls (not available): vertices as plain controls on a panel, edges drawn as lines, a simple grid relayout.
+// Stand-in for the GraphSharp graph layout controls (not available): vertices as plain controls on a panel, edges drawn as lines, a simple grid relayout whatever LayoutAlgorithmType names.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,14 @@ namespace GraphSharp.Controls
         TVertex _dragged;
         Point _dragStart;
         protected bool _setPositionEnabled;
+
+        public static readonly DependencyProperty LayoutAlgorithmTypeProperty = DependencyProperty.Register("LayoutAlgorithmType", typeof(string), typeof(GraphLayout<TVertex, TEdge, TGraph>));
+
+        public string LayoutAlgorithmType
+        {
+            get => (string)GetValue(LayoutAlgorithmTypeProperty);
+            set => SetValue(LayoutAlgorithmTypeProperty, value);
+        }
 
         public TGraph Graph
         {

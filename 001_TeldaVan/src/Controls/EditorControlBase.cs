@@ -1,7 +1,10 @@
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using ICSharpCode.AvalonEdit;
 using TeldaVan.Behaviours;
+using TeldaVan.Core.DialogModels;
+using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Controls
 {
@@ -17,6 +20,18 @@ namespace TeldaVan.Controls
         {
             editor.SetBinding(TextEditor.DocumentProperty, new Binding("Document"));
             FindDialogBehaviour.InitializeFindBehaviour(this, editor, null);
+            CommandBindings.Add(new CommandBinding(NavigationCommands.GoToPage, (s, e) => GoToLine(editor)));
+            InputBindings.Add(new KeyBinding(NavigationCommands.GoToPage, Key.G, ModifierKeys.Control));
+        }
+
+        static void GoToLine(TextEditor editor)
+        {
+            var model = new LineNumberDialogModel { LineNumberCount = (editor.Document.Text ?? "").Split('\n').Length };
+            if (!Injecting.Dialog.ShowLineNumberDialog(model))
+                return;
+            editor.TextArea.CaretIndex = editor.TextArea.GetCharacterIndexFromLineIndex(model.LineNumber - 1);
+            editor.TextArea.ScrollToLine(model.LineNumber - 1);
+            editor.TextArea.Focus();
         }
     }
 

@@ -1,9 +1,13 @@
 using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.GridView;
 using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.QueryDesign;
+using TeldaVan.Core.TableEditor;
+using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.AppObjects
 {
@@ -30,7 +34,27 @@ namespace TeldaVan.Core.AppObjects
 
         public override void DefaultAction()
         {
-            MainWindowModel.Instance.NewSqlWindow(SqlDumper.Format(DatabaseConnection.CurrentFactory, "^select * ^from %f", FullName));
+            MainWindowModel.Instance.AddDocument(new TableViewModel(Structure, DatabaseConnection.Current));
+        }
+
+        [PopupMenu("Edit structure", Weight = MenuWeights.Edit1)]
+        public void EditStructure() => MainWindowModel.Instance.AddDocument(new TableEditorViewModel(Structure, DatabaseConnection.Current));
+
+        [PopupMenu("Export data", Weight = MenuWeights.ExportData)]
+        public void ExportData()
+        {
+            var exporter = new TableDataExporter(FullName.Name, GetCoveringObjectKey());
+            if (exporter.ShowDialog())
+                exporter.Format.SaveData(new TableDataSource(DatabaseConnection.Current, SqlDumper.Format(DatabaseConnection.CurrentFactory, "^select * ^from %f", FullName)), exporter.FileName);
+        }
+
+        [PopupMenu("Add to query design")]
+        public void AddToQueryDesign()
+        {
+            var design = MainWindowModel.Instance.ActiveDocument as QueryDesignViewModel;
+            if (design == null)
+                MainWindowModel.Instance.AddDocument(design = new QueryDesignViewModel());
+            design.Query.AddTable(Structure);
         }
     }
 

@@ -47,3 +47,26 @@ namespace TeldaVan.Core.GridView
         }
     }
 }
+
+namespace TeldaVan.Core.GridView
+{
+    // The rows of a query on a connection, read when the export script runs.
+    public class TableDataSource : DbShell.Common.ITabularDataSource
+    {
+        readonly DatabaseConnection _connection;
+        readonly string _sql;
+
+        public TableDataSource(DatabaseConnection connection, string sql)
+        {
+            _connection = connection;
+            _sql = sql;
+        }
+
+        public DbShell.Driver.Common.CommonDataLayer.ICdlReader CreateReader(DbShell.Common.IShellContext context)
+        {
+            var cmd = _connection.Connect().CreateCommand();
+            cmd.CommandText = _sql;
+            return new DbShell.Driver.Common.CommonDataLayer.DataReaderAdapter().AdaptReader(cmd.ExecuteReader(CommandBehavior.CloseConnection));
+        }
+    }
+}

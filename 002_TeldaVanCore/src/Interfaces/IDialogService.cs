@@ -3,7 +3,9 @@ using DbShell.Driver.Common.Structure;
 using TeldaVan.Core.Diagrams;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.Filtering;
+using TeldaVan.Core.GridView;
 using TeldaVan.Core.Project;
+using TeldaVan.Core.Relations;
 
 namespace TeldaVan.Core.Interfaces
 {
@@ -28,5 +30,14 @@ namespace TeldaVan.Core.Interfaces
         bool NewDialog(NewDialogModel model);
         bool ShowOptionsDialog(OptionsModel model);
         void ShowAboutWindow(AboutWindowViewModel model);
+        bool ShowConnectionDialog(StoredConnection model);
+        bool ChooseDatabase(ChooseDatabaseDialogModel model);
+        bool EditMultiDatabase(MultiDatabaseDialogModel model);
+        bool SwitchConnection(SwitchConnectionDialogModel model);
+        void ShowChooseColumnsWindow(TableDataViewModelBase table);
+        void ShowSearchDataWindow(SearchDataDialogModel searchDataModel);
+        bool ShowChooseReferenceWindow(ChooseReferenceViewModel model);
+        bool ShowLineNumberDialog(LineNumberDialogModel model);
+        bool ShowInMap(Maps.ShowInMapDialogModel model);
     }
 }

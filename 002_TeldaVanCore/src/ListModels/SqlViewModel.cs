@@ -14,6 +14,7 @@ using TeldaVan.Core.DbShellApi;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.GridView;
 using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Maps;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
 using TeldaVan.Core.Utility;
@@ -63,6 +64,7 @@ namespace TeldaVan.Core.ListModels
         public SqlViewModel()
         {
             ExecuteCommand = new RelayCommand(x => Execute(), x => DatabaseConnection.Current != null);
+            ShowInMapCommand = new RelayCommand(x => ShowInMapDialogModel.Show(_executedSql, HeaderText, m => { Message = m; NotifyChanged("Message"); }), x => Result != null);
         }
 
         public override string Extension => "sql";
@@ -72,7 +74,9 @@ namespace TeldaVan.Core.ListModels
         public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.FilesViewModel.Reload();
 
         public ICommand ExecuteCommand { get; }
+        public ICommand ShowInMapCommand { get; }
         public SqliteStoragePagingModel Result { get; private set; }
+        string _executedSql;
         public string Message { get; private set; }
 
         public void Execute()
@@ -86,6 +90,7 @@ namespace TeldaVan.Core.ListModels
             }
             Result?.Close();
             Result = null;
+            _executedSql = sql;
             try
             {
                 using (var conn = DatabaseConnection.Current.Connect())

@@ -37,6 +37,7 @@ namespace TeldaVan.Core.MainWindow
             () => new DbshViewModel(),
             () => new JobViewModel(),
             () => new WidgetDesignerModel(),
+            () => new ObjectBrowserModel(null, null),
         };
         static Dictionary<string, Func<TextFileViewModel>> _documentsByExtension;
 
@@ -65,6 +66,8 @@ namespace TeldaVan.Core.MainWindow
                 { "Processes", new ProcessesViewModel() },
                 { "Documents", new DocumentListViewModel() },
                 { "Widgets", new WidgetsViewModel() },
+                { "ObjectLookup", new ObjectLookupModel() },
+                { "DetachedObjectLookup", new DetachedObjectLookupModel() },
             };
             Messenger.Default.Register<CurrentConnectionStateChanged>(this, m => HandleDocumentsSwitch());
         }
@@ -138,6 +141,7 @@ namespace TeldaVan.Core.MainWindow
             ((WidgetsViewModel)ToolsByName["Widgets"]).Reload();
             ReloadFiles();
             ReloadFavorites();
+            LocalStorageViewModel.Reload();
         }
 
         void ReloadFiles()
@@ -199,7 +203,7 @@ namespace TeldaVan.Core.MainWindow
             AddDocument(model);
         }
 
-        void AddDocument(DocumentViewModel document)
+        public void AddDocument(DocumentViewModel document)
         {
             AllDocuments.Add(document);
             Documents.Add(document);

@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
 using DbShell.Driver.Common.CommonDataLayer;
 using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.Maps
 {
@@ -159,14 +163,43 @@ namespace TeldaVan.Core.Maps
 
     public class MapViewModel : DocumentViewModel
     {
-        public List<GridMapLayer> Layers { get; } = new List<GridMapLayer>();
+        public ObservableCollection<GridMapLayer> Layers { get; } = new ObservableCollection<GridMapLayer>();
+        public List<GeoObject> Objects => Layers.SelectMany(l => l.Model.Objects).ToList();
         public override string HeaderText => "Map";
+
+        public void AddLayer(GridMapLayer layer)
+        {
+            Layers.Add(layer);
+            NotifyChanged("Objects");
+        }
     }
 
     public class ShowInMapDialogModel
     {
         public MapViewModel Map { get; set; }
         public GridMapLayer Layer { get; set; }
+
+        /// <summary>
+        /// Runs the query into a new layer of the last open map, or of a new map document.
+        /// </summary>
+        public static void Show(string sql, string name, Action<string> log)
+        {
+            var main = MainWindowModel.Instance;
+            var model = new ShowInMapDialogModel { Map = main.AllDocuments.OfType<MapViewModel>().LastOrDefault() ?? new MapViewModel() };
+            if (!Injecting.Dialog.ShowInMap(model)) return;
+            using (var conn = DatabaseConnection.Current.Connect())
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                using (var reader = DatabaseConnection.CurrentFactory.CreateDataAdapter().AdaptReader(cmd.ExecuteReader()))
+                    model.Layer = new GridMapLayer { Name = name, Model = GeoObjectBuilder.CreateModel(reader, log) };
+            }
+            model.Map.AddLayer(model.Layer);
+            if (main.AllDocuments.Contains(model.Map))
+                main.ActiveDocument = model.Map;
+            else
+                main.AddDocument(model.Map);
+        }
     }
 
     public class MapProviderDialogModel

@@ -9,6 +9,7 @@ using DbShell.Driver.Common.Utility;
 using GalaSoft.MvvmLight.Messaging;
 using ICSharpCode.AvalonEdit.Document;
 using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.GridView;
 using TeldaVan.Core.Interfaces;
 using TeldaVan.Core.ListModels;
 using TeldaVan.Core.MainWindow;
@@ -165,12 +166,26 @@ namespace TeldaVan.Core.ObjectView
         }
 
         public string Name { get; private set; }
+        public string HeaderText => Name;
+        public string ContentId => Name;
         public DataWidgetProjectItem Widget { get; set; }
     }
 
     public class ObjectLookupModel : ToolViewModel
     {
         ObjectViewItem _loadedItem;
+
+        public ObjectLookupModel()
+        {
+            Messenger.Default.Register<TableDataViewModelBase>(this, m =>
+            {
+                var table = m as TableViewModel;
+                var row = table?.Selection.CdlRows.FirstOrDefault()?.Row;
+                if (row == null) return;
+                var pk = table.Table.Columns.Where(c => c.PrimaryKey).Select(c => table.AllColumns.First(d => d.Name == c.Name).ResultIndex.Value);
+                LoadedItem = new ObjectViewItem(new ObjectViewTarget { TableName = table.Table.FullName }, pk.Select(i => row[i].SafeToString()).ToArray());
+            });
+        }
 
         public override string HeaderText => "Object lookup";
 

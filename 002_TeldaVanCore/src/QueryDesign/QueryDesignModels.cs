@@ -116,6 +116,7 @@ namespace TeldaVan.Core.QueryDesign
         }
 
         public QueryDesignSubqueryModel Model { get; private set; }
+        public ICommand SetOperatorCommand => new RelayCommand(p => Operator = (string)p);
 
         public string LeftExpr { get { return _leftExpr; } set { _leftExpr = value; Changed("LeftExpr"); } }
         public string Operator { get { return _operator; } set { _operator = value; Changed("Operator"); } }
@@ -212,10 +213,12 @@ namespace TeldaVan.Core.QueryDesign
         public QueryDesignViewModel()
         {
             OpenSqlCommand = new RelayCommand(p => MainWindowModel.Instance.NewSqlWindow(Query.Sql), p => Query.Tables.Count > 0);
+            AddConditionCommand = new RelayCommand(p => Query.AddCondition());
         }
 
         public QueryDesignSubqueryModel Query { get; } = new QueryDesignSubqueryModel();
         public ICommand OpenSqlCommand { get; private set; }
+        public ICommand AddConditionCommand { get; private set; }
         public override string HeaderText => "Query design";
     }
 

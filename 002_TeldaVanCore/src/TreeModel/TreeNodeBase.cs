@@ -57,6 +57,7 @@ namespace TeldaVan.Core.TreeModel
         public RootTreeNode(TreeManager manager)
         {
             _manager = manager;
+            RefreshChildren();
         }
 
         public override string Text => "Connections";
