@@ -37,12 +37,23 @@ namespace TeldaVan.Behaviours
                 lv.CommandBindings.Remove(binding);
             lv.SelectionChanged -= lv_SelectionChanged;
             lv.MouseDoubleClick -= lv_MouseDoubleClick;
+            lv.MouseMove -= lv_MouseMove;
             if ((bool)e.NewValue)
             {
                 lv.CommandBindings.Add(new CommandBinding(ApplicationCommands.Copy, OnExecutedCopy));
                 lv.SelectionChanged += lv_SelectionChanged;
                 lv.MouseDoubleClick += lv_MouseDoubleClick;
+                lv.MouseMove += lv_MouseMove;
             }
+        }
+
+        // Dragging selected objects gives the "ArrayOfAppObjects" that diagrams and favorite groups accept.
+        static void lv_MouseMove(object sender, MouseEventArgs e)
+        {
+            var lv = (ListView)sender;
+            var items = lv.SelectedItems.OfType<AppObject>().ToArray();
+            if (e.LeftButton == MouseButtonState.Pressed && items.Length > 0 && !(e.OriginalSource is System.Windows.Controls.Primitives.ScrollBar))
+                DragDrop.DoDragDrop(lv, new DataObject("ArrayOfAppObjects", items), DragDropEffects.Copy);
         }
 
         static void OnExecutedCopy(object sender, ExecutedRoutedEventArgs e)

@@ -1,8 +1,14 @@
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
+using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.DialogModels;
+using TeldaVan.Core.GridView;
 using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.ModelSync;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.TableEditor;
 using TeldaVan.Core.Utility;
 
 namespace TeldaVan.MainWin
@@ -66,6 +72,15 @@ namespace TeldaVan.MainWin
                 Run(() => MainWindowModel.Instance.OpenFile(dlg.FileName));
         }
 
+        private void saveWorkspace_Click(object sender, RoutedEventArgs e)
+        {
+            var model = new WorkspaceDialogModel();
+            if (Injecting.Dialog.SaveWorkspace(model))
+                model.Save();
+        }
+
+        private void layoutWizard_Click(object sender, RoutedEventArgs e) => Injecting.Dialog.LayoutWizard(new LayoutWizardModel());
+
         private void options_Click(object sender, RoutedEventArgs e)
         {
             var model = new OptionsModel();
@@ -83,6 +98,74 @@ namespace TeldaVan.MainWin
             var doc = MainWindowModel.Instance.ActiveDocument;
             if (doc != null)
                 doc.SaveToFile();
+        }
+
+        private async void connect_Click(object sender, RoutedEventArgs e)
+        {
+            var stored = new StoredConnection();
+            if (!Injecting.Dialog.ShowConnectionDialog(stored))
+                return;
+            var item = new DatabaseProjectItem(DatabaseProject.Instance)
+            {
+                Name = string.Join("_", (stored.Server + " " + stored.Database).Trim().Split(System.IO.Path.GetInvalidFileNameChars())) + ".con",
+                ConnectionString = stored.ConnectionString,
+            };
+            DatabaseProject.Instance.AddProjectItem(item);
+            ((TreeViewModel)MainWindowModel.Instance.ToolsByName["Connections"]).InitRoot();
+            MainWindowModel.Instance.BackstageVisible = false;
+            await DatabaseConnection.Switch(item);
+        }
+
+        private async void chooseDatabase_Click(object sender, RoutedEventArgs e)
+        {
+            var model = new ChooseDatabaseDialogModel();
+            if (Injecting.Dialog.ChooseDatabase(model) && model.Database != null)
+                await DatabaseConnection.Switch(model.Database);
+        }
+
+        private void switchConnection_Click(object sender, RoutedEventArgs e)
+        {
+            Injecting.Dialog.SwitchConnection(new SwitchConnectionDialogModel(MainWindowModel.Instance.ActiveDocument, DatabaseConnection.CurrentItem));
+        }
+
+        private void newTable_Click(object sender, RoutedEventArgs e)
+        {
+            if (DatabaseConnection.Current != null)
+                Run(() => MainWindowModel.Instance.AddDocument(new TableEditorViewModel(null, DatabaseConnection.Current)));
+        }
+
+        private async void modelSync_Click(object sender, RoutedEventArgs e)
+        {
+            var source = DatabaseConnection.CurrentStructure;
+            var model = new ChooseDatabaseDialogModel();
+            if (source == null || !Injecting.Dialog.ChooseDatabase(model) || model.Database == null)
+                return;
+            await DatabaseConnection.Switch(model.Database);
+            if (DatabaseConnection.CurrentStructure != null)
+                Run(() => MainWindowModel.Instance.AddDocument(new ModelSyncViewModel(source, DatabaseConnection.CurrentStructure, DatabaseConnection.CurrentFactory)));
+        }
+
+        static TableDataViewModelBase ActiveTable
+        {
+            get
+            {
+                var detail = MainWindowModel.Instance.ActiveDocument as MasterDetailViewModel;
+                if (detail != null)
+                    return detail.IsDetailActive ? detail.Detail : detail.Master;
+                return MainWindowModel.Instance.ActiveDocument as TableDataViewModelBase;
+            }
+        }
+
+        private void searchData_Click(object sender, RoutedEventArgs e)
+        {
+            if (ActiveTable != null)
+                Injecting.Dialog.ShowSearchDataWindow(new SearchDataDialogModel(ActiveTable));
+        }
+
+        private void chooseColumns_Click(object sender, RoutedEventArgs e)
+        {
+            if (ActiveTable?.Display != null)
+                Injecting.Dialog.ShowChooseColumnsWindow(ActiveTable);
         }
 
         private void exit_Click(object sender, RoutedEventArgs e)

@@ -6,6 +6,7 @@ using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.ObjectView;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.AppObjects
 {
@@ -20,6 +21,9 @@ namespace TeldaVan.Core.AppObjects
         public virtual void DefaultAction()
         {
         }
+
+        [PopupMenu("Add to favorites")]
+        public void AddToFavoritesWithDialog() => ListModels.FavoriteItemViewModel.ShowDialog(new FavoriteProjectItem(DatabaseProject.Instance) { DisplayName = DisplayName, ObjectKey = GetCoveringObjectKey() }, false);
 
         public virtual void InitializeTemplate(IRazorTemplate template)
         {

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Messaging;
+using TeldaVan.Core.Messages;
 using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
@@ -17,6 +20,21 @@ namespace TeldaVan.Core.AppObjects
         public override string DisplayName => _item.DisplayName;
 
         public override string GetCoveringObjectKey() => "workspace:" + _item.Name;
+
+        // Restores the saved documents, tool layout (or the predefined one) and connection.
+        public override void DefaultAction()
+        {
+            var main = MainWindowModel.Instance;
+            if (_item.CloseAllDocuments)
+                foreach (var document in main.AllDocuments.ToList())
+                    main.ClosedDocument(document);
+            main.LoadDocuments(_item.DocumentsFileName);
+            Messenger.Default.Send(new LoadWorkspaceLayout { LayoutFile = _item.SaveToolLayout ? _item.LayoutFileName : null, PredefinedLayoutName = "TeldaVan.Data.Classic.layout" });
+            if (_item.ConnectionName != null)
+                main.OpenConnection(_item.ConnectionName, _item.DatabaseName);
+            if (!_item.TemporaryWorkspace)
+                main.CurrentWorkspaceName = _item.DisplayName;
+        }
 
         public void RemoveWorkspace()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Input;
 using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.GridView
@@ -73,6 +74,10 @@ namespace TeldaVan.Core.GridView
         public bool IsChanged => ResultIndex.HasValue && RowWrapper.Changes.ContainsKey(ResultIndex.Value);
 
         public bool IsHighlighted => RowWrapper.Model.HighlightCondition != null && RowWrapper.Model.Matches(RowWrapper.Model.HighlightCondition, RowWrapper, ResultIndex);
+
+        public bool IsReference => (RowWrapper.Model as TableViewModel)?.HasReferences == true;
+        public ICommand OpenReferenceCommand => new RelayCommand(x => ((TableViewModel)RowWrapper.Model).OpenReference(RowWrapper, false));
+        public ICommand MasterDetailCommand => new RelayCommand(x => ((TableViewModel)RowWrapper.Model).OpenReference(RowWrapper, true));
 
         internal void Refresh()
         {

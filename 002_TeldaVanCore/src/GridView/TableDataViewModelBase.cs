@@ -36,7 +36,16 @@ namespace TeldaVan.Core.GridView
 
         public TableDataDisplay Display { get; private set; }
         public List<DisplayColumn> AllColumns { get; protected set; }
-        public List<DisplayColumnModel> DisplayColumns { get; set; }
+        List<DisplayColumnModel> _displayColumns;
+        public List<DisplayColumnModel> DisplayColumns
+        {
+            get { return _displayColumns; }
+            set
+            {
+                _displayColumns = value?.ToList();
+                NotifyChanged("DisplayColumns");
+            }
+        }
         public List<string> HiddenColumnsInColumnManager { get; } = new List<string>();
         public List<string> FrozenColumns { get; } = new List<string>();
         public List<SortItem> CurrentSort { get; } = new List<SortItem>();

@@ -4,7 +4,11 @@ using DbShell.Driver.Common.AbstractDb;
 using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 using DbShell.Driver.Common.Utility;
+using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
+using TeldaVan.Core.Relations;
+using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.GridView
 {
@@ -27,6 +31,33 @@ namespace TeldaVan.Core.GridView
         protected override string TableSql => SqlDumper.Format(Factory, "%f", Table.FullName);
         protected override string QuoteName(string name) => SqlDumper.Format(Factory, "%i", name);
         protected override IDbConnection OpenConnection() => _connection.Connect();
+
+        public bool HasReferences => Table.ForeignKeys.Count > 0 || Table.GetReferences().Any();
+
+        // Follows a reference chosen in the dialog: the other table filtered by the keys of the
+        // row, or the referenced and referencing tables as master and detail.
+        public void OpenReference(CdlRowWrapper row, bool masterDetail)
+        {
+            var choose = new ChooseReferenceViewModel(Table);
+            if (!Injecting.Dialog.ShowChooseReferenceWindow(choose) || choose.SelectedValue == null) return;
+            var fk = choose.SelectedValue.ForeignKey;
+            if (masterDetail)
+            {
+                MainWindowModel.Instance.AddDocument(new MasterDetailViewModel(new TableViewModel(fk.RefTable, _connection), new TableViewModel(fk.OwnerTable, _connection), fk));
+                return;
+            }
+            var target = new TableViewModel(choose.SelectedValue.Table, _connection);
+            bool toRefTable = choose.SelectedValue.Table == fk.RefTable && fk.OwnerTable == Table;
+            var rowColumns = toRefTable ? fk.Columns : fk.RefColumns;
+            var targetColumns = toRefTable ? fk.RefColumns : fk.Columns;
+            target.Open();
+            for (int i = 0; i < rowColumns.Count; i++)
+            {
+                var value = row.Row[AllColumns.FindIndex(c => c.Name == rowColumns[i])];
+                target.GetFilter(target.AllColumns.First(c => c.Name == targetColumns[i])).FilterText = value == null ? "NULL" : "='" + value.ToString().Replace("'", "''") + "'";
+            }
+            MainWindowModel.Instance.AddDocument(target);
+        }
     }
 
     // Table browse used as a row picker: the first column is the key of the picked row.

@@ -39,5 +39,8 @@ namespace TeldaVan.Core.Interfaces
         bool ShowChooseReferenceWindow(ChooseReferenceViewModel model);
         bool ShowLineNumberDialog(LineNumberDialogModel model);
         bool ShowInMap(Maps.ShowInMapDialogModel model);
+        bool FavoriteDialog(FavoriteDialogViewModel model);
+        bool SaveWorkspace(WorkspaceDialogModel model);
+        void LayoutWizard(LayoutWizardModel model);
     }
 }

@@ -37,6 +37,8 @@ namespace TeldaVan.Core.Jobs
         [XmlElem]
         public NameWithSchema Table { get; set; }
 
+        public string TableName { get => Table?.ToString(); set => Table = String.IsNullOrWhiteSpace(value) ? null : NameWithSchema.Parse(value); }
+
         [XmlElem]
         public string Condition { get; set; }
 

@@ -8,11 +8,15 @@ using System.Linq;
 using DbShell.Driver.Sqlite;
 using GalaSoft.MvvmLight.Messaging;
 using TeldaVan.Core.AppObjects;
+using System.Windows.Input;
 using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.DialogModels;
+using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.LocalDb;
 using TeldaVan.Core.Messages;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.ListModels
 {
@@ -69,6 +73,45 @@ namespace TeldaVan.Core.ListModels
 
         public FavoriteProjectItem Item { get; }
         public string DisplayName => Item.DisplayName;
+        public ICommand ExecuteCommand => new RelayCommand(p => Execute());
+        public ICommand PropertiesCommand => new RelayCommand(p => ShowDialog(Item, true));
+        public ICommand SetFilteringCommand => new RelayCommand(p =>
+        {
+            FavoriteProjectItem.IsFilteringFavorites = !FavoriteProjectItem.IsFilteringFavorites;
+            MainWindowModel.Instance.ReloadFavorites();
+        });
+
+        // Runs the chosen command of the object's menu, or its default action.
+        void Execute()
+        {
+            var obj = Item.AppObject;
+            if (obj == null) return;
+            if (Item.Action == null)
+            {
+                obj.DefaultAction();
+                return;
+            }
+            var builder = new MenuBuilder();
+            builder.AddObject(obj, false);
+            builder.EnumerateCommands().FirstOrDefault(c => c.Path == Item.Action)?.Execute();
+        }
+
+        public static void ShowDialog(FavoriteProjectItem item, bool editMode)
+        {
+            var model = new FavoriteDialogViewModel
+            {
+                EditMode = editMode, ObjectKey = item.ObjectKey, DisplayName = item.DisplayName, GroupName = item.GroupName, Action = item.Action,
+                AllConnections = item.Connections == null, Connections = item.Connections, AllWorkspaces = item.Workspaces == null, Workspaces = item.Workspaces,
+            };
+            if (!Injecting.Dialog.FavoriteDialog(model)) return;
+            item.DisplayName = model.DisplayName;
+            item.GroupName = model.GroupName;
+            item.Action = model.Action;
+            item.Connections = model.Connections;
+            item.Workspaces = model.Workspaces;
+            DatabaseProject.Instance.AddProjectItem(item);
+            MainWindowModel.Instance.ReloadFavorites();
+        }
     }
 
     public class FavoriteGroup
@@ -93,7 +136,7 @@ namespace TeldaVan.Core.ListModels
         public void Reload()
         {
             GroupsByName.Clear();
-            foreach (var item in DatabaseProject.Instance?.GetItems<FavoriteProjectItem>() ?? Enumerable.Empty<FavoriteProjectItem>())
+            foreach (var item in (DatabaseProject.Instance?.GetItems<FavoriteProjectItem>() ?? Enumerable.Empty<FavoriteProjectItem>()).Where(IsShown))
             {
                 var name = item.GroupName ?? "";
                 if (!GroupsByName.ContainsKey(name)) GroupsByName[name] = new FavoriteGroup { DisplayName = name };
@@ -101,6 +144,11 @@ namespace TeldaVan.Core.ListModels
             }
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
+
+        // While filtering, a favorite shows only for its connections and workspaces.
+        static bool IsShown(FavoriteProjectItem item) => !FavoriteProjectItem.IsFilteringFavorites
+            || ((item.Connections == null || item.Connections.Contains(DatabaseConnection.CurrentItem?.Name))
+                && (item.Workspaces == null || item.Workspaces.Any(w => Path.GetFileNameWithoutExtension(w) == MainWindowModel.Instance.CurrentWorkspaceName)));
 
         public IEnumerator<FavoriteGroup> GetEnumerator() => GroupsByName.OrderBy(x => x.Key).Select(x => x.Value).GetEnumerator();
 

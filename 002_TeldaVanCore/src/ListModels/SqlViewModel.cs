@@ -65,13 +65,47 @@ namespace TeldaVan.Core.ListModels
         {
             ExecuteCommand = new RelayCommand(x => Execute(), x => DatabaseConnection.Current != null);
             ShowInMapCommand = new RelayCommand(x => ShowInMapDialogModel.Show(_executedSql, HeaderText, m => { Message = m; NotifyChanged("Message"); }), x => Result != null);
+            ExecuteRepeatedCommand = new RelayCommand(x => ExecuteRepeated(), x => DatabaseConnection.Current != null && RepeaterData.Data != null);
+        }
+
+        public TabularDataEditorModel RepeaterData { get; } = new TabularDataEditorModel();
+        public ICommand ExecuteRepeatedCommand { get; }
+
+        // Runs the script once for each row of RepeaterData; ${column} takes the row's value as a parameter.
+        public void ExecuteRepeated()
+        {
+            var data = RepeaterData.Data;
+            var columns = data.Structure.Columns.Select(c => c.Name).ToList();
+            var sql = Regex.Replace(Document.Text, @"\$\{([^}]*)\}", m => columns.Contains(m.Groups[1].Value) ? "@p" + columns.IndexOf(m.Groups[1].Value) : m.Value);
+            try
+            {
+                using (var conn = DatabaseConnection.Current.Connect())
+                {
+                    foreach (var row in data.Rows)
+                    {
+                        using (var cmd = conn.CreateCommand())
+                        {
+                            cmd.CommandText = sql;
+                            for (int i = 0; i < columns.Count; i++)
+                                TableDataViewModelBase.AddParameter(cmd, "@p" + i, row[i]);
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                }
+                Message = data.Rows.Count + " repetition(s) executed";
+            }
+            catch (Exception ex)
+            {
+                Message = ex.Message;
+            }
+            NotifyChanged("Message");
         }
 
         public override string Extension => "sql";
         public override string GeneratedPrefix => "Query";
         protected override string DialogFilter => "SQL files (*.sql)|*.sql";
         protected override ContentBasedProjectItem CreateProjectItem() => new SqlProjectItem(DatabaseProject.Instance);
-        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.FilesViewModel.Reload();
+        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.Tools.OfType<FilesViewModel>().ToList().ForEach(x => x.Reload());
 
         public ICommand ExecuteCommand { get; }
         public ICommand ShowInMapCommand { get; }

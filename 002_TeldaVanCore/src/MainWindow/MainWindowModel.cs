@@ -154,7 +154,7 @@ namespace TeldaVan.Core.MainWindow
         /// Connects to the project connection named by its item name or title; a database name
         /// picks another database on that server.
         /// </summary>
-        async void OpenConnection(string connection, string database)
+        public async void OpenConnection(string connection, string database)
         {
             var item = DatabaseProject.Instance.GetItems<DatabaseProjectItem>()
                 .FirstOrDefault(x => string.Equals(x.ServerItemName, connection, StringComparison.OrdinalIgnoreCase)
@@ -330,7 +330,7 @@ namespace TeldaVan.Core.MainWindow
             doc.Save(fileName);
         }
 
-        void LoadDocuments(string fileName)
+        public void LoadDocuments(string fileName)
         {
             if (!File.Exists(fileName))
                 return;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using DbShell.Driver.Common.Utility;
 using TeldaVan.Core.AppObjects;
 using TeldaVan.Core.Project;
@@ -23,6 +25,24 @@ namespace TeldaVan.Core.ProjectItems
         public string GroupName { get; set; }
         [XmlElem]
         public string ObjectKey { get; set; }
+        [XmlElem]
+        public string Action { get; set; }
+        [XmlElem]
+        public string ConnectionNames { get; set; }
+        [XmlElem]
+        public string WorkspaceNames { get; set; }
+
+        public List<string> Connections
+        {
+            get { return ConnectionNames?.Split('|').ToList(); }
+            set { ConnectionNames = value == null ? null : string.Join("|", value); }
+        }
+
+        public List<string> Workspaces
+        {
+            get { return WorkspaceNames?.Split('|').ToList(); }
+            set { WorkspaceNames = value == null ? null : string.Join("|", value); }
+        }
 
         public AppObject AppObject => AppObject.DeserializeFromObjectKey(ObjectKey);
     }

@@ -130,9 +130,10 @@ namespace TeldaVan.Core.TreeModel
 
         public override async void NotifySelected()
         {
-            if (_manager.Mode != TreeMode.FullTree || Item.IsCurrentConnection)
+            if (_manager.Mode != TreeMode.FullTree)
                 return;
-            await DatabaseConnection.Switch(Item);
+            if (!Item.IsCurrentConnection)
+                await DatabaseConnection.Switch(Item);
             LoadTables();
         }
     }
