@@ -158,7 +158,29 @@ namespace DbShell.Core.Runtime
 
     public static class ShellLoader
     {
-        public static object LoadString(string scriptText) => XamlServices.Parse(scriptText);
+        public static object LoadString(string scriptText)
+        {
+            var scriptAssemblies = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a == typeof(ShellLoader).Assembly || (!a.IsDynamic && a.GetReferencedAssemblies().Any(r => r.Name == "DbShell")));
+            using (var reader = new XamlXmlReader(new StringReader(scriptText), new ScriptSchemaContext(scriptAssemblies.ToList())))
+                return XamlServices.Load(reader);
+        }
+
+        private class ScriptSchemaContext : XamlSchemaContext
+        {
+            private readonly List<System.Reflection.Assembly> _assemblies;
+
+            public ScriptSchemaContext(List<System.Reflection.Assembly> assemblies) : base(assemblies) => _assemblies = assemblies;
+
+            protected override XamlType GetXamlType(string xamlNamespace, string name, params XamlType[] typeArguments)
+            {
+                var match = Regex.Match(xamlNamespace, @"^clr-namespace:([^;]+);assembly=(.+)$");
+                var type = match.Success && (typeArguments == null || typeArguments.Length == 0)
+                    ? _assemblies.FirstOrDefault(a => a.GetName().Name == match.Groups[2].Value)?.GetType(match.Groups[1].Value + "." + name)
+                    : null;
+                return type != null ? GetXamlType(type) : base.GetXamlType(xamlNamespace, name, typeArguments);
+            }
+        }
     }
 
     public static class XamlSerializer
