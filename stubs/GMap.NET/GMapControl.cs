@@ -1,4 +1,4 @@
-// Stand-in for the GMap.NET WPF map control and markers (not available): no tiles or markers are drawn; points are projected with Web Mercator around (0, 0).
+// Stand-in for the GMap.NET WPF map control and markers (not available): no tiles or markers are drawn (TileServerUrl is kept, never fetched); points are projected with Web Mercator around (0, 0).
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -25,6 +25,8 @@ namespace GMap.NET.WindowsPresentation
         const int Zoom = 2;
 
         public ObservableCollection<GMapMarker> Markers { get; } = new ObservableCollection<GMapMarker>();
+
+        public string TileServerUrl { get; set; }
 
         public GPoint FromLatLngToLocal(PointLatLng point)
         {

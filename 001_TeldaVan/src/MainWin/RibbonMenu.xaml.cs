@@ -58,6 +58,8 @@ namespace TeldaVan.MainWin
 
         private void newDbShell_Click(object sender, RoutedEventArgs e) => Run(() => MainWindowModel.Instance.NewDbShellWindow(null));
 
+        private void newWidget_Click(object sender, RoutedEventArgs e) => Run(() => MainWindowModel.Instance.AddDocument(new Core.ObjectView.WidgetDesignerModel()));
+
         private void newDialog_Click(object sender, RoutedEventArgs e)
         {
             var model = new NewDialogModel();
@@ -152,7 +154,7 @@ namespace TeldaVan.MainWin
                 var detail = MainWindowModel.Instance.ActiveDocument as MasterDetailViewModel;
                 if (detail != null)
                     return detail.IsDetailActive ? detail.Detail : detail.Master;
-                return MainWindowModel.Instance.ActiveDocument as TableDataViewModelBase;
+                return (MainWindowModel.Instance.ActiveDocument as Core.ListModels.SqlViewModel)?.Result ?? MainWindowModel.Instance.ActiveDocument as TableDataViewModelBase;
             }
         }
 

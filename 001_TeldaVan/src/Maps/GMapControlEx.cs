@@ -16,6 +16,11 @@ namespace TeldaVan.Maps
 
         GMapInfoMarker _infoMarker;
 
+        public GMapControlEx()
+        {
+            TileServerUrl = Core.Settings.GeneralSettings.Default.MapProvider;
+        }
+
         public IEnumerable<GeoObject> GeoObjects
         {
             get { return (IEnumerable<GeoObject>)GetValue(GeoObjectsProperty); }

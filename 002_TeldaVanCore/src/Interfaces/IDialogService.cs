@@ -39,6 +39,7 @@ namespace TeldaVan.Core.Interfaces
         bool ShowChooseReferenceWindow(ChooseReferenceViewModel model);
         bool ShowLineNumberDialog(LineNumberDialogModel model);
         bool ShowInMap(Maps.ShowInMapDialogModel model);
+        bool ShowMapProviderDialog(Maps.MapProviderDialogModel model);
         bool FavoriteDialog(FavoriteDialogViewModel model);
         bool SaveWorkspace(WorkspaceDialogModel model);
         void LayoutWizard(LayoutWizardModel model);

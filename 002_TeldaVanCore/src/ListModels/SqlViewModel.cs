@@ -65,10 +65,25 @@ namespace TeldaVan.Core.ListModels
         {
             ExecuteCommand = new RelayCommand(x => Execute(), x => DatabaseConnection.Current != null);
             ShowInMapCommand = new RelayCommand(x => ShowInMapDialogModel.Show(_executedSql, HeaderText, m => { Message = m; NotifyChanged("Message"); }), x => Result != null);
-            ExecuteRepeatedCommand = new RelayCommand(x => ExecuteRepeated(), x => DatabaseConnection.Current != null && RepeaterData.Data != null);
+            ExecuteRepeatedCommand = new RelayCommand(x => ExecuteRepeated(), x => DatabaseConnection.Current != null && _repeaterData?.Data != null);
+            SaveRepeaterDataCommand = new RelayCommand(x =>
+            {
+                var dlg = new Microsoft.Win32.SaveFileDialog { Filter = RepeaterDataFilter };
+                if (dlg.ShowDialog() == true) RepeaterData.SaveToFile(dlg.FileName);
+            });
+            LoadRepeaterDataCommand = new RelayCommand(x =>
+            {
+                var dlg = new Microsoft.Win32.OpenFileDialog { Filter = RepeaterDataFilter };
+                if (dlg.ShowDialog() == true) RepeaterData.LoadFromFile(dlg.FileName);
+            });
         }
 
-        public TabularDataEditorModel RepeaterData { get; } = new TabularDataEditorModel();
+        const string RepeaterDataFilter = "XML files (*.xml)|*.xml";
+        public ICommand SaveRepeaterDataCommand { get; }
+        public ICommand LoadRepeaterDataCommand { get; }
+
+        TabularDataEditorModel _repeaterData;
+        public TabularDataEditorModel RepeaterData => _repeaterData ?? (_repeaterData = new TabularDataEditorModel());
         public ICommand ExecuteRepeatedCommand { get; }
 
         // Runs the script once for each row of RepeaterData; ${column} takes the row's value as a parameter.

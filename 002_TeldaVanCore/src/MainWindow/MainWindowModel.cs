@@ -45,6 +45,8 @@ namespace TeldaVan.Core.MainWindow
 
         public static MainWindowModel Instance { get; } = new MainWindowModel();
 
+        readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
+
         MainWindowModel()
         {
             ToolsByName = new Dictionary<string, ToolViewModel>
@@ -218,10 +220,19 @@ namespace TeldaVan.Core.MainWindow
             AddDocument(document);
         }
 
-        public void NewSqlWindow(string sql) => NewTextDocument(new SqlViewModel(), sql);
-        public void NewDiagramWindow(string content) => NewTextDocument(new DiagramViewModel(), content);
-        public void NewJobWindow(string content) => NewTextDocument(new JobViewModel(), content);
-        public void NewDbShellWindow(string xaml) => NewTextDocument(new DbshViewModel(), xaml);
+        // Scripts run by a process call these from its thread.
+        void OnUi(Action action)
+        {
+            if (_dispatcher.CheckAccess())
+                action();
+            else
+                _dispatcher.Invoke((Delegate)action);
+        }
+
+        public void NewSqlWindow(string sql) => OnUi(() => NewTextDocument(new SqlViewModel(), sql));
+        public void NewDiagramWindow(string content) => OnUi(() => NewTextDocument(new DiagramViewModel(), content));
+        public void NewJobWindow(string content) => OnUi(() => NewTextDocument(new JobViewModel(), content));
+        public void NewDbShellWindow(string xaml) => OnUi(() => NewTextDocument(new DbshViewModel(), xaml));
         public void NewBrowserWindow(ObjectViewTarget target, string[] pkValues) => AddDocument(new ObjectBrowserModel(target, pkValues));
 
         public void SetColumnLayout(ColumnLayout layout) => layout.Apply();

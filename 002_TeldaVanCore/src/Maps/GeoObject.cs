@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Windows.Input;
 using System.Windows.Media;
 using DbShell.Driver.Common.CommonDataLayer;
 using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
+using TeldaVan.Core.Settings;
 using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.Maps
@@ -166,6 +168,7 @@ namespace TeldaVan.Core.Maps
         public ObservableCollection<GridMapLayer> Layers { get; } = new ObservableCollection<GridMapLayer>();
         public List<GeoObject> Objects => Layers.SelectMany(l => l.Model.Objects).ToList();
         public override string HeaderText => "Map";
+        public ICommand ChooseProviderCommand { get; } = new RelayCommand(p => MapProviderDialogModel.Choose());
 
         public void AddLayer(GridMapLayer layer)
         {
@@ -204,6 +207,14 @@ namespace TeldaVan.Core.Maps
 
     public class MapProviderDialogModel
     {
-        public string Provider { get; set; }
+        public string Provider { get; set; } = GeneralSettings.Default.MapProvider;
+
+        public static void Choose()
+        {
+            var model = new MapProviderDialogModel();
+            if (!Injecting.Dialog.ShowMapProviderDialog(model)) return;
+            GeneralSettings.Default.MapProvider = model.Provider;
+            GeneralSettings.Default.Save();
+        }
     }
 }

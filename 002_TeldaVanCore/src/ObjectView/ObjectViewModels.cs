@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows.Input;
 using System.Xml;
 using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
@@ -208,6 +209,24 @@ namespace TeldaVan.Core.ObjectView
         public WidgetDesignerModel()
         {
             Document.TextChanged += (s, e) => Modify();
+            RunCommand = new RelayCommand(p => RunPreview());
+        }
+
+        public ICommand RunCommand { get; }
+        public PaneHolderModel Preview { get; private set; }
+        public List<NameWithSchema> Tables => DatabaseConnection.CurrentStructure?.Tables.Select(t => t.FullName).ToList();
+
+        // Shows the widget for the record of the object lookup tool, logging into Messages.
+        void RunPreview()
+        {
+            Definition.Query = Document.Text;
+            Messages.Clear();
+            var lookup = (ObjectLookupModel)MainWindowModel.Instance.ToolsByName["ObjectLookup"];
+            var pane = Definition.CreateViewModel(new ObjectViewItem(Definition.Target, lookup.LoadedItem?.Table == Definition.Target.TableName ? lookup.LoadedItem?.PkValues : null));
+            pane.LoadedInEditor = this;
+            Preview?.Pane.Dispose();
+            Preview = new PaneHolderModel(pane, HeaderText, null);
+            NotifyChanged("Preview");
         }
 
         public DataWidgetDefinition Definition { get; private set; } = new DataWidgetDefinition();

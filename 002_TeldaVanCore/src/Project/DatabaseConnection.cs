@@ -28,7 +28,7 @@ namespace TeldaVan.Core.Project
 
         public static DatabaseConnection Current { get; private set; }
         public static DatabaseProjectItem CurrentItem => Current?.Item;
-        public static IDatabaseFactory CurrentFactory => Current?.Factory;
+        public static IDatabaseFactory CurrentFactory => Current?.Factory ?? DbShell.Driver.SqlServer.SqlServerDatabaseFactory.Instance;
         public static IConnectionProvider CurrentProvider => Current;
         public static DatabaseInfo CurrentStructure => Current?.Analysed;
 

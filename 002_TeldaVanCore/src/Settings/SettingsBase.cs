@@ -46,6 +46,7 @@ namespace TeldaVan.Core.Settings
     {
         public int FontSize { get; set; } = 12;
         public bool HideDocuments { get; set; }
+        public string MapProvider { get; set; } = "http://localhost/tiles/{z}/{x}/{y}.png";
     }
 
     public class CompletionSettings : SettingsBase<CompletionSettings>

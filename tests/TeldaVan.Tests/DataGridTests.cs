@@ -1,0 +1,114 @@
+using System.Linq;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
+using DbShell.Driver.Common.DmlFramework;
+using TeldaVan.Core.GridView;
+using TeldaVan.Core.ListModels;
+using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.Relations;
+using Xunit;
+
+namespace TeldaVan.Tests
+{
+    [Collection("Core")]
+    public class DataGridTests
+    {
+        static TableViewModel OpenTable(string name)
+        {
+            var model = new TableViewModel(DatabaseConnection.CurrentStructure.Tables.Single(t => t.FullName.Name == name), DatabaseConnection.Current);
+            model.Open();
+            model.WantData();
+            return model;
+        }
+
+        [Fact]
+        public async Task TablesToolCountsTheFilteredTablesOfTheLoadedStructure()
+        {
+            using (new TestProject())
+            {
+                var tool = (TablesViewModel)MainWindowModel.Instance.ToolsByName["Tables"];
+                await TestProject.Connect();
+                Assert.False(tool.IsLoading);
+                Assert.Equal("Tables (2)", tool.HeaderText);
+
+                tool.SearchCommand.Execute("cust");
+                Assert.Equal("Tables (1)", tool.HeaderText);
+                tool.SearchCommand.Execute(" ");
+                Assert.Equal("Tables (2)", tool.HeaderText);
+            }
+        }
+
+        [Fact]
+        public async Task ChosenColumnLayoutIsAppliedToTheGrid()
+        {
+            using (new TestProject())
+            {
+                await TestProject.Connect();
+                var model = OpenTable("Orders");
+                var choose = model.Display.CreateColumnChooseModel(false);
+                choose.SetActive("Total", false);
+                choose.Move(choose.ActiveColumns[1], -1);
+
+                MainWindowModel.Instance.SetColumnLayout(choose.GetLayout());
+                Assert.Equal(new[] { "CustomerId", "Id" }, model.Display.Columns.Select(c => c.Name).ToArray());
+                choose.Reset();
+                Assert.Equal(3, choose.ActiveColumns.Count);
+            }
+        }
+
+        [Theory]
+        [InlineData(null, true, 1)]
+        [InlineData(1, true, 2)]
+        [InlineData(2, false, 1)]
+        public async Task SearchFindsTheNextOrPreviousRowWhereEveryConditionHolds(int? current, bool next, int expected)
+        {
+            using (new TestProject())
+            {
+                await TestProject.Connect();
+                var model = OpenTable("Orders");
+                model.CurrentRow = current == null ? null : model[current.Value];
+                var condition = new DmlfOrCondition();
+                condition.Conditions.Add(new ColumnValueCondition { ColumnIndex = 1, Text = "1" });
+                condition.Conditions.Add(new ColumnValueCondition { ColumnIndex = 2, Text = "9" });
+                int? found = null;
+                Messenger.Default.Register<GoToRowMessage>(this, m => found = m.Row);
+                try
+                {
+                    if (next) model.FindNext(condition); else model.FindPrev(condition);
+                    TestProject.WaitFor(() => found != null && !model.IsSearching);
+                    Assert.Equal(expected, found);
+                }
+                finally
+                {
+                    Messenger.Default.Unregister<GoToRowMessage>(this);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task FollowingAReferenceOpensTheReferencedRow()
+        {
+            using (var project = new TestProject())
+            {
+                await TestProject.Connect();
+                var orders = OpenTable("Orders");
+                project.Dialog.Answers["ShowChooseReferenceWindow"] = args =>
+                {
+                    var choose = (ChooseReferenceViewModel)args[0];
+                    Assert.Empty(choose.Groups[1].Items);
+                    choose.SelectedValue = choose.Groups[0].Items.Single();
+                    return true;
+                };
+
+                orders.OpenReference(orders[0], false);
+                var customers = (TableViewModel)MainWindowModel.Instance.ActiveDocument;
+                MainWindowModel.Instance.ClosedDocument(customers);
+                Assert.Equal("Customers", customers.Table.FullName.Name);
+                customers.WantData();
+                Assert.Equal(1, customers.RowCount);
+                Assert.Equal("Bob", customers[0].Row[1]);
+            }
+        }
+    }
+}

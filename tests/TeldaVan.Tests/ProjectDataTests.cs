@@ -1,0 +1,112 @@
+using System.IO;
+using System.Linq;
+using DbShell.Core;
+using TeldaVan.Core.DbShellApi;
+using DbShell.Core.Runtime;
+using TeldaVan.Core.DialogModels;
+using TeldaVan.Core.ListModels;
+using TeldaVan.Core.LocalDb;
+using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.Utility;
+using Xunit;
+
+namespace TeldaVan.Tests
+{
+    [Collection("Core")]
+    public class ProjectDataTests
+    {
+        [Fact]
+        public void NewDialogItemRunsItsCommandsInTheProjectFolder()
+        {
+            using (new TestProject())
+            {
+                var folder = DatabaseProject.Instance.ProjectFolder;
+                File.WriteAllText(Path.Combine(folder, "in.csv"), "Name\nAnn\n");
+                var entry = new NewDialogItem { AddonId = "test.newcopy", Name = "Copy of list" };
+                entry.Commands.Add(new CopyTable { Source = new CsvFile { Name = "in.csv" }, Target = new CsvFile { Name = "out.csv" } });
+                using (var runner = new ShellRunner())
+                {
+                    runner.LoadObject(entry, Path.GetTempPath());
+                    TeldaVanScripting.InitializeContext(runner.Context);
+                    runner.Run();
+                }
+
+                ModuleManager.Instance.NewDialogItems.Last(x => x.AddonId == "test.newcopy").Create();
+                Assert.Equal(new[] { "Name", "Ann" }, File.ReadAllLines(Path.Combine(folder, "out.csv")));
+            }
+        }
+
+        [Fact]
+        public void LocalStorageListsTheTablesOfTheLocalDatabase()
+        {
+            TestEnv.Init();
+            using (var conn = LocalDbViewModel.Connect())
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = "CREATE TABLE IF NOT EXISTS Saved (Id INTEGER)";
+                cmd.ExecuteNonQuery();
+            }
+            var storage = MainWindowModel.Instance.LocalStorageViewModel;
+            ((LocalDbViewModel)MainWindowModel.Instance.ToolsByName["LocalDb"]).RefreshCommand.Execute(null);
+
+            Assert.Contains(storage.Collection, t => t.DisplayName.EndsWith("Saved"));
+            Assert.Equal(string.Format("Local storage ({0})", storage.Collection.Count), storage.HeaderText);
+        }
+
+        [Fact]
+        public void WorkspaceCanBeAddedToFavoritesAndEditedInTheFavoriteDialog()
+        {
+            using (var project = new TestProject())
+            {
+                MainWindowModel.Instance.CurrentWorkspaceName = "Daily";
+                new WorkspaceDialogModel().Save();
+                var dialog = new WorkspaceDialogModel();
+                dialog.AddToFavoriteCommand.Execute(null);
+
+                var favorite = DatabaseProject.Instance.GetItems<FavoriteProjectItem>().Single();
+                Assert.Equal("Daily", favorite.DisplayName);
+                Assert.Contains("Workspaces", MainWindowModel.Instance.FavoritesViewModel.GroupsByName.Keys);
+
+                project.Dialog.Answers["FavoriteDialog"] = args =>
+                {
+                    var model = (FavoriteDialogViewModel)args[0];
+                    Assert.Equal("Favorite properties", model.DialogTitle);
+                    Assert.Equal(new[] { "Daily" }, model.AvailableWorkspaces.Select(x => x.Text));
+                    model.GroupName = "Mine";
+                    model.AllWorkspaces = false;
+                    model.Workspaces = new[] { "Daily.wspace" }.ToList();
+                    return true;
+                };
+                FavoriteItemViewModel.ShowDialog(favorite, true);
+                DatabaseProject.Instance.UpdateProject();
+                var saved = DatabaseProject.Instance.GetItems<FavoriteProjectItem>().Single();
+                Assert.Equal("Mine", saved.GroupName);
+                Assert.Equal(new[] { "Daily.wspace" }, saved.Workspaces);
+                Assert.Equal(new[] { "Mine" }, MainWindowModel.Instance.FavoritesViewModel.GroupsByName.Keys);
+            }
+        }
+
+        [Theory]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        public void SavedWorkspaceOptionsComeBackWhenTheNameIsChosen(bool temporary, bool closeAllStored)
+        {
+            using (new TestProject())
+            {
+                MainWindowModel.Instance.CurrentWorkspaceName = null;
+                var model = new WorkspaceDialogModel { WorkspaceName = "Evening", CloseAllDocuments = true, SaveToolLayout = false, TemporaryWorkspace = temporary };
+                model.Save();
+                Assert.Equal(temporary ? null : "Evening", MainWindowModel.Instance.CurrentWorkspaceName);
+
+                DatabaseProject.Instance.UpdateProject();
+                var reopened = new WorkspaceDialogModel();
+                Assert.Equal(new[] { "Evening" }, reopened.AvailableWorkspaces);
+                reopened.WorkspaceName = "Evening";
+                Assert.Equal(closeAllStored, reopened.CloseAllDocuments);
+                Assert.Equal(temporary, reopened.TemporaryWorkspace);
+            }
+        }
+    }
+}
