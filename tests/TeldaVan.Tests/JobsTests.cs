@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DbShell.Core;
+using DbShell.Core.Runtime;
+using OfficeOpenXml;
 using TeldaVan.Core.Jobs;
 using Xunit;
 
@@ -11,17 +14,34 @@ namespace TeldaVan.Tests
     {
         public JobsTests() => TestEnv.Init();
 
-        static DataTransferStep CsvTransfer(JobViewModel job, string outFolder, params string[] csvLines)
+        static DataTransferStep Transfer(JobViewModel job, string source, string input, string target, string outFolder)
+        {
+            job.AddStep("DataTransfer");
+            var step = (DataTransferStep)job.Steps.Last();
+            step.SetSource(source);
+            step.Source.AddFiles(new[] { input });
+            step.SetTarget(target);
+            ((FileTargetTablespaceModel)step.Target).OutputFolder = outFolder;
+            return step;
+        }
+
+        static DataTransferStep CsvTransfer(JobViewModel job, string outFolder, string target, params string[] csvLines)
         {
             var input = Path.Combine(TestEnv.Folder, Path.GetRandomFileName() + ".csv");
             File.WriteAllLines(input, csvLines);
-            job.AddStep("DataTransfer");
-            var step = (DataTransferStep)job.Steps.Last();
-            step.SetSource("CsvFileSource");
-            step.Source.AddFiles(new[] { input });
-            step.SetTarget("CsvTarget");
-            ((FileTargetTablespaceModel)step.Target).OutputFolder = outFolder;
-            return step;
+            return Transfer(job, "CsvFileSource", input, target, outFolder);
+        }
+
+        static string[] ReadBack(DataTransferStep step, string sourceKind, string file)
+        {
+            var rows = new List<string>();
+            using (var reader = step.CreateSources().Single(s => s.TypeName == sourceKind).CreateDbShellSource(file).CreateReader(new ShellContext(null)))
+            {
+                rows.Add(string.Join("|", reader.Structure.Columns.Select(c => c.Name)));
+                while (reader.Read())
+                    rows.Add(reader[0] + "|" + reader[1]);
+            }
+            return rows.ToArray();
         }
 
         [Fact]
@@ -31,7 +51,7 @@ namespace TeldaVan.Tests
             job.AddStep("SqlScript");
             ((SqlScriptStep)job.Steps[0]).Document.Text = "DELETE FROM Orders";
             job.Steps[0].Name = "Clean";
-            CsvTransfer(job, TestEnv.Folder, "Id,Name", "1,Ann").IsChecked = false;
+            CsvTransfer(job, TestEnv.Folder, "CsvTarget", "Id,Name", "1,Ann").IsChecked = false;
             job.AddStep("DbShell");
 
             var loaded = new JobViewModel();
@@ -45,19 +65,46 @@ namespace TeldaVan.Tests
             Assert.False(loaded.IsModified);
         }
 
-        [Fact]
-        public void Job29_DataTransferCopiesCsvRowsIntoTheTargetFile()
+        [Theory]
+        [InlineData("CsvTarget", "CsvFileSource")]
+        [InlineData("DbfTarget", "DbfFileSource")]
+        public void Job29_DataTransferCopiesCsvRowsIntoTheTargetFile(string target, string readBackSource)
         {
-            var outFolder = Path.Combine(TestEnv.Folder, "out29");
+            var outFolder = Path.Combine(TestEnv.Folder, "out29" + target);
             Directory.CreateDirectory(outFolder);
             var job = new JobViewModel();
-            CsvTransfer(job, outFolder, "Id,Name", "1,Ann", "2,Bob");
+            var step = CsvTransfer(job, outFolder, target, "Id,Name", "1,\"Smith, Ann\"", "2,Bob");
 
-            var runnable = job.GenerateDbShellSafe(job.GenerateDbShell);
-            TestEnv.RunScript(runnable);
+            TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
 
-            var lines = File.ReadAllLines(Path.Combine(outFolder, "data.csv"));
-            Assert.Equal(new[] { "Id,Name", "1,Ann", "2,Bob" }, lines.Select(l => l.Replace("\"", "")).ToArray());
+            var output = Path.Combine(outFolder, "data." + ((FileTargetTablespaceModel)step.Target).Extension);
+            Assert.Equal(new[] { "Id|Name", "1|Smith, Ann", "2|Bob" }, ReadBack(step, readBackSource, output));
+        }
+
+        [Fact]
+        public void Job29_ExcelSheetsAreListedAndTransferredByName()
+        {
+            var book = Path.Combine(TestEnv.Folder, "book.xlsx");
+            using (var package = new ExcelPackage(new FileInfo(book)))
+            {
+                foreach (var name in new[] { "Customers", "Orders" })
+                {
+                    var sheet = package.Workbook.Worksheets.Add(name);
+                    sheet.Cells["A1"].Value = "Id";
+                    sheet.Cells["B1"].Value = "Name";
+                    sheet.Cells["A2"].Value = 1;
+                    sheet.Cells["B2"].Value = name;
+                }
+                package.Save();
+            }
+            var outFolder = Path.Combine(TestEnv.Folder, "outExcel");
+            Directory.CreateDirectory(outFolder);
+            var job = new JobViewModel();
+            var step = Transfer(job, "ExcelFileSource", book, "CsvTarget", outFolder);
+
+            Assert.Equal(new[] { "book.xlsx/Customers", "book.xlsx/Orders" }, step.Source.Items.Select(i => i.Name).ToArray());
+            TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
+            Assert.Equal(new[] { "Id|Name", "1|Orders" }, ReadBack(step, "CsvFileSource", Path.Combine(outFolder, "Orders.csv")));
         }
 
         [Fact]

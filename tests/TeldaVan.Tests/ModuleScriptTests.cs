@@ -5,6 +5,7 @@ using DbShell.Driver.Common.Structure;
 using DbShell.Driver.Sqlite;
 using TeldaVan.Core.AppObjects;
 using TeldaVan.Core.DbShellApi;
+using TeldaVan.Core.Editors;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.Utility;
 using Xunit;
@@ -14,7 +15,7 @@ namespace TeldaVan.Tests
     public class ModuleScriptTests
     {
         const string Script = @"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
-  <KeywordSet AddonId='test.keywords' UseInCompletion='True'>WHERE
+  <KeywordSet AddonId='test.keywords' UseInCompletion='True' CompletionPriority='1'>WHERE
   SELECT
 FROM</KeywordSet>
   <SqlGenerator AddonId='test.select' DisplayName='Select all'
@@ -28,10 +29,14 @@ FROM</KeywordSet>
             Directory.CreateDirectory(ModuleManager.BaseModulesPath);
             File.WriteAllText(Path.Combine(ModuleManager.BaseModulesPath, "test.dbsh"), Script);
 
+            TeldaVanKeywordsProvider.Initialize();
             CoreLoader.Load();
 
-            var keywords = ModuleManager.Instance.KeywordSets.Single(k => k.AddonId == "test.keywords");
-            Assert.Equal(new[] { "FROM", "SELECT", "WHERE" }, keywords.GetKeywords().ToArray());
+            var completion = new CodeCompletionProvider(null, "SEL");
+            completion.GenerateKeywords();
+            var offered = completion.CompletionData.Select(c => c.Text).ToList();
+            Assert.Equal(new[] { "FROM", "SELECT", "WHERE", "all", "alter" }, offered.Take(5));
+            Assert.Contains("transaction", offered);
 
             var generator = ModuleManager.Instance.SqlGenerators.OfType<SqlGenerator>().Single(g => g.AddonId == "test.select");
             var table = new TableAppObject(new TableInfo { FullName = new NameWithSchema("dbo", "Orders") });

@@ -193,5 +193,23 @@ namespace TeldaVan.Tests
             Assert.True(model.AllowCloseConnection(d => d != grid));
             model.ClosedDocument(grid);
         }
+
+        [Fact]
+        public void Job44_ScriptOpensSqlAndJobWindows()
+        {
+            var model = MainWindowModel.Instance;
+            var script = (IRunnable)ShellLoader.LoadString(@"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
+  <OpenSqlWindow>SELECT * FROM Orders WHERE Id = @(1 + 1)</OpenSqlWindow>
+  <OpenJobWindow />
+</Module>");
+
+            TestEnv.RunScript(script);
+
+            var sql = model.AllDocuments.OfType<SqlViewModel>().Last();
+            Assert.Equal("SELECT * FROM Orders WHERE Id = 2", sql.Document.Text);
+            Assert.IsType<TeldaVan.Core.Jobs.JobViewModel>(model.ActiveDocument);
+            model.ClosedDocument(sql);
+            model.ClosedDocument(model.ActiveDocument);
+        }
     }
 }
