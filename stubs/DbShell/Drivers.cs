@@ -98,7 +98,18 @@ namespace DbShell.Driver.Sqlite
                     fk.Columns.Add(r.GetString(2));
                     fk.RefColumns.Add(AnalyserTool.Str(r, 3));
                 }, name);
+                AnalyserTool.Query(connection, "SELECT name, \"unique\", origin FROM pragma_index_list(@p0)", r => table.Indexes.Add(new IndexInfo
+                {
+                    Name = r.GetString(0),
+                    OwnerTable = table,
+                    IsUnique = Convert.ToInt64(r.GetValue(1)) != 0,
+                    IsPrimaryKey = AnalyserTool.Str(r, 2) == "pk",
+                }), name);
+                foreach (var index in table.Indexes)
+                    AnalyserTool.Query(connection, "SELECT name FROM pragma_index_info(@p0) ORDER BY seqno", r => index.Columns.Add(AnalyserTool.Str(r, 0)), index.Name);
             }
+            AnalyserTool.Query(connection, "SELECT name, sql FROM sqlite_master WHERE type='view' ORDER BY name",
+                               r => db.Views.Add(new SqlObjectInfo { FullName = new NameWithSchema(null, r.GetString(0)), CreateSql = AnalyserTool.Str(r, 1) }));
             db.LoadedPhases = DatabaseAnalysePhase.Tables;
             return db;
         }
@@ -265,6 +276,27 @@ ORDER BY fk.object_id, fkc.constraint_column_id", r =>
                 }
                 fk.Columns.Add(r.GetString(5));
                 fk.RefColumns.Add(r.GetString(6));
+            });
+            var indexes = new Dictionary<string, IndexInfo>();
+            AnalyserTool.Query(connection, @"SELECT s.name, t.name, i.name, i.is_unique, i.is_primary_key, c.name
+FROM sys.indexes i JOIN sys.tables t ON t.object_id = i.object_id JOIN sys.schemas s ON s.schema_id = t.schema_id
+JOIN sys.index_columns ic ON ic.object_id = i.object_id AND ic.index_id = i.index_id
+JOIN sys.columns c ON c.object_id = ic.object_id AND c.column_id = ic.column_id
+WHERE ic.is_included_column = 0 ORDER BY t.object_id, i.index_id, ic.key_ordinal", r =>
+            {
+                var key = r.GetString(0) + "." + r.GetString(1) + "." + r.GetString(2);
+                if (!indexes.TryGetValue(key, out var index))
+                {
+                    var table = db.FindTable(new NameWithSchema(r.GetString(0), r.GetString(1)));
+                    table.Indexes.Add(index = indexes[key] = new IndexInfo { Name = r.GetString(2), OwnerTable = table, IsUnique = r.GetBoolean(3), IsPrimaryKey = r.GetBoolean(4) });
+                }
+                index.Columns.Add(r.GetString(5));
+            });
+            AnalyserTool.Query(connection, @"SELECT s.name, o.name, o.type, OBJECT_DEFINITION(o.object_id) FROM sys.objects o JOIN sys.schemas s ON s.schema_id = o.schema_id
+WHERE o.type IN ('V', 'P', 'FN', 'IF', 'TF') AND o.is_ms_shipped = 0 ORDER BY s.name, o.name", r =>
+            {
+                var type = r.GetString(2).Trim();
+                (type == "V" ? db.Views : db.Functions).Add(new SqlObjectInfo { FullName = new NameWithSchema(r.GetString(0), r.GetString(1)), CreateSql = AnalyserTool.Str(r, 3), IsProcedure = type == "P" });
             });
             db.LoadedPhases = DatabaseAnalysePhase.Tables;
             return db;

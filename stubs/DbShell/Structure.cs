@@ -68,6 +68,22 @@ namespace DbShell.Driver.Common.Structure
         public ForeignKeyAction OnUpdateAction { get; set; }
     }
 
+    public class IndexInfo
+    {
+        public string Name { get; set; }
+        public TableInfo OwnerTable { get; set; }
+        public List<string> Columns { get; } = new List<string>();
+        public bool IsUnique { get; set; }
+        public bool IsPrimaryKey { get; set; }
+    }
+
+    public class SqlObjectInfo
+    {
+        public NameWithSchema FullName { get; set; }
+        public string CreateSql { get; set; }
+        public bool IsProcedure { get; set; }
+    }
+
     public class TableInfo
     {
         public NameWithSchema FullName { get; set; }
@@ -75,6 +91,7 @@ namespace DbShell.Driver.Common.Structure
         public List<ColumnInfo> Columns { get; } = new List<ColumnInfo>();
         public int ColumnCount => Columns.Count;
         public List<ForeignKeyInfo> ForeignKeys { get; } = new List<ForeignKeyInfo>();
+        public List<IndexInfo> Indexes { get; } = new List<IndexInfo>();
 
         public IEnumerable<ForeignKeyInfo> GetReferences() =>
             OwnerDatabase == null ? Enumerable.Empty<ForeignKeyInfo>() : OwnerDatabase.Tables.SelectMany(t => t.ForeignKeys).Where(fk => fk.RefTableName == FullName);
@@ -90,6 +107,8 @@ namespace DbShell.Driver.Common.Structure
     public class DatabaseInfo
     {
         public List<TableInfo> Tables { get; } = new List<TableInfo>();
+        public List<SqlObjectInfo> Views { get; } = new List<SqlObjectInfo>();
+        public List<SqlObjectInfo> Functions { get; } = new List<SqlObjectInfo>();
         public DatabaseAnalysePhase LoadedPhases { get; set; }
 
         public TableInfo FindTable(NameWithSchema name) =>

@@ -43,6 +43,10 @@ namespace TeldaVan.Core.AppObjects
                 case "table":
                     var table = DatabaseConnection.CurrentStructure?.Tables.FirstOrDefault(t => t.FullName.ToString() == name);
                     return table == null ? null : new TableAppObject(table);
+                case "view":
+                case "function":
+                    var obj = (key.StartsWith("view") ? DatabaseConnection.CurrentStructure?.Views : DatabaseConnection.CurrentStructure?.Functions)?.FirstOrDefault(o => o.FullName.ToString() == name);
+                    return obj == null ? null : new SqlObjectAppObject(obj, key.Substring(0, pos));
                 case "widget":
                     var widget = project?.GetItems<DataWidgetProjectItem>().FirstOrDefault(i => i.Name == name);
                     return widget == null ? null : new WidgetAppObject(widget);

@@ -96,9 +96,10 @@ namespace TeldaVan.Core.Editors
                         Add(a.Key + "." + column.Name + " = " + b.Key + "." + column.Name);
         }
 
-        // The structure model holds no procedures, so nothing is offered.
         public void GenerateCompletionProcedures()
         {
+            foreach (var procedure in (_analyser?.Structure ?? DatabaseConnection.CurrentStructure)?.Functions.Where(f => f.IsProcedure) ?? Enumerable.Empty<SqlObjectInfo>())
+                Add(procedure.FullName.ToString());
         }
 
         public void GenerateSystemVariables()

@@ -37,23 +37,22 @@ namespace TeldaVan.Core.ListModels
         protected override IEnumerable<TableAppObject> CreateItems(DatabaseInfo structure) => structure.Tables.OrderBy(t => t.FullName).Select(t => new TableAppObject(t));
     }
 
-    // The structure model holds tables only, so these lists stay empty.
-    public class ViewsViewModel : StructureListViewModel<AppObject>
+    public class ViewsViewModel : StructureListViewModel<SqlObjectAppObject>
     {
         public override string PluralText => "Views";
-        protected override IEnumerable<AppObject> CreateItems(DatabaseInfo structure) => Enumerable.Empty<AppObject>();
+        protected override IEnumerable<SqlObjectAppObject> CreateItems(DatabaseInfo structure) => structure.Views.Select(v => new SqlObjectAppObject(v, "view"));
     }
 
-    public class FunctionsViewModel : StructureListViewModel<AppObject>
+    public class FunctionsViewModel : StructureListViewModel<SqlObjectAppObject>
     {
         public override string PluralText => "Functions";
-        protected override IEnumerable<AppObject> CreateItems(DatabaseInfo structure) => Enumerable.Empty<AppObject>();
+        protected override IEnumerable<SqlObjectAppObject> CreateItems(DatabaseInfo structure) => structure.Functions.Select(f => new SqlObjectAppObject(f, "function"));
     }
 
-    public class IndexesOrKeysViewModel : StructureListViewModel<AppObject>
+    public class IndexesOrKeysViewModel : StructureListViewModel<IndexAppObject>
     {
         public override string PluralText => "Indexes and keys";
-        protected override IEnumerable<AppObject> CreateItems(DatabaseInfo structure) => Enumerable.Empty<AppObject>();
+        protected override IEnumerable<IndexAppObject> CreateItems(DatabaseInfo structure) => structure.Tables.SelectMany(t => t.Indexes).Select(i => new IndexAppObject(i));
     }
 
     public class ColumnsViewModel : StructureListViewModel<TableColumnAppObject>
