@@ -1,4 +1,4 @@
-// Stand-in for the GraphSharp graph layout controls (not available): vertices as plain controls on a panel, edges drawn as lines, a simple grid relayout whatever LayoutAlgorithmType names.
+// Stand-in for the GraphSharp graph layout controls (not available): vertices as plain controls on a panel, edges drawn as lines, relayout by the GraphShape algorithm LayoutAlgorithmType names (a grid for a name GraphShape lacks).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,6 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using GraphShape.Algorithms.Layout;
+using GraphShape.Algorithms.OverlapRemoval;
 using QuikGraph;
 
 namespace GraphSharp.Controls
@@ -76,6 +78,26 @@ namespace GraphSharp.Controls
                 return;
             }
             var vertices = _controls.Keys.ToList();
+            var factory = new StandardLayoutAlgorithmFactory<TVertex, TEdge, TGraph>();
+            string name = LayoutAlgorithmType == "EfficientSugiyama" ? "Sugiyama" : LayoutAlgorithmType;
+            if (name != null && vertices.Count > 0 && factory.IsValidAlgorithm(name))
+            {
+                var sizes = new Dictionary<TVertex, GraphShape.Size>();
+                foreach (var pair in _controls)
+                {
+                    pair.Value.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    sizes[pair.Key] = new GraphShape.Size(pair.Value.DesiredSize.Width, pair.Value.DesiredSize.Height);
+                }
+                var algorithm = factory.CreateAlgorithm(name, new LayoutContext<TVertex, TEdge, TGraph>(Graph, new Dictionary<TVertex, GraphShape.Point>(), sizes, LayoutMode.Simple), null);
+                algorithm.Compute();
+                var rects = algorithm.VerticesPositions.ToDictionary(p => p.Key, p => new GraphShape.Rect(p.Value.X - sizes[p.Key].Width / 2, p.Value.Y - sizes[p.Key].Height / 2, sizes[p.Key].Width, sizes[p.Key].Height));
+                if (factory.NeedOverlapRemoval(name))
+                    new FSAAlgorithm<TVertex>(rects, new OverlapRemovalParameters()).Compute();
+                double left = rects.Values.Min(r => r.Left), top = rects.Values.Min(r => r.Top);
+                foreach (var pair in rects)
+                    RaiseVertexPositionChanged(pair.Key, new Point(pair.Value.Left - left, pair.Value.Top - top));
+                return;
+            }
             int columns = Math.Max(1, (int)Math.Ceiling(Math.Sqrt(vertices.Count)));
             double x = 0, y = 0, rowHeight = 0;
             for (int i = 0; i < vertices.Count; i++)
