@@ -53,6 +53,9 @@ namespace TeldaVan.Core.AppObjects
                 case "browser":
                     var browser = project?.GetItems<ObjectBrowserProjectItem>().FirstOrDefault(i => i.Name == name);
                     return browser == null ? null : new BrowserAppObject(browser);
+                case "file":
+                    var file = project?.GetItems<ContentBasedProjectItem>().FirstOrDefault(i => i.Name == name);
+                    return file == null ? null : new ListModels.ProjectFileAppObject(file);
                 case "workspace":
                     var workspace = WorkspaceProjectItem.GetWorkspaces().FirstOrDefault(i => i.Name == name);
                     return workspace == null ? null : new WorkspaceAppObject(workspace);

@@ -44,6 +44,7 @@ namespace TeldaVan.Core.Jobs
 
         public ObservableCollection<JobStep> Steps { get; } = new ObservableCollection<JobStep>();
         public ICommand ExecuteJobCommand { get; private set; }
+        public ICommand RunCommand => ExecuteJobCommand;
 
         public override string Extension => "djob";
         public override string GeneratedPrefix => "Job";

@@ -123,6 +123,7 @@ namespace TeldaVan.Core.ListModels
         public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.Tools.OfType<FilesViewModel>().ToList().ForEach(x => x.Reload());
 
         public ICommand ExecuteCommand { get; }
+        public ICommand RunCommand => ExecuteCommand;
         public ICommand ShowInMapCommand { get; }
         public SqliteStoragePagingModel Result { get; private set; }
         string _executedSql;

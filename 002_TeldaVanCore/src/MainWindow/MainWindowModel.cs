@@ -201,6 +201,8 @@ namespace TeldaVan.Core.MainWindow
 
         public void OpenContentFile(TextFileViewModel model, string path)
         {
+            if (model is ObjectBrowserModel && !Licensing.CheckFeature("object_browser"))
+                return;
             model.LoadFile(path);
             AddDocument(model);
         }
