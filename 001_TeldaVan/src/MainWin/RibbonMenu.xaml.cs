@@ -1,10 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
+using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Win32;
 using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.GridView;
 using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Messages;
 using TeldaVan.Core.ModelSync;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
@@ -169,6 +171,14 @@ namespace TeldaVan.MainWin
             if (ActiveTable?.Display != null)
                 Injecting.Dialog.ShowChooseColumnsWindow(ActiveTable);
         }
+
+        private void sqlFilter_Click(object sender, RoutedEventArgs e)
+        {
+            if (ActiveTable != null)
+                Messenger.Default.Send(new FocusSqlFilterMessage { Model = ActiveTable });
+        }
+
+        private void quickSearch_Click(object sender, RoutedEventArgs e) => Messenger.Default.Send(new Core.Databases.FocusQuickSearchMessage());
 
         private void exit_Click(object sender, RoutedEventArgs e)
         {

@@ -5,11 +5,13 @@ using TeldaVan.Core.Messages;
 using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.Settings;
 
 namespace TeldaVan.Core.AppObjects
 {
     public class WorkspaceAppObject : AppObject
     {
+        static bool _opening;
         readonly WorkspaceProjectItem _item;
 
         public WorkspaceAppObject(WorkspaceProjectItem item)
@@ -22,18 +24,31 @@ namespace TeldaVan.Core.AppObjects
         public override string GetCoveringObjectKey() => "workspace:" + _item.Name;
 
         // Restores the saved documents, tool layout (or the predefined one) and connection.
+        // Opening it may change the connection or open documents, which must not switch workspaces again.
         public override void DefaultAction()
         {
-            var main = MainWindowModel.Instance;
-            if (_item.CloseAllDocuments)
-                foreach (var document in main.AllDocuments.ToList())
-                    main.ClosedDocument(document);
-            main.LoadDocuments(_item.DocumentsFileName);
-            Messenger.Default.Send(new LoadWorkspaceLayout { LayoutFile = _item.SaveToolLayout ? _item.LayoutFileName : null, PredefinedLayoutName = "TeldaVan.Data.Classic.layout" });
-            if (_item.ConnectionName != null)
-                main.OpenConnection(_item.ConnectionName, _item.DatabaseName);
-            if (!_item.TemporaryWorkspace)
-                main.CurrentWorkspaceName = _item.DisplayName;
+            if (_opening)
+                return;
+            _opening = true;
+            try
+            {
+                var main = MainWindowModel.Instance;
+                if (_item.CloseAllDocuments)
+                    foreach (var document in main.AllDocuments.ToList())
+                        main.ClosedDocument(document);
+                main.LoadDocuments(_item.DocumentsFileName);
+                GeneralSettings.Default.HideDocuments = _item.HideAllDocuments;
+                main.HandleDocumentsSwitch();
+                Messenger.Default.Send(new LoadWorkspaceLayout { LayoutFile = _item.SaveToolLayout ? _item.LayoutFileName : null, PredefinedLayoutName = "TeldaVan.Data.Classic.layout" });
+                if (_item.ConnectionName != null)
+                    main.OpenConnection(_item.ConnectionName, _item.DatabaseName);
+                if (!_item.TemporaryWorkspace)
+                    main.CurrentWorkspaceName = _item.DisplayName;
+            }
+            finally
+            {
+                _opening = false;
+            }
         }
 
         public void RemoveWorkspace()

@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using System.Xml;
 using DbShell.Common;
 using GalaSoft.MvvmLight.Messaging;
+using TeldaVan.Core.AppObjects;
 using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.Diagrams;
 using TeldaVan.Core.DialogModels;
@@ -71,7 +72,12 @@ namespace TeldaVan.Core.MainWindow
                 { "ObjectLookup", new ObjectLookupModel() },
                 { "DetachedObjectLookup", new DetachedObjectLookupModel() },
             };
-            Messenger.Default.Register<CurrentConnectionStateChanged>(this, m => HandleDocumentsSwitch());
+            Messenger.Default.Register<CurrentConnectionStateChanged>(this, m =>
+            {
+                HandleDocumentsSwitch();
+                var item = DatabaseConnection.CurrentItem;
+                SwitchWorkspace(x => x.SwitchOnConnectionChange && item != null && x.ConnectionName == item.ServerItemName && x.DatabaseName == item.DatabaseName);
+            });
         }
 
         public string OpenProjectOnStartup { get; set; }
@@ -188,6 +194,7 @@ namespace TeldaVan.Core.MainWindow
                 BackstageVisible = false;
                 return;
             }
+            SwitchWorkspace(x => x.SwitchOnDocumentOpen && DocumentFiles(x.DocumentsFileName).Contains(path, StringComparer.OrdinalIgnoreCase));
             var open = AllDocuments.OfType<TextFileViewModel>().FirstOrDefault(x => string.Equals(x.FileName, path, StringComparison.OrdinalIgnoreCase));
             if (open != null)
             {
@@ -280,6 +287,13 @@ namespace TeldaVan.Core.MainWindow
             }
         }
 
+        void SwitchWorkspace(Func<WorkspaceProjectItem, bool> match)
+        {
+            var workspace = WorkspaceProjectItem.GetWorkspaces().FirstOrDefault(x => x.DisplayName != CurrentWorkspaceName && match(x));
+            if (workspace != null)
+                new WorkspaceAppObject(workspace).DefaultAction();
+        }
+
         public bool AllowCloseDocuments()
         {
             foreach (var document in AllDocuments.Where(x => x.IsModified).ToList())
@@ -343,17 +357,21 @@ namespace TeldaVan.Core.MainWindow
             doc.Save(fileName);
         }
 
-        public void LoadDocuments(string fileName)
+        static List<string> DocumentFiles(string fileName)
         {
-            if (!File.Exists(fileName))
-                return;
             var doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(fileName);
-            foreach (XmlElement element in doc.SelectNodes("/Documents/Document/FileName"))
+            if (File.Exists(fileName))
+                doc.Load(fileName);
+            return doc.SelectNodes("/Documents/Document/FileName").Cast<XmlElement>().Select(x => x.InnerText).ToList();
+        }
+
+        public void LoadDocuments(string fileName)
+        {
+            foreach (var file in DocumentFiles(fileName))
             {
-                if (File.Exists(element.InnerText))
-                    OpenFile(element.InnerText);
+                if (File.Exists(file))
+                    OpenFile(file);
             }
         }
     }

@@ -210,9 +210,11 @@ namespace TeldaVan.Core.ObjectView
         {
             Document.TextChanged += (s, e) => Modify();
             RunCommand = new RelayCommand(p => RunPreview());
+            ShowCompletionCommand = new RelayCommand(p => Messenger.Default.Send(new ShowCompletionMessage { Model = this }));
         }
 
         public ICommand RunCommand { get; }
+        public ICommand ShowCompletionCommand { get; }
         public PaneHolderModel Preview { get; private set; }
         public List<NameWithSchema> Tables => DatabaseConnection.CurrentStructure?.Tables.Select(t => t.FullName).ToList();
 
