@@ -74,7 +74,10 @@ namespace TeldaVan.Core
             }
             else
             {
-                File.WriteAllText(FileName, text);
+                var item = CreateProjectItem();
+                item.Name = FileName;
+                item.Content = text;
+                item.Save();
             }
             Unmodify();
             return true;

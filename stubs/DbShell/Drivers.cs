@@ -241,15 +241,18 @@ namespace DbShell.Driver.SqlServer
                                r => db.AddTable(new NameWithSchema(r.GetString(0), r.GetString(1))));
             AnalyserTool.Query(connection, @"SELECT s.name, t.name, c.name, ty.name, c.is_nullable,
   CASE WHEN EXISTS(SELECT * FROM sys.indexes i JOIN sys.index_columns ic ON ic.object_id = i.object_id AND ic.index_id = i.index_id
-                   WHERE i.object_id = t.object_id AND i.is_primary_key = 1 AND ic.column_id = c.column_id) THEN 1 ELSE 0 END
+                   WHERE i.object_id = t.object_id AND i.is_primary_key = 1 AND ic.column_id = c.column_id) THEN 1 ELSE 0 END, c.max_length, c.precision, c.scale
 FROM sys.columns c JOIN sys.tables t ON t.object_id = c.object_id JOIN sys.schemas s ON s.schema_id = t.schema_id
 JOIN sys.types ty ON ty.user_type_id = c.user_type_id ORDER BY t.object_id, c.column_id", r =>
             {
                 var table = db.FindTable(new NameWithSchema(r.GetString(0), r.GetString(1)));
+                string type = r.GetString(3);
+                int length = r.GetInt16(6);
                 table?.Columns.Add(new ColumnInfo
                 {
                     Name = r.GetString(2),
-                    DataType = r.GetString(3),
+                    DataType = type.Contains("char") || type.Contains("binary") ? type + "(" + (length == -1 ? "max" : (type.StartsWith("n") ? length / 2 : length).ToString()) + ")"
+                        : type == "decimal" || type == "numeric" ? type + "(" + r.GetByte(7) + "," + r.GetByte(8) + ")" : type,
                     CommonType = DbTypeBase.FromTypeName(r.GetString(3)),
                     NotNull = !r.GetBoolean(4),
                     PrimaryKey = r.GetInt32(5) == 1,

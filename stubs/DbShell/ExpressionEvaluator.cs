@@ -21,6 +21,8 @@ namespace DbShell.Core.Runtime
 
         public object Evaluate()
         {
+            if (string.IsNullOrWhiteSpace(_text))
+                return null;
             var value = ParseOr();
             SkipSpaces();
             if (_pos < _text.Length)

@@ -18,7 +18,7 @@ namespace DbShell.Driver.Common.FilterParser
     {
         private const string TransformHeader = "$LINE_TRANSFORM$=";
         private static readonly string[] Relations = { "<=", ">=", "<>", "!=", "=", "<", ">" };
-        private static readonly string[] DateFormats = { "yyyy-MM-dd", "yyyy-MM-dd HH:mm", "yyyy-MM-dd HH:mm:ss", "d.M.yyyy", "d.M.yyyy H:mm", "d.M.yyyy H:mm:ss", "M/d/yyyy" };
+        private static readonly string[] DateFormats = { "yyyy-MM-dd", "yyyy-MM-dd HH:mm", "yyyy-MM-dd HH:mm:ss", "d.M.yyyy", "d.M.yyyy H:mm", "d.M.yyyy H:mm:ss", "M/d/yyyy", "M/d/yyyy H:mm:ss" };
 
         public enum ExpressionType
         {

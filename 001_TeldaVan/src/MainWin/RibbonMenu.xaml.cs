@@ -129,12 +129,15 @@ namespace TeldaVan.MainWin
 
         private void switchConnection_Click(object sender, RoutedEventArgs e)
         {
-            Injecting.Dialog.SwitchConnection(new SwitchConnectionDialogModel(MainWindowModel.Instance.ActiveDocument, DatabaseConnection.CurrentItem));
+            if (DatabaseConnection.CurrentItem != null)
+                Injecting.Dialog.SwitchConnection(new SwitchConnectionDialogModel(MainWindowModel.Instance.ActiveDocument, DatabaseConnection.CurrentItem));
         }
 
         private void newTable_Click(object sender, RoutedEventArgs e)
         {
-            if (DatabaseConnection.Current != null)
+            if (DatabaseConnection.CurrentStructure == null)
+                Injecting.Dialog.Info("Connect to a database and wait until its structure is loaded");
+            else
                 Run(() => MainWindowModel.Instance.AddDocument(new TableEditorViewModel(null, DatabaseConnection.Current)));
         }
 

@@ -13,12 +13,15 @@ namespace TeldaVan.Core.AppObjects
 {
     public class TableAppObject : AppObject
     {
-        readonly DatabaseProjectItem _connection = DatabaseConnection.CurrentItem;
+        readonly DatabaseProjectItem _connection;
 
-        public TableAppObject(TableInfo table)
+        public TableAppObject(TableInfo table, DatabaseProjectItem connection = null)
         {
             Structure = table;
+            _connection = connection ?? DatabaseConnection.CurrentItem;
         }
+
+        DatabaseConnection Connection => DatabaseConnection.Of(_connection);
 
         public TableInfo Structure { get; private set; }
 
@@ -34,18 +37,18 @@ namespace TeldaVan.Core.AppObjects
 
         public override void DefaultAction()
         {
-            MainWindowModel.Instance.AddDocument(new TableViewModel(Structure, DatabaseConnection.Current));
+            MainWindowModel.Instance.AddDocument(new TableViewModel(Structure, Connection));
         }
 
         [PopupMenu("Edit structure", Weight = MenuWeights.Edit1)]
-        public void EditStructure() => MainWindowModel.Instance.AddDocument(new TableEditorViewModel(Structure, DatabaseConnection.Current));
+        public void EditStructure() => MainWindowModel.Instance.AddDocument(new TableEditorViewModel(Structure, Connection));
 
         [PopupMenu("Export data", Weight = MenuWeights.ExportData)]
         public void ExportData()
         {
             var exporter = new TableDataExporter(FullName.Name, GetCoveringObjectKey());
             if (exporter.ShowDialog())
-                exporter.Format.SaveData(new TableDataSource(DatabaseConnection.Current, SqlDumper.Format(DatabaseConnection.CurrentFactory, "^select * ^from %f", FullName)), exporter.FileName);
+                exporter.Format.SaveData(new TableDataSource(Connection, SqlDumper.Format(Connection.Factory, "^select * ^from %f", FullName)), exporter.FileName);
         }
 
         [PopupMenu("Add to query design")]

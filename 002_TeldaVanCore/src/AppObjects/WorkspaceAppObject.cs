@@ -33,6 +33,8 @@ namespace TeldaVan.Core.AppObjects
             try
             {
                 var main = MainWindowModel.Instance;
+                if (_item.CloseAllDocuments && !main.AllowCloseDocuments())
+                    return;
                 if (_item.CloseAllDocuments)
                     foreach (var document in main.AllDocuments.ToList())
                         main.ClosedDocument(document);

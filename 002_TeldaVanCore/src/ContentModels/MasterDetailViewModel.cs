@@ -19,7 +19,7 @@ namespace TeldaVan.Core.ContentModels
                 for (int i = 0; i < foreignKey.Columns.Count; i++)
                 {
                     var value = model.CurrentRow.Row[model.AllColumns.FindIndex(c => c.Name == foreignKey.RefColumns[i])];
-                    Detail.GetFilter(Detail.AllColumns.First(c => c.Name == foreignKey.Columns[i])).FilterText = value == null ? "NULL" : "='" + value.ToString().Replace("'", "''") + "'";
+                    Detail.GetFilter(Detail.AllColumns.First(c => c.Name == foreignKey.Columns[i])).FilterText = value == null ? "NULL" : "='" + System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).Replace("'", "''") + "'";
                 }
                 Detail.UpdateIfChangedFilters();
             });

@@ -82,6 +82,7 @@ namespace TeldaVan.Core.DialogModels
     public class DatabaseChooserModel : ViewModelBase
     {
         string _connectionName;
+        DatabaseProjectItem _given;
 
         public event Action DatabaseChanged;
 
@@ -103,8 +104,12 @@ namespace TeldaVan.Core.DialogModels
 
         public DatabaseProjectItem Connection
         {
-            get { return Connections.FirstOrDefault(x => x.Name == ConnectionName); }
-            set { ConnectionName = value?.Name; }
+            get
+            {
+                var item = Connections.FirstOrDefault(x => x.Name == ConnectionName);
+                return _given?.Name == ConnectionName && _given.FullConnectionString != item?.FullConnectionString ? _given : item;
+            }
+            set { _given = value; ConnectionName = value?.Name; }
         }
 
         public void SetConnection(DatabaseProjectItem connection) => Connection = connection;

@@ -64,6 +64,7 @@ namespace TeldaVan.Core.GridView
 
         protected virtual IDbConnection OpenConnection() => null;
         protected virtual string TableSql => null;
+        protected virtual IEnumerable<string> KeyColumns => Enumerable.Empty<string>();
 
         public string SqlFilter
         {
@@ -137,6 +138,7 @@ namespace TeldaVan.Core.GridView
         void Reload()
         {
             _loadedPages.Clear();
+            if (IsModified) Unmodify();
             _loadedFilter = FilterKey;
             _rows = Enumerable.Range(0, ReadRowCount()).Select(i => new CdlRowWrapper(this, i)).ToList();
             CurrentRow = null;
@@ -264,11 +266,15 @@ namespace TeldaVan.Core.GridView
         }
 
         // Each changed row becomes one UPDATE with the new and the original values as parameters;
-        // the original values find the row, so no key is needed.
+        // the original values of the key columns (of all columns without a key) find the row.
         public override bool SaveToFile()
         {
             var changed = _rows.Where(r => r.Changes.Count > 0).ToList();
-            if (changed.Count == 0) return true;
+            if (changed.Count == 0)
+            {
+                Unmodify();
+                return true;
+            }
             var commands = changed.Select(BuildUpdate).ToList();
             var text = string.Join(";\n", commands.Select(c => c.Item1 + "\n-- " + string.Join(", ", c.Item2.Select((v, i) => "@p" + i + " = " + (v ?? "NULL")))));
             if (!Injecting.Dialog.ConfirmSql(text, Connection)) return false;
@@ -295,7 +301,8 @@ namespace TeldaVan.Core.GridView
             var values = new List<object>();
             Func<object, string> param = v => { values.Add(v); return "@p" + (values.Count - 1); };
             var set = row.Changes.Select(c => AllColumns[c.Key].Expr + " = " + param(c.Value)).ToList();
-            var where = AllColumns.Where(c => !(c.CommonType is DbTypeBlob)).Select(c => row.Data[c.ResultIndex.Value] == null
+            var keys = KeyColumns.ToList();
+            var where = AllColumns.Where(c => !(c.CommonType is DbTypeBlob) && (keys.Count == 0 || keys.Contains(c.Name))).Select(c => row.Data[c.ResultIndex.Value] == null
                 ? c.Expr + " IS NULL" : c.Expr + " = " + param(row.Data[c.ResultIndex.Value])).ToList();
             return Tuple.Create("UPDATE " + TableSql + " SET " + string.Join(", ", set) + " WHERE " + string.Join(" AND ", where), values);
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DbShell.Driver.Common.AbstractDb;
@@ -29,6 +30,7 @@ namespace TeldaVan.Core.GridView
         public override string GetCloseConnectionWarning() => IsModified ? "Unsaved changes of table " + Table.FullName : null;
         protected override IDatabaseFactory Factory => _connection.Factory;
         protected override string TableSql => SqlDumper.Format(Factory, "%f", Table.FullName);
+        protected override IEnumerable<string> KeyColumns => Table.Columns.Where(c => c.PrimaryKey).Select(c => c.Name);
         protected override string QuoteName(string name) => SqlDumper.Format(Factory, "%i", name);
         protected override IDbConnection OpenConnection() => _connection.Connect();
 
@@ -54,7 +56,7 @@ namespace TeldaVan.Core.GridView
             for (int i = 0; i < rowColumns.Count; i++)
             {
                 var value = row.Row[AllColumns.FindIndex(c => c.Name == rowColumns[i])];
-                target.GetFilter(target.AllColumns.First(c => c.Name == targetColumns[i])).FilterText = value == null ? "NULL" : "='" + value.ToString().Replace("'", "''") + "'";
+                target.GetFilter(target.AllColumns.First(c => c.Name == targetColumns[i])).FilterText = value == null ? "NULL" : "='" + System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).Replace("'", "''") + "'";
             }
             MainWindowModel.Instance.AddDocument(target);
         }

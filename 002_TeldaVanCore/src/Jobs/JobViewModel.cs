@@ -187,6 +187,11 @@ namespace TeldaVan.Core.Jobs
                 errors.Add("SQL script of step " + this + " is empty");
                 return null;
             }
+            if (DatabaseModel.Connection == null)
+            {
+                errors.Add("Database of step " + this + " is not defined");
+                return null;
+            }
             return new RunSqlScript { Connection = DatabaseModel.GetDbShellConnection(), Script = Document.Text };
         }
 

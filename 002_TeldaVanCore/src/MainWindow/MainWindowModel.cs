@@ -330,7 +330,9 @@ namespace TeldaVan.Core.MainWindow
         public object DeserializeContent(string contentId)
         {
             ToolViewModel tool;
-            if (contentId != null && ToolsByName.TryGetValue(contentId, out tool))
+            if (contentId == null)
+                return null;
+            if (ToolsByName.TryGetValue(contentId, out tool))
                 return tool;
             return Documents.FirstOrDefault(x => x.ContentId == contentId);
         }

@@ -109,6 +109,12 @@ namespace TeldaVan.Core.ModelSync
 
         void UpdateScript() => Script.Text = string.Join(";\n", CheckedItems.Select(x => x.Sql));
 
+        public override bool SaveToFile()
+        {
+            Merge();
+            return true;
+        }
+
         public void Merge()
         {
             var items = CheckedItems.ToList();

@@ -49,16 +49,15 @@ namespace TeldaVan.Core.Project
 
         public static DbConnection OpenCurrentConnection() => Current.Connect();
 
+        public static DatabaseConnection Of(DatabaseProjectItem item) => item == null ? null : _opened.FirstOrDefault(x => x.Item.Name == item.Name && x.FullConnectionString == item.FullConnectionString) ?? new DatabaseConnection(item);
+
         public static string ReplaceScriptVariables(string sql) => TeldaVanScripting.CreateShellContext().Replace(sql);
 
         public static async Task Switch(DatabaseProjectItem item)
         {
-            var connection = _opened.FirstOrDefault(x => x.Item.Name == item.Name && x.FullConnectionString == item.FullConnectionString);
-            if (connection == null)
-            {
-                connection = new DatabaseConnection(item);
+            var connection = Of(item);
+            if (!_opened.Contains(connection))
                 _opened.Add(connection);
-            }
             Current = connection;
             Messenger.Default.Send(new CurrentConnectionStateChanged());
             Messenger.Default.Send(new ConnectionStateChanged { ProjectItem = item });
@@ -68,7 +67,7 @@ namespace TeldaVan.Core.Project
                 Messenger.Default.Send(new CurrentStructureLoaded());
         }
 
-        public async void RequestAnalysis(bool wait)
+        internal async void RequestAnalysisOf(bool wait)
         {
             if (!wait)
             {
@@ -97,5 +96,11 @@ namespace TeldaVan.Core.Project
                 Messenger.Default.Send(new CurrentStructureLoaded());
             Messenger.Default.Send(new RowCountsLoaded { ProjectItem = Item });
         }
+    }
+
+    public static class DatabaseConnectionAnalysis
+    {
+        // Current stays null until a connection is opened (callers test it); then there is nothing to analyse.
+        public static void RequestAnalysis(this DatabaseConnection connection, bool wait) => connection?.RequestAnalysisOf(wait);
     }
 }

@@ -95,7 +95,10 @@ namespace TeldaVan.Core.TableEditor
             Table = table;
             _connection = connection;
             foreach (var column in table?.Columns ?? new List<ColumnInfo>())
-                Columns.Add(new ColumnInfoEditor { Original = column, Name = column.Name, DataType = column.DataType, NotNull = column.NotNull });
+            {
+                var type = column.DataType.Split('(', ',', ')');
+                Columns.Add(new ColumnInfoEditor { Original = column, Name = column.Name, DataType = type[0], Length = type.ElementAtOrDefault(1), Scale = type.ElementAtOrDefault(2), NotNull = column.NotNull });
+            }
             foreach (var fk in table?.ForeignKeys ?? new List<ForeignKeyInfo>())
                 ForeignKeys.Add(new ForeignKeyEditor { Original = fk, Name = fk.Name, ColumnName = fk.Columns.FirstOrDefault(), RefTableName = fk.RefTableName?.ToString(), RefColumnName = fk.RefColumns.FirstOrDefault(), OnDeleteAction = fk.OnDeleteAction, OnUpdateAction = fk.OnUpdateAction });
             AddColumnCommand = new RelayCommand(x => Add(Columns, new ColumnInfoEditor { Name = "column" + (Columns.Count + 1), DataType = "int" }));
@@ -146,7 +149,7 @@ namespace TeldaVan.Core.TableEditor
         public List<string> GetSqlCommands(NameWithSchema name)
         {
             var res = new List<string>();
-            var inlineFks = ForeignKeys.Where(f => f.Original == null && Columns.Any(c => c.Original == null && c.Name == f.ColumnName)).ToList();
+            var inlineFks = ForeignKeys.Where(f => f.Original == null && f.RefTableName != null && Columns.Any(c => c.Original == null && c.Name == f.ColumnName)).ToList();
             if (Table == null)
             {
                 var parts = Columns.Select(c => ColumnSql(c) + string.Concat(inlineFks.Where(f => f.ColumnName == c.Name).Select(ReferenceSql)))
@@ -160,9 +163,11 @@ namespace TeldaVan.Core.TableEditor
                     res.Add(Format("^alter ^table %f ^drop ^column %i", name, column.Name));
                 foreach (var c in Columns.Where(c => c.Original == null))
                     res.Add(Format("^alter ^table %f ^add %s", name, ColumnSql(c) + string.Concat(inlineFks.Where(f => f.ColumnName == c.Name).Select(ReferenceSql))));
+                foreach (var c in Columns.Where(c => c.Original != null && (c.TypeSql != c.Original.DataType || c.NotNull != c.Original.NotNull)))
+                    res.Add(Format("^alter ^table %f ^alter ^column %s", name, ColumnSql(c)));
                 foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o)))
                     res.Add(Format("^alter ^table %f ^drop ^constraint %i", name, fk.Name));
-                foreach (var fk in ForeignKeys.Where(f => f.Original == null && !inlineFks.Contains(f)))
+                foreach (var fk in ForeignKeys.Where(f => f.Original == null && f.RefTableName != null && !inlineFks.Contains(f)))
                     res.Add(Format("^alter ^table %f ^add ^constraint %i ^foreign ^key (%i)", name, fk.Name, fk.ColumnName) + ReferenceSql(fk));
                 foreach (var key in Keys.Where(k => k.ObjectType != "INDEX"))
                     res.Add(Format("^alter ^table %f ^add ^constraint %i %s (%s)", name, key.Name, key.ObjectType, KeyColumns(key)));
@@ -174,12 +179,15 @@ namespace TeldaVan.Core.TableEditor
             return res;
         }
 
-        public void Apply()
+        public override bool SaveToFile() => Apply();
+
+        public bool Apply()
         {
             var name = Table?.FullName ?? Injecting.Dialog.NameWithSchemaWindow("Name of the new table", null);
-            if (name == null) return;
+            if (name == null) return false;
             var commands = GetSqlCommands(name);
-            if (commands.Count == 0 || !Injecting.Dialog.ConfirmSql(string.Join(";\n", commands), _connection)) return;
+            if (commands.Count == 0) return true;
+            if (!Injecting.Dialog.ConfirmSql(string.Join(";\n", commands), _connection)) return false;
             using (var conn = _connection.Connect())
             {
                 foreach (var sql in commands)
@@ -193,6 +201,7 @@ namespace TeldaVan.Core.TableEditor
             }
             Unmodify();
             _connection.RequestAnalysis(false);
+            return true;
         }
     }
 }

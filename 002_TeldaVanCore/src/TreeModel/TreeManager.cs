@@ -17,6 +17,8 @@ namespace TeldaVan.Core.TreeModel
 
         public List<DatabaseProjectItem> CheckedDatabases { get; } = new List<DatabaseProjectItem>();
 
+        internal TreeNodeBase LastNotified { get; set; }
+
         internal IEnumerable<TreeNodeBase> CreateServerNodes()
         {
             if (DatabaseProject.Instance == null)

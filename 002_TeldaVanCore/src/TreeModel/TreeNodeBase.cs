@@ -130,8 +130,9 @@ namespace TeldaVan.Core.TreeModel
 
         public override async void NotifySelected()
         {
-            if (_manager.Mode != TreeMode.FullTree)
+            if (_manager.Mode != TreeMode.FullTree || _manager.LastNotified == this)
                 return;
+            _manager.LastNotified = this;
             if (!Item.IsCurrentConnection)
                 await DatabaseConnection.Switch(Item);
             LoadTables();

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
+using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.Filtering;
 using TeldaVan.Core.GridView;
 
@@ -14,15 +15,15 @@ namespace TeldaVan.Core.Utility
         static readonly string[] CommonFilters = { "Clear filter=", "Is NULL=NULL", "Is not NULL=NOT NULL" };
 
         /// <summary>
-        /// Adds the menus localNumber, localDate, localText and localLogical. An item sets the filter
-        /// text of the column filter shown by the element the menu was opened for.
+        /// Adds the menus localNumber, localDate, localText and localLogical. An item applies its filter
+        /// text (a date item its interval) to the column filter shown by the element the menu was opened for.
         /// </summary>
         public static void CreateLocalFilterMenu(ResourceDictionary resources)
         {
             resources["localNumber"] = CreateFilterMenu("Positive=>0", "Negative=<0", "Zero=0");
-            resources["localDate"] = CreateFilterMenu("Today=TODAY", "Yesterday=YESTERDAY", "This week=THIS WEEK", "Last week=LAST WEEK",
-                "This month=THIS MONTH", "Last month=LAST MONTH", "This year=THIS YEAR", "Last year=LAST YEAR");
-            resources["localText"] = CreateFilterMenu("Empty=EMPTY", "Not empty=NOT EMPTY");
+            resources["localDate"] = CreateFilterMenu("Today=Today", "Yesterday=Yesterday", "This week=ThisWeek", "Last week=LastWeek",
+                "This month=ThisMonth", "Last month=LastMonth", "This year=ThisYear", "Last year=LastYear");
+            resources["localText"] = CreateFilterMenu("Empty=NULL,=''", "Not empty=<>''");
             resources["localLogical"] = CreateFilterMenu("True=TRUE", "False=FALSE");
         }
 
@@ -38,8 +39,10 @@ namespace TeldaVan.Core.Utility
                 {
                     var context = (menu.PlacementTarget as FrameworkElement)?.DataContext;
                     var model = context as ColumnFilterModel ?? (context as DisplayColumnModel)?.Filter;
-                    if (model != null)
-                        model.FilterText = filter == "" ? null : filter;
+                    if (model != null && Enum.IsDefined(typeof(PredefinedTimeInterval), filter))
+                        new TimeIntervalEditorModel(model) { SelectedIntervalTypeIndex = (int)Enum.Parse(typeof(PredefinedTimeInterval), filter) }.Closed();
+                    else if (model != null)
+                        model.SetFilterCommand.Execute(filter == "" ? null : filter);
                 };
                 menu.Items.Add(item);
             }
