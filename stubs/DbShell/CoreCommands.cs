@@ -1,7 +1,13 @@
-// Stand-in for the maker's DbShell script library (not available): batch, variable and table copy commands.
+// Stand-in for the maker's DbShell script library (not available): batch, variable and table copy commands, database tables as copy targets.
+using System;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
 using DbShell.Common;
 using DbShell.Core.ConnectionProviders;
 using DbShell.Core.Utility;
+using DbShell.Driver.Common.CommonDataLayer;
+using DbShell.Driver.Common.Structure;
 
 namespace DbShell.Core
 {
@@ -49,6 +55,67 @@ namespace DbShell.Core
                 }
             }
             context.Info(string.Format("Copied {0} rows from {1} to {2}", rows, Source, Target));
+        }
+    }
+
+    public class Table : ITabularDataTarget
+    {
+        public string Connection { get; set; }
+        public string Name { get; set; }
+
+        public ICdlWriter CreateWriter(TableInfo rowFormat, IShellContext context) =>
+            new TableWriter(ConnectionProvider.FromString(context.Replace(Connection)), NameWithSchema.Parse(context.Replace(Name)), rowFormat);
+
+        public override string ToString() => Name;
+
+        private class TableWriter : ICdlWriter
+        {
+            private readonly DbConnection _conn;
+            private readonly DbTransaction _transaction;
+            private readonly DbCommand _insert;
+
+            public TableWriter(IConnectionProvider provider, NameWithSchema name, TableInfo format)
+            {
+                _conn = provider.Connect();
+                var cols = format.Columns.Select((c, i) => new { c.Name, c.CommonType, Param = "@p" + i }).ToList();
+                var sw = new StringWriter();
+                var dmp = provider.Factory.CreateDumper(sw);
+                if (provider.Factory.AnalyseDatabase(_conn).FindTable(name) == null)
+                {
+                    dmp.Put("^create ^table %f (%s)", name, string.Join(", ", cols.Select(c => dmp.QuoteIdentifier(c.Name) + " " + dmp.FormatType(c.CommonType))));
+                    using (var cmd = _conn.CreateCommand())
+                    {
+                        cmd.CommandText = sw.ToString();
+                        cmd.ExecuteNonQuery();
+                    }
+                    sw.GetStringBuilder().Clear();
+                }
+                _transaction = _conn.BeginTransaction();
+                _insert = _conn.CreateCommand();
+                _insert.Transaction = _transaction;
+                dmp.Put("^insert ^into %f (%s) ^values (%s)", name, string.Join(", ", cols.Select(c => dmp.QuoteIdentifier(c.Name))), string.Join(", ", cols.Select(c => c.Param)));
+                _insert.CommandText = sw.ToString();
+                foreach (var col in cols)
+                {
+                    var p = _insert.CreateParameter();
+                    p.ParameterName = col.Param;
+                    _insert.Parameters.Add(p);
+                }
+            }
+
+            public void Write(ICdlRecord row)
+            {
+                for (int i = 0; i < _insert.Parameters.Count; i++)
+                    _insert.Parameters[i].Value = (i < row.FieldCount ? row[i] : null) ?? DBNull.Value;
+                _insert.ExecuteNonQuery();
+            }
+
+            public void Dispose()
+            {
+                _transaction.Commit();
+                _insert.Dispose();
+                _conn.Dispose();
+            }
         }
     }
 }

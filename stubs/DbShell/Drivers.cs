@@ -124,6 +124,8 @@ namespace DbShell.Driver.Sqlite
         public override string QuoteIdentifier(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
 
         protected override string FormatBinary(byte[] bytes) => "X'" + BitConverter.ToString(bytes).Replace("-", "") + "'";
+
+        public override string FormatType(DbTypeBase type) => type is DbTypeBlob ? "BLOB" : type is DbTypeString || type == null ? "TEXT" : base.FormatType(type);
     }
 
     public class SqliteStorage : IDisposable

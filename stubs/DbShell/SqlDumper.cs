@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using DbShell.Driver.Common.AbstractDb;
+using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Common.Structure;
 
 namespace DbShell.Driver.Common.Sql
@@ -78,6 +79,19 @@ namespace DbShell.Driver.Common.Sql
                 case byte[] bytes: return FormatBinary(bytes);
                 case IFormattable f when value.GetType().IsPrimitive || value is decimal: return f.ToString(null, CultureInfo.InvariantCulture);
                 default: return QuoteString(Convert.ToString(value, CultureInfo.InvariantCulture));
+            }
+        }
+
+        public virtual string FormatType(DbTypeBase type)
+        {
+            switch (type)
+            {
+                case DbTypeInt _: return "INT";
+                case DbTypeNumeric _: return "DECIMAL(28,8)";
+                case DbTypeDatetime _: return "DATETIME";
+                case DbTypeLogical _: return "BIT";
+                case DbTypeBlob _: return "VARBINARY(MAX)";
+                default: return "NVARCHAR(MAX)";
             }
         }
 

@@ -193,7 +193,7 @@ namespace TeldaVan.Core.Jobs
 
         public List<DataTransferTablespaceModel> CreateTargets() => new List<DataTransferTablespaceModel>
         {
-            new CsvFileTargetTablespace(this), new DbfFileTargetTablespace(this)
+            new CsvFileTargetTablespace(this), new DbfFileTargetTablespace(this), new TableTargetTablespace(this), new LocalDbTargetTablespace(this)
         };
 
         public void SetSource(string typeName)
