@@ -10,6 +10,7 @@ using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 using DbShell.Driver.Common.Utility;
 using TeldaVan.Core.DialogModels;
+using TeldaVan.Core.GridView;
 
 namespace TeldaVan.Core.Jobs
 {
@@ -126,13 +127,7 @@ namespace TeldaVan.Core.Jobs
                         using (var ins = dst.CreateCommand())
                         {
                             ins.CommandText = insert;
-                            for (int i = 0; i < cols.Count; i++)
-                            {
-                                var p = ins.CreateParameter();
-                                p.ParameterName = "@p" + i;
-                                p.Value = reader.GetValue(i);
-                                ins.Parameters.Add(p);
-                            }
+                            for (int i = 0; i < cols.Count; i++) TableDataViewModelBase.AddParameter(ins, "@p" + i, reader.GetValue(i));
                             rows += ins.ExecuteNonQuery();
                         }
                     }

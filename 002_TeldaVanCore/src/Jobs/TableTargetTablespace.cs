@@ -55,7 +55,7 @@ namespace TeldaVan.Core.Jobs
         protected override string GetDbShellConnection()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(LocalDbViewModel.FileName));
-            return "sqlite://Data Source=" + LocalDbViewModel.FileName;
+            return "sqlite://" + LocalDbViewModel.ConnectionString;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace TeldaVan.Core.ListModels
         {
             Collection.Clear();
             if (!File.Exists(LocalDbViewModel.FileName)) return;
-            var local = new DatabaseProjectItem(DatabaseProject.Instance) { Name = "local.db", ConnectionString = "Data Source=" + LocalDbViewModel.FileName };
+            var local = new DatabaseProjectItem(DatabaseProject.Instance) { Name = "local.db", ConnectionString = LocalDbViewModel.ConnectionString };
             using (var conn = LocalDbViewModel.Connect())
                 foreach (var table in SqliteDatabaseFactory.Instance.AnalyseDatabase(conn).Tables)
                     Collection.Add(new TableAppObject(table, local));

@@ -49,6 +49,7 @@ namespace TeldaVan.Core.ListModels
 
         public TextDocument Document { get; } = new TextDocument();
         public override string GetEditorText() => Document.Text;
+        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.FilesViewModel.Reload();
 
         public override void SetEditorText(string value)
         {
@@ -120,7 +121,6 @@ namespace TeldaVan.Core.ListModels
         public override string GeneratedPrefix => "Query";
         protected override string DialogFilter => "SQL files (*.sql)|*.sql";
         protected override ContentBasedProjectItem CreateProjectItem() => new SqlProjectItem(DatabaseProject.Instance);
-        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.Tools.OfType<FilesViewModel>().ToList().ForEach(x => x.Reload());
 
         public ICommand ExecuteCommand { get; }
         public ICommand RunCommand => ExecuteCommand;
@@ -183,7 +183,6 @@ namespace TeldaVan.Core.ListModels
         public override string GeneratedPrefix => "Script";
         protected override string DialogFilter => "DbShell scripts (*.dbsh)|*.dbsh";
         protected override ContentBasedProjectItem CreateProjectItem() => new DbshProjectItem(DatabaseProject.Instance);
-        public override void ReloadProjectItemsViewModel() => MainWindowModel.Instance.FilesViewModel.Reload();
 
         public ICommand RunCommand { get; }
     }

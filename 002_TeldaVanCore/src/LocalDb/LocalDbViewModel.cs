@@ -18,11 +18,12 @@ namespace TeldaVan.Core.LocalDb
         }
 
         public static string FileName => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TeldaVan", "local.db");
+        public static string ConnectionString => "Data Source=" + FileName;
 
         public static DbConnection Connect()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FileName));
-            var conn = SqliteDatabaseFactory.Instance.CreateConnection("Data Source=" + FileName);
+            var conn = SqliteDatabaseFactory.Instance.CreateConnection(ConnectionString);
             conn.Open();
             return conn;
         }

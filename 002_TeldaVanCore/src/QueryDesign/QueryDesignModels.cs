@@ -167,14 +167,6 @@ namespace TeldaVan.Core.QueryDesign
             return res;
         }
 
-        public void RemoveTable(QueryDesignTable table)
-        {
-            Tables.Remove(table);
-            foreach (var r in References.Where(x => x.Table1 == table || x.Table2 == table).ToList())
-                References.Remove(r);
-            NotifyChangedSql();
-        }
-
         public void AddCondition() => Conditions.Add(new QueryDesignCondition(this));
 
         public void NotifyChangedSql() => NotifyChanged("Sql");
