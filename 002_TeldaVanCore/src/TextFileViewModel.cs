@@ -62,21 +62,18 @@ namespace TeldaVan.Core
                     return false;
                 FileName = dialog.FileName;
             }
-            string text = GetEditorText();
+            var item = CreateProjectItem();
+            item.Content = GetEditorText();
             if (project != null && FileName.StartsWith(project.ProjectFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
-                var item = CreateProjectItem();
                 item.Name = FileName.Substring(project.ProjectFolder.Length + 1);
-                item.Content = text;
                 project.AddProjectItem(item);
                 project.UpdateProject();
                 ReloadProjectItemsViewModel();
             }
             else
             {
-                var item = CreateProjectItem();
                 item.Name = FileName;
-                item.Content = text;
                 item.Save();
             }
             Unmodify();

@@ -67,20 +67,11 @@ namespace TeldaVan.Core.Project
                 Messenger.Default.Send(new CurrentStructureLoaded());
         }
 
-        internal async void RequestAnalysisOf(bool wait)
-        {
-            if (!wait)
-            {
-                await Analyse();
-                return;
-            }
-            Analysed = AnalyseDatabase();
-            AnnounceAnalysed();
-        }
+        internal async void RequestAnalysisOf(bool wait) => await Analyse(wait);
 
-        async Task Analyse()
+        async Task Analyse(bool wait = false)
         {
-            Analysed = await Task.Run(() => AnalyseDatabase());
+            Analysed = wait ? AnalyseDatabase() : await Task.Run(() => AnalyseDatabase());
             AnnounceAnalysed();
         }
 

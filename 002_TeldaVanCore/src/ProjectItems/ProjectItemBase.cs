@@ -68,13 +68,6 @@ namespace TeldaVan.Core.ProjectItems
             File.WriteAllText(ContentPath, Content ?? "");
         }
 
-        public void Rename(string newName)
-        {
-            string oldFile = FullPath;
-            Name = newName;
-            RenameProjectItemFile(oldFile, FullPath);
-        }
-
         protected virtual void RenameProjectItemFile(string oldFile, string newFile)
         {
             File.Move(oldFile, newFile);
