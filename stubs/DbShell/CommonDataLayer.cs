@@ -2,10 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Common.Structure;
+using DbShell.Driver.Common.Utility;
 
 namespace DbShell.Driver.Common.CommonDataLayer
 {
@@ -42,11 +42,7 @@ namespace DbShell.Driver.Common.CommonDataLayer
 
     public static class CdlExtensions
     {
-        public static string SafeString(this ICdlRecord record, int index)
-        {
-            var value = record[index];
-            return value == null || value == DBNull.Value ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
+        public static string SafeString(this ICdlRecord record, int index) => record[index].SafeToString();
     }
 
     public class InMemoryTable

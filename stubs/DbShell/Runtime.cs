@@ -44,8 +44,6 @@ namespace DbShell.Core.Runtime
             throw new Exception("DBSH-00001 Variable not defined: " + name);
         }
 
-        internal bool HasVariable(string name) => _variables.ContainsKey(name) || (_parent != null && _parent.HasVariable(name));
-
         public object Evaluate(string expression) => new ExpressionEvaluator(this, expression).Evaluate();
 
         public string Replace(string text)
