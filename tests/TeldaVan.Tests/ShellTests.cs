@@ -198,6 +198,9 @@ namespace TeldaVan.Tests
         public void Job44_ScriptOpensSqlAndJobWindows()
         {
             var model = MainWindowModel.Instance;
+            // The test thread stands for the UI thread that the model was made on, as CoreLoader runs scripts there.
+            typeof(MainWindowModel).GetField("_dispatcher", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(model, System.Windows.Threading.Dispatcher.CurrentDispatcher);
             var script = (IRunnable)ShellLoader.LoadString(@"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
   <OpenSqlWindow>SELECT * FROM Orders WHERE Id = @(1 + 1)</OpenSqlWindow>
   <OpenJobWindow />
