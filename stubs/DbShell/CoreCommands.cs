@@ -1,12 +1,15 @@
-// Stand-in for the maker's DbShell script library (not available): batch, variable and table copy commands, database tables as copy targets.
+// Stand-in for the maker's DbShell script library (not available): batch, variable and table copy commands, database tables as copy sources and targets.
 using System;
+using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DbShell.Common;
 using DbShell.Core.ConnectionProviders;
 using DbShell.Core.Utility;
 using DbShell.Driver.Common.CommonDataLayer;
+using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 
 namespace DbShell.Core
@@ -37,13 +40,15 @@ namespace DbShell.Core
 
     public class CopyTable : RunnableBase
     {
-        public ITabularDataSource Source { get; set; }
+        // A source element, or "${expression}" giving one held by a script variable (e.g. ${data}).
+        public object Source { get; set; }
         public ITabularDataTarget Target { get; set; }
 
         protected override void DoRun(IShellContext context)
         {
             int rows = 0;
-            using (var reader = Source.CreateReader(context))
+            var source = Source as ITabularDataSource ?? (ITabularDataSource)context.Evaluate(Regex.Match((string)Source, @"^\$\{(.*)\}$").Groups[1].Value);
+            using (var reader = source.CreateReader(context))
             using (var writer = Target.CreateWriter(reader.Structure, context))
             {
                 while (reader.Read())
@@ -54,17 +59,25 @@ namespace DbShell.Core
                     rows++;
                 }
             }
-            context.Info(string.Format("Copied {0} rows from {1} to {2}", rows, Source, Target));
+            context.Info(string.Format("Copied {0} rows from {1} to {2}", rows, source, Target));
         }
     }
 
-    public class Table : ITabularDataTarget
+    public class Table : ITabularDataSource, ITabularDataTarget
     {
         public string Connection { get; set; }
         public string Name { get; set; }
 
         public ICdlWriter CreateWriter(TableInfo rowFormat, IShellContext context) =>
             new TableWriter(ConnectionProvider.FromString(context.Replace(Connection)), NameWithSchema.Parse(context.Replace(Name)), rowFormat);
+
+        public ICdlReader CreateReader(IShellContext context)
+        {
+            var provider = ConnectionProvider.FromString(context.Replace(Connection));
+            var cmd = provider.Connect().CreateCommand();
+            cmd.CommandText = SqlDumper.Format(provider.Factory, "^select * ^from %f", NameWithSchema.Parse(context.Replace(Name)));
+            return new DataReaderAdapter().AdaptReader(cmd.ExecuteReader(CommandBehavior.CloseConnection));
+        }
 
         public override string ToString() => Name;
 

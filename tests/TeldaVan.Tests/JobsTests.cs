@@ -4,7 +4,12 @@ using System.Linq;
 using DbShell.Core;
 using DbShell.Core.Runtime;
 using OfficeOpenXml;
+using TeldaVan.Core.DbShellApi;
+using TeldaVan.Core.GridView;
 using TeldaVan.Core.Jobs;
+using TeldaVan.Core.LocalDb;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.ProjectItems;
 using Xunit;
 
 namespace TeldaVan.Tests
@@ -79,6 +84,61 @@ namespace TeldaVan.Tests
 
             var output = Path.Combine(outFolder, "data." + ((FileTargetTablespaceModel)step.Target).Extension);
             Assert.Equal(new[] { "Id|Name", "1|Smith, Ann", "2|Bob" }, ReadBack(step, readBackSource, output));
+        }
+
+        [Theory]
+        [InlineData("csv", "CsvFileSource")]
+        [InlineData("dbf", "DbfFileSource")]
+        public void Job16_TableExportedByTheShippedFormatReadsBackWithItsRows(string extension, string readBackSource)
+        {
+            var item = new DatabaseProjectItem(DatabaseProject.Instance) { Name = "export.con", ConnectionString = "Data Source=" + Path.Combine(TestEnv.Folder, "export" + extension + ".db") };
+            var connection = DatabaseConnection.Of(item);
+            using (var conn = connection.Connect())
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = "CREATE TABLE Items (Id INTEGER, Name TEXT); INSERT INTO Items VALUES (1, 'Ann'), (2, 'Smith, Bob'), (3, 'Cyril'), (4, 'Dana'), (5, 'Eve')";
+                cmd.ExecuteNonQuery();
+            }
+            var module = (Module)ShellLoader.LoadString(File.ReadAllText(Path.Combine(ModuleManager.BaseModulesPath, "SaveTableFormats.dbsh")));
+            var format = module.Commands.OfType<SaveTableFormat>().Single(f => f.Extension == extension);
+            var file = Path.Combine(TestEnv.Folder, "export." + extension);
+
+            // SaveData runs this batch (the variables, then the format's commands) in a process window, which needs WPF.
+            var batch = new Batch();
+            batch.Commands.Add(new SetVariable { Name = "data", Value = new TableDataSource(connection, "SELECT * FROM Items") });
+            batch.Commands.Add(new SetVariable { Name = "file", Value = file });
+            batch.Commands.AddRange(format.Commands);
+            TestEnv.RunScript(batch);
+
+            Assert.Equal(new[] { "Id|Name", "1|Ann", "2|Smith, Bob", "3|Cyril", "4|Dana", "5|Eve" }, ReadBack(new DataTransferStep(new JobViewModel()), readBackSource, file));
+        }
+
+        [Theory]
+        [InlineData("CsvTarget", "CsvFileSource")]
+        [InlineData("DbfTarget", "DbfFileSource")]
+        public void Job29_LocalDbTablesAreTransferredToOneFileEach(string target, string readBackSource)
+        {
+            var name = "Local" + Path.GetRandomFileName().Replace(".", "");
+            using (var conn = LocalDbViewModel.Connect())
+            using (var cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = string.Format("CREATE TABLE {0}A (Id INTEGER, Name TEXT); CREATE TABLE {0}B (Id INTEGER, Name TEXT); INSERT INTO {0}B VALUES (1, 'Ann'), (2, 'Smith, Bob')", name);
+                cmd.ExecuteNonQuery();
+            }
+            var outFolder = Path.Combine(TestEnv.Folder, name);
+            Directory.CreateDirectory(outFolder);
+            var job = new JobViewModel();
+            job.AddStep("DataTransfer");
+            var step = (DataTransferStep)job.Steps.Last();
+            step.SetSource("LocalDbSource");
+            step.SetTarget(target);
+            ((FileTargetTablespaceModel)step.Target).OutputFolder = outFolder;
+
+            TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
+
+            var extension = ((FileTargetTablespaceModel)step.Target).Extension;
+            Assert.Equal(new[] { "Id|Name" }, ReadBack(step, readBackSource, Path.Combine(outFolder, name + "A." + extension)));
+            Assert.Equal(new[] { "Id|Name", "1|Ann", "2|Smith, Bob" }, ReadBack(step, readBackSource, Path.Combine(outFolder, name + "B." + extension)));
         }
 
         [Fact]

@@ -109,6 +109,7 @@ namespace TeldaVan.Core.Jobs
         public abstract string Summary { get; }
         public virtual object Settings => null;
         public bool IsSingleInput => Items.Count <= 1;
+        protected virtual IEnumerable<FileSourceItem> InputFiles => Files;
 
         public void AddFiles(IEnumerable<string> fileNames)
         {
@@ -123,7 +124,7 @@ namespace TeldaVan.Core.Jobs
             {
                 AnalyseError = null;
                 var items = new List<TablespaceItem>();
-                foreach (var file in Files)
+                foreach (var file in InputFiles)
                 {
                     try
                     {
@@ -188,7 +189,7 @@ namespace TeldaVan.Core.Jobs
 
         public List<FileSourceTablespaceModel> CreateSources() => new List<FileSourceTablespaceModel>
         {
-            new CsvFileSourceTablespace(this), new DbfFileSourceTablespace(this), new ExcelSourceTablespace(this)
+            new CsvFileSourceTablespace(this), new DbfFileSourceTablespace(this), new ExcelSourceTablespace(this), new LocalDbSourceTablespace(this)
         };
 
         public List<DataTransferTablespaceModel> CreateTargets() => new List<DataTransferTablespaceModel>
@@ -200,7 +201,7 @@ namespace TeldaVan.Core.Jobs
         {
             Source = CreateSources().First(x => x.TypeName == typeName);
             NotifyChanged("Source");
-            OnChangedSource();
+            Source.NotifyChangedTablespace(true);
             Job.Modify();
         }
 
