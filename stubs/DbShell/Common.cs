@@ -28,8 +28,10 @@ namespace DbShell.Common
         string Replace(string text);
         string ResolveFile(string file, ResolveFileMode mode);
         void PutDatabaseInfoCache(string key, DatabaseInfo db);
+        DatabaseInfo GetDatabaseInfoCache(string key);
         void AddSearchFolder(ResolveFileMode mode, string folder);
         void SetDefaultConnection(IConnectionProvider provider);
+        IConnectionProvider DefaultConnection { get; }
         void SetDefaultOutputFolder(string folder);
         void Info(string message);
         bool IsCancelled { get; }

@@ -63,8 +63,14 @@ namespace DbShell.Core
         public string Connection { get; set; }
         public string Name { get; set; }
 
-        public ICdlWriter CreateWriter(TableInfo rowFormat, IShellContext context) =>
-            new TableWriter(ConnectionProvider.FromString(context.Replace(Connection)), NameWithSchema.Parse(context.Replace(Name)), rowFormat);
+        // Without a Connection the table is in the default connection; a structure cached for the connection is searched first.
+        public ICdlWriter CreateWriter(TableInfo rowFormat, IShellContext context)
+        {
+            var connection = context.Replace(Connection);
+            var provider = string.IsNullOrEmpty(connection) ? context.DefaultConnection : ConnectionProvider.FromString(connection);
+            var cached = string.IsNullOrEmpty(connection) ? null : context.GetDatabaseInfoCache(connection);
+            return new TableWriter(provider, NameWithSchema.Parse(context.Replace(Name)), rowFormat, cached);
+        }
 
         public override string ToString() => Name;
 
@@ -74,13 +80,13 @@ namespace DbShell.Core
             private readonly DbTransaction _transaction;
             private readonly DbCommand _insert;
 
-            public TableWriter(IConnectionProvider provider, NameWithSchema name, TableInfo format)
+            public TableWriter(IConnectionProvider provider, NameWithSchema name, TableInfo format, DatabaseInfo cached)
             {
                 _conn = provider.Connect();
                 var cols = format.Columns.Select((c, i) => new { c.Name, c.CommonType, Param = "@p" + i }).ToList();
                 var sw = new StringWriter();
                 var dmp = provider.Factory.CreateDumper(sw);
-                if (provider.Factory.AnalyseDatabase(_conn).FindTable(name) == null)
+                if ((cached?.FindTable(name) ?? provider.Factory.AnalyseDatabase(_conn).FindTable(name)) == null)
                 {
                     dmp.Put("^create ^table %f (%s)", name, string.Join(", ", cols.Select(c => dmp.QuoteIdentifier(c.Name) + " " + dmp.FormatType(c.CommonType))));
                     using (var cmd = _conn.CreateCommand())

@@ -343,7 +343,7 @@ namespace DbShell.Core.ConnectionProviders
         public static ConnectionProvider FromString(string connection)
         {
             if (connection.StartsWith("sqlserver://", StringComparison.OrdinalIgnoreCase))
-                return new ConnectionProvider(SqlServerDatabaseFactory.Instance, connection.Substring("sqlserver://".Length));
+                return new ConnectionProvider(DatabaseFactories.ForConnectionString(connection.Substring("sqlserver://".Length)), connection.Substring("sqlserver://".Length));
             if (connection.StartsWith("sqlite://", StringComparison.OrdinalIgnoreCase))
                 return new ConnectionProvider(SqliteDatabaseFactory.Instance, connection.Substring("sqlite://".Length));
             throw new Exception("DBSH-00004 Unknown connection type: " + connection);

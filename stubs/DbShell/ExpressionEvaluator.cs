@@ -12,6 +12,7 @@ namespace DbShell.Core.Runtime
         private readonly ShellContext _context;
         private readonly string _text;
         private int _pos;
+        private bool _skip;
 
         public ExpressionEvaluator(ShellContext context, string text)
         {
@@ -64,8 +65,9 @@ namespace DbShell.Core.Runtime
             var left = ParseAnd();
             while (Accept("||", "or"))
             {
-                var right = ParseAnd();
-                left = ToBool(left) || ToBool(right);
+                bool done = _skip || ToBool(left);
+                var right = Parse(done, ParseAnd);
+                left = done || ToBool(right);
             }
             return left;
         }
@@ -75,10 +77,21 @@ namespace DbShell.Core.Runtime
             var left = ParseCompare();
             while (Accept("&&", "and"))
             {
-                var right = ParseCompare();
-                left = ToBool(left) && ToBool(right);
+                bool done = _skip || !ToBool(left);
+                var right = Parse(done, ParseCompare);
+                left = !done && ToBool(right);
             }
             return left;
+        }
+
+        // The side that cannot change the result is parsed with _skip set: it reads no variable, member or method.
+        private object Parse(bool skip, Func<object> parse)
+        {
+            var old = _skip;
+            _skip = skip;
+            var value = parse();
+            _skip = old;
+            return value;
         }
 
         private object ParseCompare()
@@ -168,7 +181,7 @@ namespace DbShell.Core.Runtime
                 case "false": return false;
                 case "null": return null;
             }
-            return _context.GetVariable(name);
+            return _skip ? null : _context.GetVariable(name);
         }
 
         private string ParseIdent()
@@ -207,7 +220,8 @@ namespace DbShell.Core.Runtime
                 }
                 else if (Accept("("))
                 {
-                    value = ((Delegate)value).DynamicInvoke(ParseArgs(")").ToArray());
+                    var args = ParseArgs(")");
+                    value = _skip ? null : ((Delegate)value).DynamicInvoke(args.ToArray());
                 }
                 else if (Accept("["))
                 {
@@ -219,6 +233,8 @@ namespace DbShell.Core.Runtime
 
         private object GetMember(object obj, string name)
         {
+            if (_skip)
+                return null;
             if (obj == null)
                 throw Error("null reference reading " + name);
             var type = obj.GetType();
@@ -233,6 +249,8 @@ namespace DbShell.Core.Runtime
 
         private object Call(object obj, string name, List<object> args)
         {
+            if (_skip)
+                return null;
             if (obj == null)
                 throw Error("null reference calling " + name);
             var method = obj.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)

@@ -3,8 +3,11 @@ using System.IO;
 using System.Linq;
 using DbShell.Core;
 using DbShell.Core.Runtime;
+using DbShell.Driver.Sqlite;
 using OfficeOpenXml;
 using TeldaVan.Core.Jobs;
+using TeldaVan.Core.Project;
+using TeldaVan.Core.ProjectItems;
 using Xunit;
 
 namespace TeldaVan.Tests
@@ -105,6 +108,74 @@ namespace TeldaVan.Tests
             Assert.Equal(new[] { "book.xlsx/Customers", "book.xlsx/Orders" }, step.Source.Items.Select(i => i.Name).ToArray());
             TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
             Assert.Equal(new[] { "Id|Name", "1|Orders" }, ReadBack(step, "CsvFileSource", Path.Combine(outFolder, "Orders.csv")));
+        }
+
+        static string[] Query(DatabaseProjectItem item, string sql)
+        {
+            var rows = new List<string>();
+            using (var conn = SqliteDatabaseFactory.Instance.CreateConnection(item.FullConnectionString))
+            using (var cmd = conn.CreateCommand())
+            {
+                conn.Open();
+                cmd.CommandText = sql;
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read())
+                        rows.Add(reader[0] + "|" + reader[1]);
+            }
+            return rows.ToArray();
+        }
+
+        [Fact]
+        public void Job28_SqlScriptStepRunsItsBatchesOnTheChosenProjectDatabase()
+        {
+            using (new TestProject())
+            {
+                var shop = TestProject.AddSqlite("shop");
+                var job = new JobViewModel();
+                job.AddStep("SqlScript");
+                var step = (SqlScriptStep)job.Steps[0];
+                step.DatabaseModel.Connection = shop;
+                step.Document.Text = "INSERT INTO Customers VALUES (3, 'Cyril')\nGO\nUPDATE Customers SET Name = 'Anna' WHERE Id = 1";
+
+                TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
+
+                Assert.Equal(new[] { "1|Anna", "2|Bob", "3|Cyril" }, Query(shop, "SELECT Id, Name FROM Customers ORDER BY Id"));
+            }
+        }
+
+        [Fact]
+        public void Job28_StepsWithoutADatabaseSayWhatIsMissing()
+        {
+            var job = new JobViewModel();
+            job.AddStep("SqlScript");
+            ((SqlScriptStep)job.Steps[0]).Document.Text = "SELECT 1";
+            job.AddStep("DbShell");
+            ((DbShellStep)job.Steps[1]).Document.Text = "<SetVariable xmlns='urn:dbshell-script' Name='x' Value='1' />";
+            TestEnv.Dialog.LastError = null;
+
+            Assert.Null(job.GenerateDbShellSafe(job.GenerateDbShell));
+            Assert.Equal("Database of step SQL script is not defined", TestEnv.Dialog.LastError);
+        }
+
+        [Fact]
+        public void Job28_DbShellStepTableWithoutConnectionIsInTheStepsDatabase()
+        {
+            using (new TestProject())
+            {
+                var shop = TestProject.AddSqlite("shop");
+                var csv = Path.Combine(DatabaseProject.Instance.ProjectFolder, "people.csv");
+                File.WriteAllLines(csv, new[] { "Id,Name", "1,Ann", "2,Bob" });
+                var job = new JobViewModel();
+                job.AddStep("DbShell");
+                var step = (DbShellStep)job.Steps[0];
+                step.DatabaseModel.Connection = shop;
+                step.Document.Text = "<CopyTable xmlns='urn:dbshell-script'><CopyTable.Source><CsvFile Name='people.csv' /></CopyTable.Source>"
+                    + "<CopyTable.Target><Table Name='People' /></CopyTable.Target></CopyTable>";
+
+                TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
+
+                Assert.Equal(new[] { "1|Ann", "2|Bob" }, Query(shop, "SELECT Id, Name FROM People ORDER BY Id"));
+            }
         }
 
         [Fact]

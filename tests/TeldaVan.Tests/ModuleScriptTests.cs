@@ -48,5 +48,27 @@ FROM</KeywordSet>
             generator.GenerateSql(sql, table, new SqliteDatabaseFactory().CreateDumper(new StringWriter()), context);
             Assert.Equal("SELECT * FROM Orders", sql.ToString());
         }
+
+        [Fact]
+        public void Job42_KeywordSetTextWithLineBreaksTurnedToSpacesGivesTheSameKeywords()
+        {
+            // System.Xaml on .NET Framework hands the text over with each line break as one space.
+            Assert.Equal(new[] { "FROM", "SELECT", "WHERE" }, new KeywordSet { Keywords = "WHERE   SELECT FROM" }.GetKeywords());
+        }
+
+        [Fact]
+        public void Job43_GuardedConditionStopsAtTheDecidingSide()
+        {
+            var table = new TableAppObject(new TableInfo { FullName = new NameWithSchema("dbo", "Orders"), Columns = { new ColumnInfo { Name = "Id" }, new ColumnInfo { Name = "Total" } } });
+            var column = new TableColumnAppObject(new ColumnInfo { Name = "Id" });
+            var guarded = new SqlGenerator { Condition = "IsInstanceOf(\"TeldaVan.Core.AppObjects.TableAppObject, TeldaVan.Core\") and AppObject.Structure.Columns.Count > 1" };
+            var either = new SqlGenerator { Condition = "IsInstanceOf(\"TeldaVan.Core.AppObjects.TableColumnAppObject, TeldaVan.Core\") or AppObject.Structure.Columns.Count > 2" };
+            var context = TeldaVanScripting.CreateShellContext();
+
+            Assert.True(guarded.SuitableFor(table, context));
+            Assert.False(guarded.SuitableFor(column, context));
+            Assert.True(either.SuitableFor(column, context));
+            Assert.False(either.SuitableFor(table, context));
+        }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
+using System.Windows.Media;
 using System.Windows.Controls;
 using System.IO;
 using System.Xml;
@@ -7,6 +10,7 @@ using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using TeldaVan.Core.Editors;
+using TeldaVan.Core.Project;
 
 namespace TeldaVan.Behaviours
 {
@@ -50,6 +54,13 @@ namespace TeldaVan.Behaviours
 					{
 							IHighlightingDefinition highlighting =
 								HighlightingLoader.Load(reader, HighlightingManager.Instance);
+							// Module keyword sets marked UseInHighlighting join the definition, each in its Color.
+							foreach (var set in ModuleManager.Instance.KeywordSets.Where(x => x.UseInHighlighting && x.GetKeywords().Count > 0))
+								highlighting.MainRuleSet.Rules.Add(new HighlightingRule
+								{
+									Regex = new Regex(@"(?<!\w)(?:" + String.Join("|", set.GetKeywords().Select(Regex.Escape)) + @")(?!\w)", RegexOptions.IgnoreCase),
+									Color = new HighlightingColor { Foreground = set.Color == null ? null : new SimpleHighlightingBrush((Color)ColorConverter.ConvertFromString(set.Color)) },
+								});
 							editor.SyntaxHighlighting = highlighting;
 					}
 				}

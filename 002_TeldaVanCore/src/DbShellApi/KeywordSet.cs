@@ -29,7 +29,7 @@ namespace TeldaVan.Core.DbShellApi
                 _keywords = new List<string>();
                 if (!String.IsNullOrEmpty(Keywords))
                 {
-                    foreach (var key in Keywords.Split('\n'))
+                    foreach (var key in Keywords.Split())
                     {
                         var kw = key.Trim();
                         if (!String.IsNullOrEmpty(kw))

@@ -107,7 +107,7 @@ namespace TeldaVan.Core.DialogModels
             get
             {
                 var item = Connections.FirstOrDefault(x => x.Name == ConnectionName);
-                return _given?.Name == ConnectionName && _given.FullConnectionString != item?.FullConnectionString ? _given : item;
+                return _given != null && _given.Name == ConnectionName && _given.FullConnectionString != item?.FullConnectionString ? _given : item;
             }
             set { _given = value; ConnectionName = value?.Name; }
         }

@@ -35,7 +35,7 @@ namespace TeldaVan.Core.Utility
                 {
                     ctx.PutDatabaseInfoCache(
                         "sqlserver://" + c.FullConnectionString,
-                        DatabaseConnection.CurrentStructure);
+                        c.Analysed);
                 }
             }
 

@@ -1,5 +1,7 @@
-// Stand-in for AvalonEdit's highlighting registry and XSHD loader (not available): definitions are read and registered by name only; nothing is coloured.
+// Stand-in for AvalonEdit's highlighting registry and XSHD loader (not available): definitions are read and registered by name and keep the rules added to them; nothing is coloured.
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Windows.Media;
 using System.Xml;
 
 namespace ICSharpCode.AvalonEdit.Highlighting
@@ -7,6 +9,34 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     public interface IHighlightingDefinition
     {
         string Name { get; }
+        HighlightingRuleSet MainRuleSet { get; }
+    }
+
+    public class HighlightingRuleSet
+    {
+        public IList<HighlightingRule> Rules { get; } = new List<HighlightingRule>();
+    }
+
+    public class HighlightingRule
+    {
+        public Regex Regex { get; set; }
+        public HighlightingColor Color { get; set; }
+    }
+
+    public class HighlightingColor
+    {
+        public HighlightingBrush Foreground { get; set; }
+    }
+
+    public abstract class HighlightingBrush
+    {
+    }
+
+    public class SimpleHighlightingBrush : HighlightingBrush
+    {
+        public SimpleHighlightingBrush(Color color)
+        {
+        }
     }
 
     public class HighlightingManager
@@ -28,6 +58,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
         class XshdDefinition : IHighlightingDefinition
         {
             public string Name { get; set; }
+            public HighlightingRuleSet MainRuleSet { get; } = new HighlightingRuleSet();
         }
 
         public static IHighlightingDefinition Load(XmlReader reader, HighlightingManager resolver)
