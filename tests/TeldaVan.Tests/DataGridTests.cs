@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using DbShell.Driver.Common.CommonTypeSystem;
 using GalaSoft.MvvmLight.Messaging;
 using DbShell.Driver.Common.DmlFramework;
 using TeldaVan.Core.GridView;
@@ -7,6 +10,7 @@ using TeldaVan.Core.ListModels;
 using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.Relations;
+using TeldaVan.Core.Utility;
 using Xunit;
 
 namespace TeldaVan.Tests
@@ -20,6 +24,65 @@ namespace TeldaVan.Tests
             model.Open();
             model.WantData();
             return model;
+        }
+
+        [Fact]
+        public async Task Job10_EveryPredefinedIntervalIsListedAndTheDateColumnDropDownFiltersByIt()
+        {
+            using (new TestProject())
+            {
+                var today = DateTime.Today;
+                Func<DateTime, string> at = d => d.AddHours(10).ToString("yyyy-MM-dd HH:mm:ss");
+                await DatabaseConnection.Switch(TestProject.AddSqlite("visits", "CREATE TABLE Visits (Id INTEGER PRIMARY KEY, At DATETIME);"
+                    + $"INSERT INTO Visits VALUES (1, '{at(today.AddDays(-1))}'), (2, '{at(today)}'), (3, '{at(new DateTime(today.Year + 1, 1, 15))}'), (4, NULL);"));
+                var model = OpenTable("Visits");
+                // SQLite types columns by their values; a datetime column (SQL Server) reads as a date.
+                // DisplayColumnModel (WPF column) doesn't load here; its Filter is model.GetFilter(column).
+                model.Display.Columns[1].CommonType = new DbTypeDatetime();
+                var filter = model.GetFilter(model.Display.Columns[1]);
+                var dropDown = filter.TimeInterval;
+                Assert.Null(model.GetFilter(model.Display.Columns[0]).TimeInterval);
+                Assert.Equal(Enum.GetValues(typeof(PredefinedTimeInterval)).Length, dropDown.PredefinedIntervals.Length);
+                Assert.Equal("This week", dropDown.PredefinedIntervals[(int)PredefinedTimeInterval.ThisWeek]);
+
+                foreach (var pick in new[] { "Today", "Next year" })
+                {
+                    dropDown.Opened();
+                    dropDown.SelectedIntervalTypeIndex = Array.IndexOf(dropDown.PredefinedIntervals, pick);
+                    dropDown.Closed();
+                    Assert.Equal(1, model.RowCount);
+                }
+                Assert.Equal(3L, model[0].Cells[0].Value);
+                filter.SetFilterCommand.Execute(null);
+                Assert.Equal(4, model.RowCount);
+            }
+        }
+
+        [Fact]
+        public async Task Job13_FoundAndChangedCellsTellTheGridToShowThem()
+        {
+            using (new TestProject())
+            {
+                await TestProject.Connect();
+                var model = OpenTable("Orders");
+                var found = model[1].Cells[1];
+                var edited = model[0].Cells[2];
+                var raised = new List<string>();
+                found.PropertyChanged += (s, e) => raised.Add("found " + e.PropertyName);
+                edited.PropertyChanged += (s, e) => raised.Add("edited " + e.PropertyName);
+                Assert.Equal(1L, found.Value);
+
+                model.Highlight(new ColumnValueCondition { ColumnIndex = 1, Text = "1" });
+                edited.Value = "6";
+
+                Assert.True(found.IsHighlighted);
+                Assert.False(model[0].Cells[1].IsHighlighted);
+                Assert.False(model[1].Cells[0].IsHighlighted);
+                Assert.True(edited.IsChanged);
+                Assert.False(found.IsChanged);
+                Assert.Contains("found IsHighlighted", raised);
+                Assert.Contains("edited IsChanged", raised);
+            }
         }
 
         [Fact]

@@ -539,6 +539,14 @@ namespace TeldaVan.Controls
             }
         }
 
+        private void grid_Sorting(object sender, DataGridSortingEventArgs e)
+        {
+            // The rows keep the model's order (column menu, CurrentSort): the grid's own sort
+            // would reorder them by a path CdlRowWrapper lacks. Its cleared arrows are put back.
+            e.Handled = true;
+            SyncSortIcons();
+        }
+
         private void ContextMenu_Closed(object sender, RoutedEventArgs e)
         {
             var contextMenu = (ContextMenu)this.Resources["menuColumn"];

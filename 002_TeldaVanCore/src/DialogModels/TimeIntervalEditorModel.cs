@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using GalaSoft.MvvmLight.Messaging;
 using TeldaVan.Core.Filtering;
 using TeldaVan.Core.Messages;
@@ -20,6 +22,9 @@ namespace TeldaVan.Core.DialogModels
         }
 
         public ColumnFilterModel Filter { get; }
+        // "Today" … "Next year", in PredefinedTimeInterval order: an item's index is its SelectedIntervalTypeIndex.
+        public string[] PredefinedIntervals { get; } = Enum.GetNames(typeof(PredefinedTimeInterval))
+            .Select(x => Regex.Replace(x, "\\B[A-Z]", m => " " + m.Value.ToLowerInvariant())).ToArray();
         public DateTime DateFrom { get; private set; }
         public DateTime DateTo { get; private set; }
 

@@ -23,6 +23,7 @@ namespace TeldaVan.Core.Filtering
         {
             _model = model;
             Column = column;
+            if (FilterExpressionType == ExpressionType.FunctionDate) TimeInterval = new TimeIntervalEditorModel(this);
             SetFilterCommand = new RelayCommand(x => Apply(x as string));
             EditFilterCommand = new RelayCommand(x => Apply(Injecting.Dialog.EditFilterBox(FilterText)));
             CustomFilterCommand = new RelayCommand(x =>
@@ -32,7 +33,7 @@ namespace TeldaVan.Core.Filtering
             });
             TimeIntervalCommand = new RelayCommand(x =>
             {
-                var interval = new TimeIntervalEditorModel(this);
+                var interval = TimeInterval ?? new TimeIntervalEditorModel(this);
                 if (Injecting.Dialog.ShowTimeIntervalDialog(interval)) interval.Closed();
             });
         }
@@ -43,6 +44,8 @@ namespace TeldaVan.Core.Filtering
         public ICommand EditFilterCommand { get; }
         public ICommand CustomFilterCommand { get; }
         public ICommand TimeIntervalCommand { get; }
+        // The header drop-down of a date column; null for other columns.
+        public TimeIntervalEditorModel TimeInterval { get; }
 
         public string FilterText
         {

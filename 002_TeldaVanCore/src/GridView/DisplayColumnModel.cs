@@ -27,7 +27,7 @@ namespace TeldaVan.Core.GridView
         public DisplayColumn Column { get; }
         public string Title => Column.Name;
         public ColumnFilterModel Filter { get; }
-        public bool IsFiltered => !string.IsNullOrEmpty(Filter.FilterText);
+        public bool IsFiltered => !string.IsNullOrEmpty(Filter.Key);
         public Action<DisplayColumnModel> SetLimitedWidth { get; set; }
         public DataGridColumn RealColumn { get; set; }
         public ICommand SortAscendingCommand { get; }

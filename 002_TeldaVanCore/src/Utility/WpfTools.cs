@@ -21,8 +21,8 @@ namespace TeldaVan.Core.Utility
         public static void CreateLocalFilterMenu(ResourceDictionary resources)
         {
             resources["localNumber"] = CreateFilterMenu("Positive=>0", "Negative=<0", "Zero=0");
-            resources["localDate"] = CreateFilterMenu("Today=Today", "Yesterday=Yesterday", "This week=ThisWeek", "Last week=LastWeek",
-                "This month=ThisMonth", "Last month=LastMonth", "This year=ThisYear", "Last year=LastYear");
+            resources["localDate"] = CreateFilterMenu("Today=Today", "Yesterday=Yesterday", "Tomorrow=Tomorrow", "This week=ThisWeek", "Last week=LastWeek",
+                "Next week=NextWeek", "This month=ThisMonth", "Last month=LastMonth", "Next month=NextMonth", "This year=ThisYear", "Last year=LastYear", "Next year=NextYear");
             resources["localText"] = CreateFilterMenu("Empty=NULL,=''", "Not empty=<>''");
             resources["localLogical"] = CreateFilterMenu("True=TRUE", "False=FALSE");
         }
@@ -40,7 +40,12 @@ namespace TeldaVan.Core.Utility
                     var context = (menu.PlacementTarget as FrameworkElement)?.DataContext;
                     var model = context as ColumnFilterModel ?? (context as DisplayColumnModel)?.Filter;
                     if (model != null && Enum.IsDefined(typeof(PredefinedTimeInterval), filter))
-                        new TimeIntervalEditorModel(model) { SelectedIntervalTypeIndex = (int)Enum.Parse(typeof(PredefinedTimeInterval), filter) }.Closed();
+                    {
+                        // The column's drop-down model, so the drop-down shows the interval picked here.
+                        var interval = model.TimeInterval ?? new TimeIntervalEditorModel(model);
+                        interval.SelectedIntervalTypeIndex = (int)Enum.Parse(typeof(PredefinedTimeInterval), filter);
+                        interval.Closed();
+                    }
                     else if (model != null)
                         model.SetFilterCommand.Execute(filter == "" ? null : filter);
                 };
