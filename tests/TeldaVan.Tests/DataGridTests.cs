@@ -45,14 +45,14 @@ namespace TeldaVan.Tests
                 Assert.Equal(Enum.GetValues(typeof(PredefinedTimeInterval)).Length, dropDown.PredefinedIntervals.Length);
                 Assert.Equal("This week", dropDown.PredefinedIntervals[(int)PredefinedTimeInterval.ThisWeek]);
 
-                foreach (var pick in new[] { "Today", "Next year" })
+                foreach (var pick in new[] { Tuple.Create("Today", 2L), Tuple.Create("Next year", 3L) })
                 {
                     dropDown.Opened();
-                    dropDown.SelectedIntervalTypeIndex = Array.IndexOf(dropDown.PredefinedIntervals, pick);
+                    dropDown.SelectedIntervalTypeIndex = Array.IndexOf(dropDown.PredefinedIntervals, pick.Item1);
                     dropDown.Closed();
                     Assert.Equal(1, model.RowCount);
+                    Assert.Equal(pick.Item2, model[0].Cells[0].Value);
                 }
-                Assert.Equal(3L, model[0].Cells[0].Value);
                 filter.SetFilterCommand.Execute(null);
                 Assert.Equal(4, model.RowCount);
             }
