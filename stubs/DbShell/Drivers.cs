@@ -150,7 +150,10 @@ namespace DbShell.Driver.Sqlite
             }
             using (var cmd = _conn.CreateCommand())
             {
-                cmd.CommandText = "CREATE TABLE data (" + (cols.Count > 0 ? string.Join(", ", cols) : "dummy") + ")";
+                // Typed columns compare as the source's do; the view gives them the source's names.
+                var dumper = new SqliteDumper(TextWriter.Null);
+                cmd.CommandText = "CREATE TABLE data (" + (cols.Count > 0 ? string.Join(", ", cols.Select((c, i) => c + " " + dumper.FormatType(structure.Columns[i].CommonType))) : "dummy") + ");"
+                    + "CREATE VIEW rows AS SELECT " + (cols.Count > 0 ? string.Join(", ", cols.Select((c, i) => c + " AS " + dumper.QuoteIdentifier(structure.Columns[i].Name))) : "*") + " FROM data";
                 cmd.ExecuteNonQuery();
             }
             _insert = _conn.CreateCommand();
@@ -190,29 +193,12 @@ namespace DbShell.Driver.Sqlite
             _transaction = null;
         }
 
-        public List<CdlRecord> LoadRows(int offset, int count)
+        // A new connection to the stored rows; the view "rows" names their columns as the structure does.
+        public IDbConnection OpenConnection()
         {
-            var res = new List<CdlRecord>();
-            using (var cmd = _conn.CreateCommand())
-            {
-                cmd.CommandText = "SELECT * FROM data ORDER BY rowid LIMIT @count OFFSET @offset";
-                cmd.Parameters.AddWithValue("@count", count);
-                cmd.Parameters.AddWithValue("@offset", offset);
-                using (var reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        var values = new object[Structure.ColumnCount];
-                        for (int i = 0; i < values.Length; i++)
-                        {
-                            var v = reader.IsDBNull(i) ? null : reader.GetValue(i);
-                            values[i] = v is string s && Structure.Columns[i].CommonType is DbTypeDatetime && DateTime.TryParse(s, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var dt) ? dt : v;
-                        }
-                        res.Add(new CdlRecord(values));
-                    }
-                }
-            }
-            return res;
+            var conn = new SqliteConnection(_conn.ConnectionString);
+            conn.Open();
+            return conn;
         }
 
         public void Dispose()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
@@ -108,6 +109,70 @@ namespace TeldaVan.Tests
                 customers.WantData();
                 Assert.Equal(1, customers.RowCount);
                 Assert.Equal("Bob", customers[0].Row[1]);
+            }
+        }
+
+        [Fact]
+        public async Task Job12_EditSqlOpensStatementsThatRunWithTheirParameters()
+        {
+            using (var project = new TestProject())
+            {
+                await TestProject.Connect();
+                var customers = OpenTable("Customers");
+                customers[0].Cells[1].Value = "O'Neil, Ann";
+                customers[1].Cells[1].Value = "Bobby";
+                string text = null;
+                project.Dialog.Answers["ConfirmSql"] = args => { text = (string)args[0]; return false; };
+                Assert.False(customers.SaveToFile());
+
+                var sql = new SqlViewModel();
+                sql.SetEditorText(text);
+                sql.Execute();
+                Assert.Equal("Command executed", sql.Message);
+                Assert.Equal(new[] { "O'Neil, Ann", "Bobby" }, OpenTable("Customers").Cast<CdlRowWrapper>().Select(r => r.Cells[1].Value).ToArray());
+            }
+        }
+
+        [Fact]
+        public async Task Job12_SortingOrFilteringAsksBeforeUnsavedEditsAreDropped()
+        {
+            using (var project = new TestProject())
+            {
+                await TestProject.Connect();
+                var orders = OpenTable("Orders");
+                orders[0].Cells[2].Value = "1";
+                orders.SetSort(orders.Display.Columns[2], true);
+                orders.SetColumnLayout(new List<string> { orders.AllColumns[0].UniquePath });
+                Assert.Empty(orders.CurrentSort);
+                Assert.Equal(3, orders.Display.Columns.Count);
+                Assert.Equal("1", orders[0].Cells[2].Value);
+
+                project.Dialog.Answers["ConfirmWithCancel"] = args => false;
+                orders.SqlFilter = "Id > 10";
+                Assert.False(orders.IsModified);
+                Assert.Equal(new object[] { 7.0, 9.0 }, orders.Cast<CdlRowWrapper>().Select(r => r.Cells[2].Value).ToArray());
+                Assert.Equal(3, project.Dialog.Calls.Count(c => c == "ConfirmWithCancel"));
+            }
+        }
+
+        [Fact]
+        public async Task Job17_QueryResultSortsAndFiltersLikeATable()
+        {
+            using (new TestProject())
+            {
+                await TestProject.Connect();
+                var sql = new SqlViewModel();
+                sql.SetEditorText("SELECT Id AS x, Total FROM Orders");
+                sql.Execute();
+                var result = sql.Result;
+                result.WantData();
+
+                result.SetSort(result.Display.Columns[1], true);
+                Assert.Equal(new object[] { 12L, 11L, 10L }, result.Cast<CdlRowWrapper>().Select(r => r.Cells[0].Value).ToArray());
+                result.SqlFilter = "x > 10";
+                result.GetFilter(result.Display.Columns[1]).SetFilterCommand.Execute("<9");
+                Assert.Equal(11L, result.Cast<CdlRowWrapper>().Single().Cells[0].Value);
+                result.Close();
             }
         }
     }

@@ -1,10 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
 using System.Linq;
+using DbShell.Driver.Common.AbstractDb;
+using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Sqlite;
 
 namespace TeldaVan.Core.GridView
 {
-    // Pages through rows kept in local SQLite storage, e.g. a query result copied there.
+    // Pages through rows kept in local SQLite storage, e.g. a query result copied there; sorted and
+    // filtered in SQLite as a table's rows are.
     public class SqliteStoragePagingModel : TableDataViewModelBase
     {
         readonly SqliteStorage _storage;
@@ -15,14 +21,18 @@ namespace TeldaVan.Core.GridView
         }
 
         public override bool IsReadOnly => true;
+        protected override IDatabaseFactory Factory => SqliteDatabaseFactory.Instance;
+        protected override IDbConnection OpenConnection() => _storage.OpenConnection();
+        protected override string TableSql => "rows";
 
-        protected override int ReadRowCount() => _storage.RowCount;
-
+        // Dates come back as the text they were stored as.
         protected override List<object[]> ReadRows(int skip, int take, bool schema)
         {
-            if (schema)
-                AllColumns = _storage.Structure.Columns.Select((c, i) => new DisplayColumn { Name = c.Name, Expr = QuoteName(c.Name), ResultIndex = i, CommonType = c.CommonType }).ToList();
-            return _storage.LoadRows(skip, take).Select(r => r.Values).ToList();
+            if (!schema)
+                return base.ReadRows(skip, take, false).Select(r => r.Select((v, i) => v is string s && AllColumns[i].CommonType is DbTypeDatetime
+                    && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray()).ToList();
+            AllColumns = _storage.Structure.Columns.Select((c, i) => new DisplayColumn { Name = c.Name, Expr = QuoteName(c.Name), ResultIndex = i, CommonType = c.CommonType }).ToList();
+            return new List<object[]>();
         }
 
         public override void Close()

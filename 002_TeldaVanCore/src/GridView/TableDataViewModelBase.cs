@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using DbShell.Driver.Common.AbstractDb;
 using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Common.DmlFramework;
+using DbShell.Driver.Common.Sql;
 using GalaSoft.MvvmLight.Messaging;
 using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.Filtering;
@@ -124,6 +125,7 @@ namespace TeldaVan.Core.GridView
 
         public void SetColumnLayout(List<string> layout)
         {
+            if (!ConfirmDropEdits()) return;
             _columnLayout = layout;
             Redisplay();
         }
@@ -135,10 +137,20 @@ namespace TeldaVan.Core.GridView
 
         string FilterKey => SqlFilter + "|" + string.Join("|", _filters.Values.Select(f => f.Key));
 
+        // Unsaved edits would be lost when the rows are read again: they are first saved or dropped
+        // as when the document is closed; false when the user cancels.
+        bool ConfirmDropEdits()
+        {
+            bool? save = IsModified ? Injecting.Dialog.ConfirmWithCancel("Save changes of file " + HeaderText + "?") : false;
+            if (save == null || (save == true && !SaveToFile())) return false;
+            if (IsModified) Unmodify();
+            return true;
+        }
+
         void Reload()
         {
+            if (!ConfirmDropEdits()) return;
             _loadedPages.Clear();
-            if (IsModified) Unmodify();
             _loadedFilter = FilterKey;
             _rows = Enumerable.Range(0, ReadRowCount()).Select(i => new CdlRowWrapper(this, i)).ToList();
             CurrentRow = null;
@@ -170,6 +182,7 @@ namespace TeldaVan.Core.GridView
 
         public void SetSort(DisplayColumn column, bool descending)
         {
+            if (!ConfirmDropEdits()) return;
             CurrentSort.Clear();
             CurrentSort.Add(new SortItem { Expr = column.Expr, OrderType = descending ? DmlfSortOrderType.Desc : DmlfSortOrderType.Asc });
             Reload();
@@ -275,9 +288,9 @@ namespace TeldaVan.Core.GridView
                 Unmodify();
                 return true;
             }
-            var commands = changed.Select(BuildUpdate).ToList();
-            var text = string.Join(";\n", commands.Select(c => c.Item1 + "\n-- " + string.Join(", ", c.Item2.Select((v, i) => "@p" + i + " = " + (v ?? "NULL")))));
-            if (!Injecting.Dialog.ConfirmSql(text, Connection)) return false;
+            var values = new List<object>();
+            var commands = changed.Select(r => BuildUpdate(r, values)).ToList();
+            if (!Injecting.Dialog.ConfirmSql(string.Join("\n", commands.Select(c => c.Item1)), Connection)) return false;
             using (var conn = OpenConnection())
             {
                 foreach (var command in commands)
@@ -285,7 +298,7 @@ namespace TeldaVan.Core.GridView
                     using (var cmd = conn.CreateCommand())
                     {
                         cmd.CommandText = command.Item1;
-                        for (int i = 0; i < command.Item2.Count; i++) AddParameter(cmd, "@p" + i, command.Item2[i]);
+                        foreach (var i in command.Item2) AddParameter(cmd, "@p" + i, values[i]);
                         cmd.ExecuteNonQuery();
                     }
                 }
@@ -296,15 +309,19 @@ namespace TeldaVan.Core.GridView
             return true;
         }
 
-        Tuple<string, List<object>> BuildUpdate(CdlRowWrapper row)
+        // The statement ends with ";" and a comment giving its parameters as literals, e.g.
+        // "/* @p0 = 'a', @p1 = 2 */", which the SQL window binds when "Edit SQL" opens the text there;
+        // the parameters are numbered through all statements.
+        Tuple<string, List<int>> BuildUpdate(CdlRowWrapper row, List<object> values)
         {
-            var values = new List<object>();
-            Func<object, string> param = v => { values.Add(v); return "@p" + (values.Count - 1); };
+            var used = new List<int>();
+            Func<object, string> param = v => { used.Add(values.Count); values.Add(v); return "@p" + (values.Count - 1); };
             var set = row.Changes.Select(c => AllColumns[c.Key].Expr + " = " + param(c.Value)).ToList();
             var keys = KeyColumns.ToList();
             var where = AllColumns.Where(c => !(c.CommonType is DbTypeBlob) && (keys.Count == 0 || keys.Contains(c.Name))).Select(c => row.Data[c.ResultIndex.Value] == null
                 ? c.Expr + " IS NULL" : c.Expr + " = " + param(row.Data[c.ResultIndex.Value])).ToList();
-            return Tuple.Create("UPDATE " + TableSql + " SET " + string.Join(", ", set) + " WHERE " + string.Join(" AND ", where), values);
+            return Tuple.Create("UPDATE " + TableSql + " SET " + string.Join(", ", set) + " WHERE " + string.Join(" AND ", where)
+                + ";\n/* " + string.Join(", ", used.Select(i => "@p" + i + " = " + SqlDumper.Format(Factory, "%v", values[i]))) + " */", used);
         }
 
         public static void AddParameter(IDbCommand cmd, string name, object value)

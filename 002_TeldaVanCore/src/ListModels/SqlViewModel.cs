@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -147,6 +148,10 @@ namespace TeldaVan.Core.ListModels
                 using (var cmd = conn.CreateCommand())
                 {
                     cmd.CommandText = sql;
+                    // Parameter values written after the statements of a grid's save, e.g. /* @p0 = 'a', @p1 = 2 */.
+                    foreach (Match m in Regex.Matches(sql, @"/\* (?:(@\w+) = (N?'(?:[^']|'')*'|[^,\s]+),? )+\*/"))
+                        for (int i = 0; i < m.Groups[1].Captures.Count; i++)
+                            TableDataViewModelBase.AddParameter(cmd, m.Groups[1].Captures[i].Value, Literal(m.Groups[2].Captures[i].Value));
                     using (var reader = DatabaseConnection.CurrentFactory.CreateDataAdapter().AdaptReader(cmd.ExecuteReader()))
                     {
                         if (reader.Structure != null && reader.Structure.ColumnCount > 0)
@@ -168,6 +173,13 @@ namespace TeldaVan.Core.ListModels
             }
             NotifyChanged("Result");
             NotifyChanged("Message");
+        }
+
+        static object Literal(string text)
+        {
+            if (text.EndsWith("'")) return text.Substring(text.IndexOf('\'') + 1, text.Length - text.IndexOf('\'') - 2).Replace("''", "'");
+            if (text == "NULL") return null;
+            return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var number) ? number : (object)double.Parse(text, CultureInfo.InvariantCulture);
         }
     }
 
