@@ -75,6 +75,7 @@ namespace DbShell.Driver.Common.Sql
                 case DBNull _: return "NULL";
                 case string s: return QuoteString(s);
                 case bool b: return b ? "1" : "0";
+                case double d: return d.ToString("R", CultureInfo.InvariantCulture);
                 case DateTime dt: return "'" + dt.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
                 case byte[] bytes: return FormatBinary(bytes);
                 case IFormattable f when value.GetType().IsPrimitive || value is decimal: return f.ToString(null, CultureInfo.InvariantCulture);

@@ -25,7 +25,7 @@ namespace TeldaVan.Core.GridView
         protected override IDbConnection OpenConnection() => _storage.OpenConnection();
         protected override string TableSql => "rows";
 
-        // Dates come back as the text they were stored as.
+        // Dates are stored as text and read back as DateTime.
         protected override List<object[]> ReadRows(int skip, int take, bool schema)
         {
             if (!schema)
