@@ -43,6 +43,9 @@ namespace TeldaVan.Core
 
         public override string HeaderText => (FileName != null ? Path.GetFileName(FileName) : GeneratedName) + (IsModified ? " *" : "");
 
+        // A saved document is known by its kind and file, which workspaces and layouts keep; an unsaved one has no key.
+        public override string GetContentKey(bool includeConnection) => FileName != null ? CreateContentKey(includeConnection, Extension, "file", FileName) : null;
+
         public void LoadFile(string fileName)
         {
             FileName = fileName;

@@ -109,6 +109,20 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
+        public void Job35_BrowserKeepsItsPanesWhenItsViewIsMadeAgain()
+        {
+            var browser = new ObjectBrowserModel(new ObjectViewTarget { TableName = new NameWithSchema(null, "Customers") }, new[] { "1" });
+            browser.DispatchLoadLayout();
+            var panes = browser.Tools.ToList();
+            Assert.Contains("(Rows)", panes.Select(x => x.Name));
+
+            browser.DispatchLoadLayout();
+            Assert.Equal(panes, browser.Tools);
+            Assert.Equal(panes, browser.Panes);
+            browser.Close();
+        }
+
+        [Fact]
         public void Job36_TablesOfferBuiltInWidgetsAndSavedWidgetsWithTheirSql()
         {
             var widget = new DataWidgetProjectItem(DatabaseProject.Instance) { Name = "orders.dawi" };

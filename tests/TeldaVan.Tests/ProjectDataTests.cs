@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Xml;
 using DbShell.Core;
+using TeldaVan.Core.AppObjects;
 using TeldaVan.Core.DbShellApi;
 using DbShell.Core.Runtime;
 using TeldaVan.Core.DialogModels;
@@ -106,6 +108,77 @@ namespace TeldaVan.Tests
                 reopened.WorkspaceName = "Evening";
                 Assert.Equal(closeAllStored, reopened.CloseAllDocuments);
                 Assert.Equal(temporary, reopened.TemporaryWorkspace);
+            }
+        }
+
+        [Fact]
+        public void Job34_WorkspaceSavedTwiceKeepsItsDocuments()
+        {
+            using (new TestProject())
+            {
+                var main = MainWindowModel.Instance;
+                main.CurrentWorkspaceName = null;
+                var files = new[] { "a.sql", "b.sql" }.Select(x => Path.Combine(DatabaseProject.Instance.ProjectFolder, x)).ToList();
+                files.ForEach(x => { File.WriteAllText(x, "SELECT 1"); main.OpenFile(x); });
+                main.AddDocument(new SqlViewModel());
+                var added = main.AllDocuments.Skip(main.AllDocuments.Count - 3).ToList();
+                try
+                {
+                    var dialog = new WorkspaceDialogModel { WorkspaceName = "Morning" };
+                    dialog.CheckAllDocumentsCommand.Execute("1");
+                    dialog.Save();
+                    DatabaseProject.Instance.UpdateProject();
+
+                    // Reopened on the current workspace: the saved files come back ticked, the unsaved window (no file) does not.
+                    var again = new WorkspaceDialogModel();
+                    var ticked = again.Documents.Where(x => x.DocumentChecked).Select(x => x.Document).ToList();
+                    Assert.Equal(new[] { true, true, false }, added.Select(ticked.Contains));
+                    again.Save();
+
+                    var kept = new XmlDocument();
+                    kept.Load(Path.Combine(DatabaseProject.Instance.ProjectFolder, "Morning.wspace.documents"));
+                    Assert.Equal(files, kept.SelectNodes("/Documents/Document/FileName").Cast<XmlElement>().Select(x => x.InnerText).Where(files.Contains));
+                }
+                finally
+                {
+                    added.ForEach(main.ClosedDocument);
+                    main.CurrentWorkspaceName = null;
+                }
+            }
+        }
+
+        [Fact]
+        public void Job33_FilteredFavoritesFollowTheConnectionAndWorkspace()
+        {
+            using (new TestProject())
+            {
+                var north = TestProject.AddSqlite("north");
+                var south = TestProject.AddSqlite("south");
+                var project = DatabaseProject.Instance;
+                project.AddProjectItem(new FavoriteProjectItem(project) { DisplayName = "Orders", GroupName = "North", ObjectKey = "x", Connections = new[] { north.Name }.ToList() });
+                project.AddProjectItem(new FavoriteProjectItem(project) { DisplayName = "Report", GroupName = "Daily", ObjectKey = "y", Workspaces = new[] { "Daily.wspace" }.ToList() });
+                project.UpdateProject();
+                var favorites = MainWindowModel.Instance.FavoritesViewModel;
+                FavoriteProjectItem.IsFilteringFavorites = true;
+                try
+                {
+                    new WorkspaceDialogModel { WorkspaceName = "Daily" }.Save();
+                    MainWindowModel.Instance.CurrentWorkspaceName = "Other";
+                    DatabaseConnection.Switch(north).Wait();
+                    Assert.Equal(new[] { "North" }, favorites.Select(x => x.DisplayName));
+
+                    DatabaseConnection.Switch(south).Wait();
+                    Assert.Empty(favorites);
+
+                    project.UpdateProject();
+                    new WorkspaceAppObject(WorkspaceProjectItem.GetWorkspaces().Single(x => x.DisplayName == "Daily")).DefaultAction();
+                    Assert.Equal(new[] { "Daily" }, favorites.Select(x => x.DisplayName));
+                }
+                finally
+                {
+                    FavoriteProjectItem.IsFilteringFavorites = false;
+                    MainWindowModel.Instance.CurrentWorkspaceName = null;
+                }
             }
         }
     }

@@ -29,12 +29,14 @@ namespace TeldaVan.Controls
             Messenger.Default.Register<SaveObjectViewLayout>(this, HandleSaveLayout);
             Messenger.Default.Register<LoadObjectViewLayout>(this, HandleLoadLayout);
             this.DataContextChanged += new DependencyPropertyChangedEventHandler(ObjectBrowserControl_DataContextChanged);
+            // The load handler needs the inner DockPanel, which is there only once the template is applied.
+            this.Loaded += (s, e) => ObjectBrowserControl_DataContextChanged(s, default(DependencyPropertyChangedEventArgs));
         }
 
         void ObjectBrowserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             ObjectBrowserModel model = this.DataContext as ObjectBrowserModel;
-            if (model == null) return;
+            if (model == null || !IsLoaded) return;
             // The model starts the layout load only once its view exists to receive
             // LoadObjectViewLayout.
             model.DispatchLoadLayout();
@@ -84,6 +86,13 @@ namespace TeldaVan.Controls
         private void LayoutSerializationCallback(object sender, LayoutSerializationCallbackEventArgs e)
         {
             ObjectBrowserModel model = (ObjectBrowserModel)DataContext;
+            // A view made again gets the panes the browser already has.
+            var kept = model.Panes.FirstOrDefault(x => x.Name == e.Model.ContentId);
+            if (kept != null)
+            {
+                e.Content = kept;
+                return;
+            }
             var widgets = DataWidgetProjectItem.GetWidgetsFor(model.Target, WidgetUsage.ToolPane);
             var itemToUse = widgets.FirstOrDefault(x => x.NameOrPredefined == e.Model.ContentId);
             if (itemToUse != null)

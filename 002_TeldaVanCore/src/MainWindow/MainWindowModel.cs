@@ -75,6 +75,7 @@ namespace TeldaVan.Core.MainWindow
             Messenger.Default.Register<CurrentConnectionStateChanged>(this, m =>
             {
                 HandleDocumentsSwitch();
+                ReloadFavorites();
                 var item = DatabaseConnection.CurrentItem;
                 SwitchWorkspace(x => x.SwitchOnConnectionChange && item != null && x.ConnectionName == item.ServerItemName && x.DatabaseName == item.DatabaseName);
             });
@@ -84,7 +85,18 @@ namespace TeldaVan.Core.MainWindow
         public string OpenConnectionOnStartup { get; set; }
         public string OpenDatabaseOnStartup { get; set; }
         public string OpenLinkedServerOnStartup { get; set; }
-        public string CurrentWorkspaceName { get; set; }
+
+        string _currentWorkspaceName;
+        // Favorites filtered by workspace follow it.
+        public string CurrentWorkspaceName
+        {
+            get { return _currentWorkspaceName; }
+            set
+            {
+                _currentWorkspaceName = value;
+                ReloadFavorites();
+            }
+        }
 
         public Dictionary<string, ToolViewModel> ToolsByName { get; }
         public IEnumerable<ToolViewModel> Tools => ToolsByName.Values;
@@ -229,8 +241,8 @@ namespace TeldaVan.Core.MainWindow
             AddDocument(document);
         }
 
-        // Scripts run by a process call these from its thread.
-        void OnUi(Action action)
+        // Scripts run by a process and panes loading in the background call this from their thread.
+        internal void OnUi(Action action)
         {
             if (_dispatcher.CheckAccess())
                 action();

@@ -273,9 +273,10 @@ namespace TeldaVan.Core.ObjectView
             MainWindowModel.Instance.ToolsByName.Values.OfType<WidgetsViewModel>().First().Reload();
         }
 
-        public void DispatchLogInfo(string msg) => Messages.Add(msg);
+        // Panes log from their background load; Messages is bound to the designer's list.
+        public void DispatchLogInfo(string msg) => MainWindowModel.Instance.OnUi(() => Messages.Add(msg));
 
-        public void DispatchLogError(string msg) => Messages.Add("Error: " + msg);
+        public void DispatchLogError(string msg) => DispatchLogInfo("Error: " + msg);
 
         public void DispatchSqlException(System.Data.SqlClient.SqlException err) => DispatchLogError(String.Format("{0} (line {1})", err.Message, err.LineNumber));
     }
@@ -347,7 +348,7 @@ namespace TeldaVan.Core.ObjectView
 
         /// <summary>
         /// A saved layout is restored by the view; without one, every widget for the target opens
-        /// as a tool pane.
+        /// as a tool pane, once: a view made again shows the panes already there.
         /// </summary>
         public void DispatchLoadLayout()
         {
@@ -356,6 +357,8 @@ namespace TeldaVan.Core.ObjectView
                 Messenger.Default.Send(new LoadObjectViewLayout { Model = this, LayoutData = Definition.LayoutData });
                 return;
             }
+            if (!IsWaiting)
+                return;
             foreach (var widget in DataWidgetProjectItem.GetWidgetsFor(Target, WidgetUsage.ToolPane))
             {
                 var holder = new PaneHolderModel(CreatePane(widget), widget.NameOrPredefined, widget);
