@@ -127,9 +127,10 @@ namespace TeldaVan.Tests
                     var dialog = new WorkspaceDialogModel { WorkspaceName = "Morning" };
                     dialog.CheckAllDocumentsCommand.Execute("1");
                     dialog.Save();
+                    DatabaseConnection.Switch(TestProject.AddSqlite("other")).Wait();
                     DatabaseProject.Instance.UpdateProject();
 
-                    // Reopened on the current workspace: the saved files come back ticked, the unsaved window (no file) does not.
+                    // Reopened on the current workspace under another connection: the saved files come back ticked, the unsaved window (no file) does not.
                     var again = new WorkspaceDialogModel();
                     var ticked = again.Documents.Where(x => x.DocumentChecked).Select(x => x.Document).ToList();
                     Assert.Equal(new[] { true, true, false }, added.Select(ticked.Contains));

@@ -88,7 +88,8 @@ namespace TeldaVan.Core.ContentModels
 
         protected string CreateContentKey(bool includeConnection, params string[] parts)
         {
-            var conn = includeConnection ? new[] { (RelatedConnection ?? DatabaseConnection.CurrentItem)?.Name ?? "" } : new string[0];
+            // Only a bound connection counts: a key that followed the current connection would change under saved workspaces and layouts.
+            var conn = includeConnection ? new[] { RelatedConnection?.Name ?? "" } : new string[0];
             return string.Join("|", conn.Concat(parts));
         }
     }
