@@ -18,9 +18,10 @@ namespace TeldaVan.Controls
     public partial class ObjectBrowserControl : UserControl
     {
         /// <summary>
-        /// Set once, so a layout is restored at most once for the life of this control.
+        /// The browser whose layout this control restored last: browsers' tabs share the control,
+        /// so each browser's layout is restored once while it is shown.
         /// </summary>
-        bool _layoutLoaded = false;
+        object _layoutLoadedFor;
         public ObjectBrowserControl()
         {
             InitializeComponent();
@@ -62,9 +63,9 @@ namespace TeldaVan.Controls
             if (obj.Model != DataContext)
                 return;
             // A second load would clear panes the user already has open.
-            if (_layoutLoaded)
+            if (_layoutLoadedFor == obj.Model)
                 return;
-            _layoutLoaded = true;
+            _layoutLoadedFor = obj.Model;
             // Documents and tools are cleared first because the deserializer rebuilds content
             // through the callback below.
             obj.Model.Documents.Clear();
