@@ -18,9 +18,10 @@ namespace TeldaVan.Controls
     public partial class ObjectBrowserControl : UserControl
     {
         /// <summary>
-        /// Set once, so a layout is restored at most once for the life of this control.
+        /// The browser whose layout this control restored last: browsers' tabs share the control,
+        /// so each browser's layout is restored once while it is shown.
         /// </summary>
-        bool _layoutLoaded = false;
+        object _layoutLoadedFor;
         public ObjectBrowserControl()
         {
             InitializeComponent();
@@ -29,12 +30,14 @@ namespace TeldaVan.Controls
             Messenger.Default.Register<SaveObjectViewLayout>(this, HandleSaveLayout);
             Messenger.Default.Register<LoadObjectViewLayout>(this, HandleLoadLayout);
             this.DataContextChanged += new DependencyPropertyChangedEventHandler(ObjectBrowserControl_DataContextChanged);
+            // The load handler needs the inner DockPanel, which is there only once the template is applied.
+            this.Loaded += (s, e) => ObjectBrowserControl_DataContextChanged(s, default(DependencyPropertyChangedEventArgs));
         }
 
         void ObjectBrowserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             ObjectBrowserModel model = this.DataContext as ObjectBrowserModel;
-            if (model == null) return;
+            if (model == null || !IsLoaded) return;
             // The model starts the layout load only once its view exists to receive
             // LoadObjectViewLayout.
             model.DispatchLoadLayout();
@@ -60,9 +63,9 @@ namespace TeldaVan.Controls
             if (obj.Model != DataContext)
                 return;
             // A second load would clear panes the user already has open.
-            if (_layoutLoaded)
+            if (_layoutLoadedFor == obj.Model)
                 return;
-            _layoutLoaded = true;
+            _layoutLoadedFor = obj.Model;
             // Documents and tools are cleared first because the deserializer rebuilds content
             // through the callback below.
             obj.Model.Documents.Clear();
@@ -84,6 +87,13 @@ namespace TeldaVan.Controls
         private void LayoutSerializationCallback(object sender, LayoutSerializationCallbackEventArgs e)
         {
             ObjectBrowserModel model = (ObjectBrowserModel)DataContext;
+            // A view made again gets the panes the browser already has.
+            var kept = model.Panes.FirstOrDefault(x => x.Name == e.Model.ContentId);
+            if (kept != null)
+            {
+                e.Content = kept;
+                return;
+            }
             var widgets = DataWidgetProjectItem.GetWidgetsFor(model.Target, WidgetUsage.ToolPane);
             var itemToUse = widgets.FirstOrDefault(x => x.NameOrPredefined == e.Model.ContentId);
             if (itemToUse != null)
