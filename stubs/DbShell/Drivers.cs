@@ -107,6 +107,13 @@ namespace DbShell.Driver.Sqlite
                 }), name);
                 foreach (var index in table.Indexes)
                     AnalyserTool.Query(connection, "SELECT name FROM pragma_index_info(@p0) ORDER BY seqno", r => index.Columns.Add(AnalyserTool.Str(r, 0)), index.Name);
+                if (table.Columns.Any(c => c.PrimaryKey) && !table.Indexes.Any(i => i.IsPrimaryKey))
+                {
+                    // A rowid primary key (INTEGER PRIMARY KEY) has no index of its own.
+                    var pk = new IndexInfo { Name = "PK_" + name, OwnerTable = table, IsUnique = true, IsPrimaryKey = true };
+                    pk.Columns.AddRange(table.Columns.Where(c => c.PrimaryKey).Select(c => c.Name));
+                    table.Indexes.Add(pk);
+                }
             }
             AnalyserTool.Query(connection, "SELECT name, sql FROM sqlite_master WHERE type='view' ORDER BY name",
                                r => db.Views.Add(new SqlObjectInfo { FullName = new NameWithSchema(null, r.GetString(0)), CreateSql = AnalyserTool.Str(r, 1) }));

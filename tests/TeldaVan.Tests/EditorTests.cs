@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DbShell.Driver.Common.DbDiff;
 using DbShell.Driver.Common.Structure;
+using DbShell.Driver.Sqlite;
+using Microsoft.Data.Sqlite;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.Editors;
 using TeldaVan.Core.ListModels;
@@ -99,7 +103,7 @@ namespace TeldaVan.Tests
             Assert.False(editor.IsModified);
             Assert.Equal(1L, TestEnv.Exec("SELECT pk FROM pragma_table_info('Invoices') WHERE name = 'Id'"));
             Assert.Equal("Customers.Id", TestEnv.Exec("SELECT \"table\" || '.' || \"to\" FROM pragma_foreign_key_list('Invoices')"));
-            TestEnv.Exec("DROP TABLE Invoices");
+            Drop("DROP TABLE Invoices");
         }
 
         [Theory]
@@ -133,6 +137,103 @@ namespace TeldaVan.Tests
             Assert.StartsWith("CREATE TABLE \"Orders\" (", sync.Script.Text);
             Assert.Contains("ALTER TABLE \"Customers\" ADD \"Name\" TEXT NOT NULL", sync.Script.Text);
             Assert.DoesNotContain("DROP", sync.Script.Text);
+        }
+
+        static TableEditorViewModel Editor(string createSql, string table)
+        {
+            TestEnv.Exec(createSql);
+            TestEnv.Dialog.ConfirmSqlAnswer = true;
+            DatabaseConnection.Current.RequestAnalysis(true);
+            return new TableEditorViewModel(TestEnv.Table(table), DatabaseConnection.Current);
+        }
+
+        // Leaves the connection's structure as the other tests expect it.
+        static void Drop(string sql)
+        {
+            TestEnv.Exec(sql);
+            DatabaseConnection.Current.RequestAnalysis(true);
+        }
+
+        static DatabaseInfo Analyse(SqliteConnection conn) => SqliteDatabaseFactory.Instance.AnalyseDatabase(conn);
+
+        [Fact]
+        public void Job26_RenamedColumnIsRenamedAsTheSqlTabShows()
+        {
+            var editor = Editor("CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT)", "Notes");
+            editor.Columns[1].Name = "Remark";
+            editor.ShowSql();
+
+            Assert.True(editor.Apply());
+
+            Assert.Equal(editor.Sql.Text, TestEnv.Dialog.LastSql);
+            Assert.Equal("Id,Remark", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
+            Drop("DROP TABLE Notes");
+        }
+
+        [Fact]
+        public void Job26_KeysTabListsTheKeysAndSaveAppliesTheirChanges()
+        {
+            var editor = Editor("CREATE TABLE Parts (Id INTEGER PRIMARY KEY, Code TEXT UNIQUE, Name TEXT); CREATE INDEX IX_Parts_Name ON Parts (Name)", "Parts");
+            Assert.Equal(new[] { "INDEX", "PRIMARY KEY", "UNIQUE" }, editor.Keys.Select(k => k.ObjectType).OrderBy(x => x));
+            editor.Keys.Remove(editor.Keys.Single(k => k.Name == "IX_Parts_Name"));
+            editor.AddKeyCommand.Execute(null);
+            editor.SelectedKey = editor.Keys.Last();
+            editor.SelectedKey.ObjectType = "INDEX";
+            editor.SelectedKey.SelectedColumns = new List<string> { "Name", "Code" };
+            editor.SelectedKey.AddColumnCommand.Execute(null);
+            Assert.Equal(new[] { "Id" }, editor.SelectedKey.AvailableColumns);
+
+            Assert.True(editor.Apply());
+
+            Assert.Equal("KEY_3", TestEnv.Exec("SELECT group_concat(name) FROM pragma_index_list('Parts') WHERE origin = 'c'"));
+            Assert.Equal("Name,Code", TestEnv.Exec("SELECT group_concat(name) FROM (SELECT name FROM pragma_index_info('KEY_3') ORDER BY seqno)"));
+            Drop("DROP TABLE Parts");
+        }
+
+        [Fact]
+        public void Job26_ASecondSaveSendsOnlyTheChangesSinceTheFirst()
+        {
+            var editor = Editor("CREATE TABLE Stock (Id INTEGER PRIMARY KEY)", "Stock");
+            editor.AddColumnCommand.Execute(null);
+            editor.Columns[1].Name = "ProductId";
+            Assert.True(editor.Apply());
+            editor.AddColumnCommand.Execute(null);
+            editor.Columns[2].Name = "Weight";
+
+            Assert.True(editor.Apply());
+
+            Assert.Equal("ALTER TABLE \"Stock\" ADD \"Weight\" int", TestEnv.Dialog.LastSql);
+            Assert.Equal("Id,ProductId,Weight", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Stock')"));
+            Drop("DROP TABLE Stock");
+        }
+
+        [Fact]
+        public void Job27_SyncCreatesReferencedTablesFirstWithKeysIndexesAndActions()
+        {
+            DatabaseInfo source;
+            using (var model = new SqliteConnection("Data Source=" + Path.Combine(TestEnv.Folder, "model.db") + ";Pooling=False"))
+            using (var cmd = model.CreateCommand())
+            {
+                model.Open();
+                cmd.CommandText = "CREATE TABLE Lines (Id INTEGER PRIMARY KEY, ShipId INTEGER REFERENCES Ships (Id) ON DELETE CASCADE, Pos TEXT);"
+                    + "CREATE INDEX IX_Lines_Pos ON Lines (Pos); CREATE TABLE Ships (Id INTEGER PRIMARY KEY, Code TEXT UNIQUE)";
+                cmd.ExecuteNonQuery();
+                source = Analyse(model);
+            }
+            using (var conn = (SqliteConnection)DatabaseConnection.Current.Connect())
+            {
+                var sync = new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory);
+                Assert.Equal(new[] { "Create Ships", "Create Lines" }, sync.Objects.Where(x => x.ActionType == DbDiffActionType.Create).Select(x => x.ToString()).ToArray());
+                sync.Objects.Where(x => x.ActionType == DbDiffActionType.Drop).ToList().ForEach(x => x.IsChecked = false);
+                sync.Merge();
+
+                Assert.Empty(new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory).Keys);
+                TestEnv.Exec("DROP INDEX IX_Lines_Pos");
+                source.FindTable(new NameWithSchema(null, "Lines")).ForeignKeys[0].OnDeleteAction = ForeignKeyAction.NoAction;
+                var keys = new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory).Keys;
+                Assert.Equal(new[] { "Drop FK_Lines_0", "Create IX_Lines_Pos", "Create FK_Lines_0" }, keys.Select(x => x.ToString()).ToArray());
+            }
+            Drop("DROP TABLE Lines; DROP TABLE Ships");
         }
     }
 }

@@ -25,7 +25,7 @@ namespace TeldaVan.Tests
                 Assert.Equal("ItemNames", view.DisplayName);
                 Assert.Contains("SELECT Name FROM Items", view.Structure.CreateSql);
                 Assert.Equal(view, AppObject.DeserializeFromObjectKey(view.GetCoveringObjectKey()));
-                Assert.Equal("Indexes and keys (2)", keys.HeaderText);
+                Assert.Equal("Indexes and keys (3)", keys.HeaderText);
                 var index = keys.ViewCollection.Single(i => i.DisplayName == "Items.IX_Items_Name");
                 Assert.Equal(new[] { "Name, Id", "INDEX" }, new[] { index.Columns, index.Kind });
                 Assert.Contains(keys.ViewCollection, i => i.Kind == "UNIQUE" && i.Columns == "Code");

@@ -112,6 +112,11 @@ namespace TeldaVan.Controls
             }
         }
 
+        private void tabSql_Selected(object sender, RoutedEventArgs e)
+        {
+            Model?.ShowSql();
+        }
+
         private void lbxColumns_Selection_Changed(object sender, SelectionChangedEventArgs e)
         {
             if (Model.SelectedKey == null)

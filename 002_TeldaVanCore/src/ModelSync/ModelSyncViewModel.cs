@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using DbShell.Driver.Common.AbstractDb;
 using DbShell.Driver.Common.DbDiff;
-using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 using ICSharpCode.AvalonEdit.Document;
 using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.Project;
+using TeldaVan.Core.TableEditor;
 using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.ModelSync
@@ -45,40 +45,45 @@ namespace TeldaVan.Core.ModelSync
         public override string ToString() => ActionType + " " + Name;
     }
 
-    // Compares the source structure with the target (the current database) by tables, columns
-    // and foreign keys; the checked differences make the Script that Merge runs on the target.
+    // Compares the source structure with the target (the current database) by tables, columns,
+    // keys and foreign keys; the checked differences make the Script that Merge runs on the target.
+    // Keys and foreign keys match by what they do (a changed one is dropped and created again);
+    // tables come after the tables they reference.
     public class ModelSyncViewModel : DocumentViewModel
     {
-        readonly IDatabaseFactory _factory;
-
         public ModelSyncViewModel(DatabaseInfo source, DatabaseInfo target, IDatabaseFactory factory)
         {
-            _factory = factory;
-            foreach (var table in source.Tables)
+            var sql = new TableSqlWriter(factory);
+            foreach (var table in ByReferences(source.Tables))
             {
                 var other = target.FindTable(table.FullName);
-                Objects.Add(other == null ? Item(DbDiffActionType.Create, table.FullName, CreateTableSql(table)) : Item(DbDiffActionType.Ignore, table.FullName, null));
+                Objects.Add(other == null ? Item(DbDiffActionType.Create, table.FullName, string.Join(";\n", sql.CreateTable(table))) : Item(DbDiffActionType.Ignore, table.FullName, null));
                 if (other == null) continue;
+                var inlineFks = table.ForeignKeys.Where(k => k.Columns.Count == 1 && other.Columns.All(c => c.Name != k.Columns[0])).ToList();
                 foreach (var column in table.Columns)
                 {
                     var otherColumn = other.Columns.FirstOrDefault(c => c.Name == column.Name);
                     string name = table.FullName + "." + column.Name;
                     if (otherColumn == null)
-                        Columns.Add(Item(DbDiffActionType.Create, name, Format("^alter ^table %f ^add %s", table.FullName, ColumnSql(column))));
+                        Columns.Add(Item(DbDiffActionType.Create, name, sql.AddColumn(table.FullName, column, inlineFks.FirstOrDefault(k => k.Columns[0] == column.Name))));
                     else if (otherColumn.DataType != column.DataType || otherColumn.NotNull != column.NotNull)
-                        Columns.Add(Item(DbDiffActionType.Alter, name, Format("^alter ^table %f ^alter ^column %s", table.FullName, ColumnSql(column))));
+                        Columns.Add(Item(DbDiffActionType.Alter, name, sql.AlterColumn(table.FullName, column)));
                     else
                         Columns.Add(Item(DbDiffActionType.Ignore, name, null));
                 }
                 foreach (var column in other.Columns.Where(c => table.Columns.All(x => x.Name != c.Name)))
-                    Columns.Add(Item(DbDiffActionType.Drop, table.FullName + "." + column.Name, Format("^alter ^table %f ^drop ^column %i", table.FullName, column.Name)));
-                foreach (var fk in table.ForeignKeys.Where(k => other.ForeignKeys.All(x => x.Name != k.Name)))
-                    Keys.Add(Item(DbDiffActionType.Create, fk.Name, Format("^alter ^table %f ^add %s", table.FullName, ForeignKeySql(fk))));
-                foreach (var fk in other.ForeignKeys.Where(k => table.ForeignKeys.All(x => x.Name != k.Name)))
-                    Keys.Add(Item(DbDiffActionType.Drop, fk.Name, Format("^alter ^table %f ^drop ^constraint %i", table.FullName, fk.Name)));
+                    Columns.Add(Item(DbDiffActionType.Drop, table.FullName + "." + column.Name, sql.DropColumn(table.FullName, column.Name)));
+                foreach (var fk in other.ForeignKeys.Where(k => table.ForeignKeys.All(x => sql.Definition(x) != sql.Definition(k))))
+                    Keys.Add(Item(DbDiffActionType.Drop, fk.Name, sql.DropConstraint(table.FullName, fk.Name)));
+                foreach (var key in other.Indexes.Where(k => table.Indexes.All(x => sql.Definition(x) != sql.Definition(k))))
+                    Keys.Add(Item(DbDiffActionType.Drop, key.Name, sql.DropKey(table.FullName, key)));
+                foreach (var key in table.Indexes.Where(k => other.Indexes.All(x => sql.Definition(x) != sql.Definition(k))))
+                    Keys.Add(Item(DbDiffActionType.Create, key.Name, sql.AddKey(table.FullName, key)));
+                foreach (var fk in table.ForeignKeys.Where(k => !inlineFks.Contains(k) && other.ForeignKeys.All(x => sql.Definition(x) != sql.Definition(k))))
+                    Keys.Add(Item(DbDiffActionType.Create, fk.Name, sql.AddForeignKey(table.FullName, fk)));
             }
             foreach (var table in target.Tables.Where(t => source.FindTable(t.FullName) == null))
-                Objects.Add(Item(DbDiffActionType.Drop, table.FullName, Format("^drop ^table %f", table.FullName)));
+                Objects.Add(Item(DbDiffActionType.Drop, table.FullName, sql.Format("^drop ^table %f", table.FullName)));
             UpdateScript();
         }
 
@@ -97,15 +102,16 @@ namespace TeldaVan.Core.ModelSync
             return item;
         }
 
-        string Format(string format, params object[] args) => SqlDumper.Format(_factory, format, args);
-
-        string ColumnSql(ColumnInfo column) => Format("%i %s", column.Name, column.DataType) + (column.NotNull ? Format(" ^not ^null") : "");
-
-        string ForeignKeySql(ForeignKeyInfo fk) =>
-            Format("^constraint %i ^foreign ^key (%s) ^references %f (%s)", fk.Name, string.Join(", ", fk.Columns.Select(c => Format("%i", c))), fk.RefTableName, string.Join(", ", fk.RefColumns.Select(c => Format("%i", c))));
-
-        string CreateTableSql(TableInfo table) =>
-            Format("^create ^table %f (\n  %s\n)", table.FullName, string.Join(",\n  ", table.Columns.Select(ColumnSql).Concat(table.ForeignKeys.Select(ForeignKeySql))));
+        static IEnumerable<TableInfo> ByReferences(IEnumerable<TableInfo> tables)
+        {
+            var left = tables.ToList();
+            while (left.Count > 0)
+            {
+                var next = left.FirstOrDefault(t => t.ForeignKeys.All(fk => fk.RefTableName == t.FullName || left.All(x => x.FullName != fk.RefTableName))) ?? left[0];
+                left.Remove(next);
+                yield return next;
+            }
+        }
 
         void UpdateScript() => Script.Text = string.Join(";\n", CheckedItems.Select(x => x.Sql));
 
@@ -131,7 +137,7 @@ namespace TeldaVan.Core.ModelSync
                     }
                 }
             }
-            DatabaseConnection.Current.RequestAnalysis(false);
+            DatabaseConnection.Current.RequestAnalysis(true);
         }
     }
 }

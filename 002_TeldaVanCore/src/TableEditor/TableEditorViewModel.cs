@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 using GalaSoft.MvvmLight.Messaging;
+using ICSharpCode.AvalonEdit.Document;
 using TeldaVan.Core.ContentModels;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.Utility;
@@ -61,14 +61,17 @@ namespace TeldaVan.Core.TableEditor
             {
                 foreach (var name in SelectedColumns ?? new List<string>()) Columns.Add(new IndexOrKeyColumnEditor { Name = name });
                 NotifyChanged("AvailableColumns");
+                _owner.Modify();
             });
             RemoveColumnCommand = new RelayCommand(x =>
             {
                 foreach (var column in SelectedKeyColumns ?? new List<IndexOrKeyColumnEditor>()) Columns.Remove(column);
                 NotifyChanged("AvailableColumns");
+                _owner.Modify();
             });
         }
 
+        public IndexInfo Original { get; set; }
         public string Name { get; set; }
         public string ObjectType { get; set; } = "PRIMARY KEY";
         public ObservableCollection<IndexOrKeyColumnEditor> Columns { get; } = new ObservableCollection<IndexOrKeyColumnEditor>();
@@ -89,18 +92,12 @@ namespace TeldaVan.Core.TableEditor
     public class TableEditorViewModel : DocumentViewModel
     {
         readonly DatabaseConnection _connection;
+        IndexOrKeyEditor _selectedKey;
 
         public TableEditorViewModel(TableInfo table, DatabaseConnection connection)
         {
-            Table = table;
             _connection = connection;
-            foreach (var column in table?.Columns ?? new List<ColumnInfo>())
-            {
-                var type = column.DataType.Split('(', ',', ')');
-                Columns.Add(new ColumnInfoEditor { Original = column, Name = column.Name, DataType = type[0], Length = type.ElementAtOrDefault(1), Scale = type.ElementAtOrDefault(2), NotNull = column.NotNull });
-            }
-            foreach (var fk in table?.ForeignKeys ?? new List<ForeignKeyInfo>())
-                ForeignKeys.Add(new ForeignKeyEditor { Original = fk, Name = fk.Name, ColumnName = fk.Columns.FirstOrDefault(), RefTableName = fk.RefTableName?.ToString(), RefColumnName = fk.RefColumns.FirstOrDefault(), OnDeleteAction = fk.OnDeleteAction, OnUpdateAction = fk.OnUpdateAction });
+            Load(table);
             AddColumnCommand = new RelayCommand(x => Add(Columns, new ColumnInfoEditor { Name = "column" + (Columns.Count + 1), DataType = "int" }));
             AddForeignKeyCommand = new RelayCommand(x => Add(ForeignKeys, new ForeignKeyEditor { Name = "FK_" + (ForeignKeys.Count + 1) }));
             AddKeyCommand = new RelayCommand(x => Add(Keys, new IndexOrKeyEditor(this) { Name = "KEY_" + (Keys.Count + 1) }));
@@ -114,7 +111,18 @@ namespace TeldaVan.Core.TableEditor
         public ObservableCollection<ForeignKeyEditor> ForeignKeys { get; } = new ObservableCollection<ForeignKeyEditor>();
         public ObservableCollection<IndexOrKeyEditor> Keys { get; } = new ObservableCollection<IndexOrKeyEditor>();
         public ObservableCollection<CheckEditor> Checks { get; } = new ObservableCollection<CheckEditor>();
-        public IndexOrKeyEditor SelectedKey { get; set; }
+        public TextDocument Sql { get; } = new TextDocument();
+
+        public IndexOrKeyEditor SelectedKey
+        {
+            get { return _selectedKey; }
+            set
+            {
+                _selectedKey = value;
+                NotifyChanged("SelectedKey");
+            }
+        }
+
         public ICommand AddColumnCommand { get; }
         public ICommand AddForeignKeyCommand { get; }
         public ICommand AddKeyCommand { get; }
@@ -123,6 +131,30 @@ namespace TeldaVan.Core.TableEditor
 
         public static IEnumerable GetObjectTypes() => new[] { "PRIMARY KEY", "UNIQUE", "INDEX" };
 
+        // The table as it is: the editor's starting point, again after each Apply. Checks are not
+        // read from databases, so the applied ones leave the list.
+        void Load(TableInfo table)
+        {
+            Table = table;
+            Columns.Clear();
+            ForeignKeys.Clear();
+            Keys.Clear();
+            Checks.Clear();
+            foreach (var column in table?.Columns ?? new List<ColumnInfo>())
+            {
+                var type = column.DataType.Split('(', ',', ')');
+                Columns.Add(new ColumnInfoEditor { Original = column, Name = column.Name, DataType = type[0], Length = type.ElementAtOrDefault(1), Scale = type.ElementAtOrDefault(2), NotNull = column.NotNull });
+            }
+            foreach (var fk in table?.ForeignKeys ?? new List<ForeignKeyInfo>())
+                ForeignKeys.Add(new ForeignKeyEditor { Original = fk, Name = fk.Name, ColumnName = fk.Columns.FirstOrDefault(), RefTableName = fk.RefTableName?.ToString(), RefColumnName = fk.RefColumns.FirstOrDefault(), OnDeleteAction = fk.OnDeleteAction, OnUpdateAction = fk.OnUpdateAction });
+            foreach (var index in table?.Indexes ?? new List<IndexInfo>())
+            {
+                var key = new IndexOrKeyEditor(this) { Original = index, Name = index.Name, ObjectType = TableSqlWriter.KeyType(index) };
+                foreach (var column in index.Columns) key.Columns.Add(new IndexOrKeyColumnEditor { Name = column });
+                Keys.Add(key);
+            }
+        }
+
         void Add<T>(ObservableCollection<T> list, T item)
         {
             list.Add(item);
@@ -130,54 +162,66 @@ namespace TeldaVan.Core.TableEditor
             Messenger.Default.Send(new GoToAddedRowMessage { ItemsSource = list });
         }
 
-        string Format(string format, params object[] args) => SqlDumper.Format(_connection.Factory, format, args);
+        static ColumnInfo ColumnOf(ColumnInfoEditor c) => new ColumnInfo { Name = c.Name, DataType = c.TypeSql, NotNull = c.NotNull };
 
-        string ColumnSql(ColumnInfoEditor c) => Format("%i %s", c.Name, c.TypeSql) + (c.NotNull ? Format(" ^not ^null") : "");
+        ForeignKeyInfo ForeignKeyOf(ForeignKeyEditor f)
+        {
+            var fk = new ForeignKeyInfo { Name = f.Name, RefTableName = NameWithSchema.Parse(f.RefTableName), OnDeleteAction = f.OnDeleteAction, OnUpdateAction = f.OnUpdateAction };
+            fk.Columns.Add(f.ColumnName);
+            fk.RefColumns.Add(f.RefColumnName ?? RefKey(f));
+            return fk;
+        }
 
-        string ReferenceSql(ForeignKeyEditor fk) =>
-            Format(" ^references %f (%i)", NameWithSchema.Parse(fk.RefTableName), fk.RefColumnName ?? RefKey(fk))
-            + Format(" ^on ^delete %s ^on ^update %s", ActionSql(fk.OnDeleteAction), ActionSql(fk.OnUpdateAction));
+        static IndexInfo KeyOf(IndexOrKeyEditor k)
+        {
+            var key = new IndexInfo { Name = k.Name, IsPrimaryKey = k.ObjectType == "PRIMARY KEY", IsUnique = k.ObjectType != "INDEX" };
+            key.Columns.AddRange(k.Columns.Select(c => c.Name));
+            return key;
+        }
 
         string RefKey(ForeignKeyEditor fk) => _connection.Analysed?.FindTable(NameWithSchema.Parse(fk.RefTableName))?.Columns.FirstOrDefault(c => c.PrimaryKey)?.Name;
 
-        static string ActionSql(ForeignKeyAction action) => action == ForeignKeyAction.NoAction ? "NO ACTION" : action == ForeignKeyAction.SetNull ? "SET NULL" : action == ForeignKeyAction.SetDefault ? "SET DEFAULT" : "CASCADE";
-
-        string KeyColumns(IndexOrKeyEditor key) => string.Join(", ", key.Columns.Select(c => Format("%i", c.Name)));
-
         // One statement per change. A foreign key on a new column goes into its ADD COLUMN, which
-        // also SQLite accepts.
+        // also SQLite accepts; a changed key is dropped and added again.
         public List<string> GetSqlCommands(NameWithSchema name)
         {
-            var res = new List<string>();
-            var inlineFks = ForeignKeys.Where(f => f.Original == null && f.RefTableName != null && Columns.Any(c => c.Original == null && c.Name == f.ColumnName)).ToList();
+            var sql = new TableSqlWriter(_connection.Factory);
+            var checks = Checks.Select(c => sql.Format("^constraint %i ^check (%s)", c.Name, c.Definition)).ToList();
+            var newFks = ForeignKeys.Where(f => f.Original == null && f.RefTableName != null).ToList();
             if (Table == null)
             {
-                var parts = Columns.Select(c => ColumnSql(c) + string.Concat(inlineFks.Where(f => f.ColumnName == c.Name).Select(ReferenceSql)))
-                    .Concat(Keys.Where(k => k.ObjectType != "INDEX").Select(k => Format("^constraint %i %s (%s)", k.Name, k.ObjectType, KeyColumns(k))))
-                    .Concat(Checks.Select(c => Format("^constraint %i ^check (%s)", c.Name, c.Definition)));
-                res.Add(Format("^create ^table %f (\n  %s\n)", name, string.Join(",\n  ", parts)));
+                var table = new TableInfo { FullName = name };
+                table.Columns.AddRange(Columns.Select(ColumnOf));
+                table.ForeignKeys.AddRange(newFks.Select(ForeignKeyOf));
+                table.Indexes.AddRange(Keys.Select(KeyOf));
+                return sql.CreateTable(table, checks.ToArray());
             }
-            else
-            {
-                foreach (var column in Table.Columns.Where(o => Columns.All(c => c.Original != o)))
-                    res.Add(Format("^alter ^table %f ^drop ^column %i", name, column.Name));
-                foreach (var c in Columns.Where(c => c.Original == null))
-                    res.Add(Format("^alter ^table %f ^add %s", name, ColumnSql(c) + string.Concat(inlineFks.Where(f => f.ColumnName == c.Name).Select(ReferenceSql))));
-                foreach (var c in Columns.Where(c => c.Original != null && (c.TypeSql != c.Original.DataType || c.NotNull != c.Original.NotNull)))
-                    res.Add(Format("^alter ^table %f ^alter ^column %s", name, ColumnSql(c)));
-                foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o)))
-                    res.Add(Format("^alter ^table %f ^drop ^constraint %i", name, fk.Name));
-                foreach (var fk in ForeignKeys.Where(f => f.Original == null && f.RefTableName != null && !inlineFks.Contains(f)))
-                    res.Add(Format("^alter ^table %f ^add ^constraint %i ^foreign ^key (%i)", name, fk.Name, fk.ColumnName) + ReferenceSql(fk));
-                foreach (var key in Keys.Where(k => k.ObjectType != "INDEX"))
-                    res.Add(Format("^alter ^table %f ^add ^constraint %i %s (%s)", name, key.Name, key.ObjectType, KeyColumns(key)));
-                foreach (var check in Checks)
-                    res.Add(Format("^alter ^table %f ^add ^constraint %i ^check (%s)", name, check.Name, check.Definition));
-            }
-            foreach (var index in Keys.Where(k => k.ObjectType == "INDEX"))
-                res.Add(Format("^create ^index %i ^on %f (%s)", index.Name, name, KeyColumns(index)));
+            var res = new List<string>();
+            var inlineFks = newFks.Where(f => Columns.Any(c => c.Original == null && c.Name == f.ColumnName)).ToList();
+            var changedKeys = Keys.Where(k => k.Original == null || k.Name != k.Original.Name || sql.Definition(KeyOf(k)) != sql.Definition(k.Original)).ToList();
+            foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o)))
+                res.Add(sql.DropConstraint(name, fk.Name));
+            foreach (var key in Table.Indexes.Where(o => Keys.Except(changedKeys).All(k => k.Original != o)))
+                res.Add(sql.DropKey(name, key));
+            foreach (var column in Table.Columns.Where(o => Columns.All(c => c.Original != o)))
+                res.Add(sql.DropColumn(name, column.Name));
+            foreach (var c in Columns.Where(c => c.Original != null && c.Name != c.Original.Name))
+                res.Add(sql.RenameColumn(name, c.Original.Name, c.Name));
+            foreach (var c in Columns.Where(c => c.Original == null))
+                res.Add(sql.AddColumn(name, ColumnOf(c), inlineFks.Where(f => f.ColumnName == c.Name).Select(ForeignKeyOf).FirstOrDefault()));
+            foreach (var c in Columns.Where(c => c.Original != null && (c.TypeSql != c.Original.DataType || c.NotNull != c.Original.NotNull)))
+                res.Add(sql.AlterColumn(name, ColumnOf(c)));
+            foreach (var fk in newFks.Except(inlineFks))
+                res.Add(sql.AddForeignKey(name, ForeignKeyOf(fk)));
+            foreach (var key in changedKeys)
+                res.Add(sql.AddKey(name, KeyOf(key)));
+            foreach (var check in checks)
+                res.Add(sql.Format("^alter ^table %f ^add %s", name, check));
             return res;
         }
+
+        // Fills the SQL tab with what Save would run.
+        public void ShowSql() => Sql.Text = string.Join(";\n", GetSqlCommands(Table?.FullName ?? new NameWithSchema(null, "New table")));
 
         public override bool SaveToFile() => Apply();
 
@@ -199,8 +243,9 @@ namespace TeldaVan.Core.TableEditor
                     }
                 }
             }
+            _connection.RequestAnalysis(true);
+            Load(_connection.Analysed?.FindTable(name));
             Unmodify();
-            _connection.RequestAnalysis(false);
             return true;
         }
     }
