@@ -7,12 +7,16 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using DbShell.Driver.Sqlite;
+using TeldaVan.Core.ContentModels;
+using TeldaVan.Core.Diagrams;
 using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.GridView;
 using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Interfaces;
+using TeldaVan.Core.ListModels;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
+using TeldaVan.Core.TableEditor;
 using TeldaVan.Core.TreeModel;
 using TeldaVan.Core.Utility;
 using Unity;
@@ -141,29 +145,33 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
-        public async Task SwitchConnectionDialogOffersTheOtherMultiConnectionDocuments()
+        public async Task Job7_SwitchConnectionDialogOffersOnlyMultiConnectionDocuments()
         {
             using (new TestProject())
             {
                 var shop = await TestProject.Connect();
                 var other = TestProject.AddSqlite("other");
                 var documents = MainWindowModel.Instance.AllDocuments;
-                var doc1 = new TableViewModel(DatabaseConnection.CurrentStructure.Tables[0], DatabaseConnection.Current);
-                var doc2 = new TableViewModel(DatabaseConnection.CurrentStructure.Tables[1], DatabaseConnection.Current);
-                documents.Add(doc1);
-                documents.Add(doc2);
+                var sql = new SqlViewModel();
+                var diagram = new DiagramViewModel();
+                var table = new TableViewModel(DatabaseConnection.CurrentStructure.Tables[0], DatabaseConnection.Current);
+                var editor = new TableEditorViewModel(DatabaseConnection.CurrentStructure.Tables[1], DatabaseConnection.Current);
+                var added = new DocumentViewModel[] { sql, table, diagram, editor };
+                foreach (var document in added)
+                    documents.Add(document);
                 try
                 {
-                    var model = new SwitchConnectionDialogModel(doc1, other);
-                    Assert.Same(doc1, model.Document);
+                    var model = new SwitchConnectionDialogModel(sql, other);
+                    Assert.Same(sql, model.Document);
                     Assert.Same(other, model.Database.Connection);
-                    Assert.Equal(new[] { doc2 }, model.OtherDocuments.Select(x => x.Document));
+                    Assert.Equal(new DocumentViewModel[] { diagram }, model.OtherDocuments.Select(x => x.Document));
                     Assert.Equal(shop.UserFriendlyName, model.OtherDocuments[0].ConnectionText);
+                    Assert.Null(new SwitchConnectionDialogModel(table, other).Document);
                 }
                 finally
                 {
-                    documents.Remove(doc1);
-                    documents.Remove(doc2);
+                    foreach (var document in added)
+                        documents.Remove(document);
                 }
             }
         }

@@ -7,7 +7,9 @@ namespace TeldaVan.Core.ContentModels
 {
     public enum DocumentConnectionMode
     {
-        MultipleConnection
+        MultipleConnection,
+        // Bound to the connection it was opened on; the switch dialog leaves it alone.
+        SingleConnection
     }
 
     public abstract class DocumentViewModel : ViewModelBase

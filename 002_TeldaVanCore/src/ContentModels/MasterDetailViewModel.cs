@@ -29,6 +29,7 @@ namespace TeldaVan.Core.ContentModels
         public TableDataViewModelBase Detail { get; }
         public bool IsDetailActive { get; set; }
         public override string HeaderText => Master.HeaderText;
+        public override DocumentConnectionMode ConnectionMode => DocumentConnectionMode.SingleConnection;
 
         public override bool SaveToFile() => Master.SaveToFile() && Detail.SaveToFile();
     }

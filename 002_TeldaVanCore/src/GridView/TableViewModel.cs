@@ -27,6 +27,7 @@ namespace TeldaVan.Core.GridView
         public TableInfo Table { get; }
         public override string HeaderText => Table.FullName.ToString() + (IsModified ? " *" : "");
         protected override DatabaseConnection Connection => _connection;
+        public override DocumentConnectionMode ConnectionMode => DocumentConnectionMode.SingleConnection;
         public override string GetCloseConnectionWarning() => IsModified ? "Unsaved changes of table " + Table.FullName : null;
         protected override IDatabaseFactory Factory => _connection.Factory;
         protected override string TableSql => SqlDumper.Format(Factory, "%f", Table.FullName);

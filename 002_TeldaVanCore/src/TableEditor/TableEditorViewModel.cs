@@ -110,6 +110,7 @@ namespace TeldaVan.Core.TableEditor
 
         public TableInfo Table { get; private set; }
         public override string HeaderText => Table?.FullName.ToString() ?? "New table";
+        public override DocumentConnectionMode ConnectionMode => DocumentConnectionMode.SingleConnection;
         public ObservableCollection<ColumnInfoEditor> Columns { get; } = new ObservableCollection<ColumnInfoEditor>();
         public ObservableCollection<ForeignKeyEditor> ForeignKeys { get; } = new ObservableCollection<ForeignKeyEditor>();
         public ObservableCollection<IndexOrKeyEditor> Keys { get; } = new ObservableCollection<IndexOrKeyEditor>();
