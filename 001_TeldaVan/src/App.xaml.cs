@@ -55,6 +55,9 @@ namespace TeldaVan
 			this.Resources.Add("nullCommand", new RelayCommand(p => { }, p => false));
 			Injecting.Container.RegisterType<IDialogService, DialogService>();
 			DataGridCopyBehaviour.Initialize();
+			// Query-design tables are placed and joined also before the first designer view exists.
+			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Core.Diagrams.PlaceQueryDesignTablesMessage>(typeof(QueryDesign.LayoutEngine), QueryDesign.LayoutEngine.HandlePlaceTables);
+			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Core.Diagrams.QueryDesignPlaceReferencesMessage>(typeof(QueryDesign.LayoutEngine), QueryDesign.LayoutEngine.HandlePlaceReferences);
 
 			this.DispatcherUnhandledException += App_DispatcherUnhandledException;
 			// Runs before the ".dbm" check below, so a project file given as the first argument

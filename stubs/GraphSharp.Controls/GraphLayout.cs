@@ -77,27 +77,11 @@ namespace GraphSharp.Controls
                 RaiseLoadPositions();
                 return;
             }
+            // The grid is the start of the algorithm (GraphShape's own random start lets the FR
+            // algorithms put vertices on one point and give NaN) and the layout when it fails.
             var vertices = _controls.Keys.ToList();
-            var factory = new StandardLayoutAlgorithmFactory<TVertex, TEdge, TGraph>();
-            string name = LayoutAlgorithmType == "EfficientSugiyama" ? "Sugiyama" : LayoutAlgorithmType;
-            if (name != null && vertices.Count > 0 && factory.IsValidAlgorithm(name))
-            {
-                var sizes = new Dictionary<TVertex, GraphShape.Size>();
-                foreach (var pair in _controls)
-                {
-                    pair.Value.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                    sizes[pair.Key] = new GraphShape.Size(pair.Value.DesiredSize.Width, pair.Value.DesiredSize.Height);
-                }
-                var algorithm = factory.CreateAlgorithm(name, new LayoutContext<TVertex, TEdge, TGraph>(Graph, new Dictionary<TVertex, GraphShape.Point>(), sizes, LayoutMode.Simple), null);
-                algorithm.Compute();
-                var rects = algorithm.VerticesPositions.ToDictionary(p => p.Key, p => new GraphShape.Rect(p.Value.X - sizes[p.Key].Width / 2, p.Value.Y - sizes[p.Key].Height / 2, sizes[p.Key].Width, sizes[p.Key].Height));
-                if (factory.NeedOverlapRemoval(name))
-                    new FSAAlgorithm<TVertex>(rects, new OverlapRemovalParameters()).Compute();
-                double left = rects.Values.Min(r => r.Left), top = rects.Values.Min(r => r.Top);
-                foreach (var pair in rects)
-                    RaiseVertexPositionChanged(pair.Key, new Point(pair.Value.Left - left, pair.Value.Top - top));
-                return;
-            }
+            var grid = new Dictionary<TVertex, Point>();
+            var sizes = new Dictionary<TVertex, GraphShape.Size>();
             int columns = Math.Max(1, (int)Math.Ceiling(Math.Sqrt(vertices.Count)));
             double x = 0, y = 0, rowHeight = 0;
             for (int i = 0; i < vertices.Count; i++)
@@ -110,11 +94,34 @@ namespace GraphSharp.Controls
                 }
                 var control = _controls[vertices[i]];
                 control.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                RaiseVertexPositionChanged(vertices[i], new Point(x, y));
+                grid[vertices[i]] = new Point(x, y);
+                sizes[vertices[i]] = new GraphShape.Size(control.DesiredSize.Width, control.DesiredSize.Height);
                 x += control.DesiredSize.Width + Spacing;
                 rowHeight = Math.Max(rowHeight, control.DesiredSize.Height);
             }
+            var factory = new StandardLayoutAlgorithmFactory<TVertex, TEdge, TGraph>();
+            string name = LayoutAlgorithmType == "EfficientSugiyama" ? "Sugiyama" : LayoutAlgorithmType;
+            if (name != null && vertices.Count > 0 && factory.IsValidAlgorithm(name))
+            {
+                var start = grid.ToDictionary(p => p.Key, p => new GraphShape.Point(p.Value.X + sizes[p.Key].Width / 2, p.Value.Y + sizes[p.Key].Height / 2));
+                var algorithm = factory.CreateAlgorithm(name, new LayoutContext<TVertex, TEdge, TGraph>(Graph, start, sizes, LayoutMode.Simple), null);
+                algorithm.Compute();
+                var rects = algorithm.VerticesPositions.ToDictionary(p => p.Key, p => new GraphShape.Rect(p.Value.X - sizes[p.Key].Width / 2, p.Value.Y - sizes[p.Key].Height / 2, sizes[p.Key].Width, sizes[p.Key].Height));
+                if (factory.NeedOverlapRemoval(name))
+                    new FSAAlgorithm<TVertex>(rects, new OverlapRemovalParameters()).Compute();
+                if (rects.Count == vertices.Count && rects.Values.All(r => IsFinite(r.Left) && IsFinite(r.Top)))
+                {
+                    double left = rects.Values.Min(r => r.Left), top = rects.Values.Min(r => r.Top);
+                    foreach (var pair in rects)
+                        RaiseVertexPositionChanged(pair.Key, new Point(pair.Value.Left - left, pair.Value.Top - top));
+                    return;
+                }
+            }
+            foreach (var pair in grid)
+                RaiseVertexPositionChanged(pair.Key, pair.Value);
         }
+
+        static bool IsFinite(double value) => !double.IsNaN(value) && !double.IsInfinity(value);
 
         public bool IsHighlightedVertex(TVertex vertex) => vertex != null && vertex == _highlighted;
 

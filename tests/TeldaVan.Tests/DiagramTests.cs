@@ -1,8 +1,12 @@
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using DbShell.Driver.Common.Structure;
 using TeldaVan.Core.Diagrams;
+using TeldaVan.Core.MainWindow;
+using TeldaVan.Core.Project;
 using TeldaVan.Core.QueryDesign;
+using TeldaVan.Core.TableEditor;
 using Xunit;
 
 namespace TeldaVan.Tests
@@ -52,6 +56,61 @@ namespace TeldaVan.Tests
             Assert.Empty(diagram.Tables.Single().RefsAsFrom);
             Assert.Contains(Name("Customers"), diagram.AvailableTableNames);
             Assert.DoesNotContain(Name("Orders"), diagram.AvailableTableNames);
+        }
+
+        [Fact]
+        public void Job23_RemovedTablesLeaveTheGraphAndCountAsChanges()
+        {
+            var diagram = new DiagramViewModel();
+            diagram.SetEditorText(CreateDiagramText("Customers", "Orders"));
+            Assert.Equal(2, diagram.Graph.VertexCount);
+
+            diagram.RemoveTables(new[] { Name("Customers") });
+            Assert.True(diagram.IsModified);
+            Assert.Equal(1, diagram.Graph.VertexCount);
+            diagram.Unmodify();
+            diagram.RemoveAllTables();
+            Assert.True(diagram.IsModified);
+            Assert.Equal(0, diagram.Graph.VertexCount);
+        }
+
+        static string CreateDiagramText(params string[] tables)
+        {
+            var diagram = new DiagramViewModel();
+            diagram.AddTables(tables.Select(Name));
+            return diagram.GetEditorText();
+        }
+
+        [Fact]
+        public async Task Job23_OpenDiagramShowsTheColumnAndReferenceTheTableEditorAdds()
+        {
+            using (var project = new TestProject())
+            {
+                await DatabaseConnection.Switch(TestProject.AddSqlite("diagram", "CREATE TABLE Products (Id INTEGER PRIMARY KEY); CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Total REAL);"));
+                var diagram = new DiagramViewModel();
+                diagram.AddTables(new[] { Name("Orders"), Name("Products") });
+                var documents = MainWindowModel.Instance.AllDocuments;
+                documents.Add(diagram);
+                try
+                {
+                    var editor = new TableEditorViewModel(DatabaseConnection.CurrentStructure.FindTable(Name("Orders")), DatabaseConnection.Current);
+                    editor.AddColumnCommand.Execute(null);
+                    editor.Columns[2].Name = "ProductId";
+                    editor.AddForeignKeyCommand.Execute(null);
+                    editor.ForeignKeys[0].ColumnName = "ProductId";
+                    editor.ForeignKeys[0].RefTableName = "Products";
+                    project.Dialog.Answers["ConfirmSql"] = args => true;
+                    Assert.True(editor.Apply());
+
+                    TestProject.WaitFor(() => diagram.References.Count == 1);
+                    Assert.Equal(new[] { "Id", "Total", "ProductId" }, diagram.Tables[0].Columns.Select(c => c.ColumnName).ToArray());
+                    Assert.Equal("Products", diagram.References[0].ToTable.TableName);
+                }
+                finally
+                {
+                    documents.Remove(diagram);
+                }
+            }
         }
 
         [Fact]

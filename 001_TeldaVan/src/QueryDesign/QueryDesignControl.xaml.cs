@@ -16,12 +16,6 @@ namespace TeldaVan.QueryDesign
         /// </summary>
         QueryDesignViewModel _bindedModel = null;
 
-        static QueryDesignControl()
-        {
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Core.Diagrams.PlaceQueryDesignTablesMessage>(typeof(LayoutEngine), LayoutEngine.HandlePlaceTables);
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Core.Diagrams.QueryDesignPlaceReferencesMessage>(typeof(LayoutEngine), LayoutEngine.HandlePlaceReferences);
-        }
-
         public QueryDesignControl()
         {
             InitializeComponent();

@@ -375,6 +375,7 @@ namespace TeldaVan.Core.Diagrams
 				DoRemoveTable(table);
 			}
 			ChangedGraph();
+			Modify();
 			NotifyChangedTables();
 		}
 
@@ -533,6 +534,8 @@ namespace TeldaVan.Core.Diagrams
 		{
 			Tables.Clear();
 			References.Clear();
+			ChangedGraph();
+			Modify();
 			NotifyChangedTables();
 		}
 

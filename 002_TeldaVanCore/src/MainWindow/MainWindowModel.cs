@@ -78,6 +78,12 @@ namespace TeldaVan.Core.MainWindow
                 var item = DatabaseConnection.CurrentItem;
                 SwitchWorkspace(x => x.SwitchOnConnectionChange && item != null && x.ConnectionName == item.ServerItemName && x.DatabaseName == item.DatabaseName);
             });
+            // The reloaded structure of the current connection reaches the documents that work on it.
+            Messenger.Default.Register<CurrentStructureLoaded>(this, m =>
+            {
+                foreach (var document in AllDocuments.Where(x => x.RelatedConnection == null || x.RelatedConnection.IsCurrentConnection))
+                    document.HandleStructureChanged();
+            });
         }
 
         public string OpenProjectOnStartup { get; set; }
