@@ -13,6 +13,7 @@ namespace TeldaVan.Core.ContentModels
         {
             Master = master;
             Detail = detail;
+            RelatedConnection = master.RelatedConnection;
             Messenger.Default.Register<TableDataViewModelBase>(this, model =>
             {
                 if (model != Master || model.CurrentRow == null || Detail.AllColumns == null) return;

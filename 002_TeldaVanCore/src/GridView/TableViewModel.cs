@@ -22,6 +22,7 @@ namespace TeldaVan.Core.GridView
         {
             Table = table;
             _connection = connection;
+            RelatedConnection = connection?.Item;
         }
 
         public TableInfo Table { get; }

@@ -97,6 +97,7 @@ namespace TeldaVan.Core.TableEditor
         public TableEditorViewModel(TableInfo table, DatabaseConnection connection)
         {
             _connection = connection;
+            RelatedConnection = connection?.Item;
             Load(table);
             AddColumnCommand = new RelayCommand(x => Add(Columns, new ColumnInfoEditor { Name = "column" + (Columns.Count + 1), DataType = "int" }));
             AddForeignKeyCommand = new RelayCommand(x => Add(ForeignKeys, new ForeignKeyEditor { Name = "FK_" + (ForeignKeys.Count + 1) }));
