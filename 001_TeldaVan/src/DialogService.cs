@@ -282,8 +282,8 @@ namespace TeldaVan
         public void InfoFindReplace(string message)
         {
             // Owned by the find/replace window instead of the main window, so the message appears
-            // over the window the user is working in.
-            MessageBox.Show(Windows.FindReplaceWindow.CurrentInstance, message, "TeldaVan", MessageBoxButton.OK, MessageBoxImage.Information);
+            // over the window the user is working in; once that window is closed (F3), by the main window.
+            MessageBox.Show((Window)Windows.FindReplaceWindow.CurrentInstance ?? MainWindow.Instance, message, "TeldaVan", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         public bool ChooseDatabase(ChooseDatabaseDialogModel model)

@@ -162,9 +162,9 @@ namespace TeldaVan.Tests
         }
 
         [Theory]
-        [InlineData(null, false, true)]
-        [InlineData(false, true, false)]
-        public void Job41_ModifiedDocumentClosesOnlyAfterConfirmation(bool? answer, bool allowed, bool stillModified)
+        [InlineData(null, false)]
+        [InlineData(false, true)]
+        public void Job41_ModifiedDocumentClosesOnlyAfterConfirmation(bool? answer, bool allowed)
         {
             var model = MainWindowModel.Instance;
             var doc = new SqlViewModel();
@@ -173,8 +173,9 @@ namespace TeldaVan.Tests
             TestEnv.Dialog.ConfirmWithCancelAnswer = answer;
 
             Assert.Equal(allowed, model.AllowCloseDocuments());
-            Assert.Equal(stillModified, doc.IsModified);
+            // The dock panel calls this after every answer; the next close or the exit asks again.
             doc.AllowDiscardChanges();
+            Assert.True(doc.IsModified);
             model.ClosedDocument(doc);
         }
 

@@ -50,8 +50,8 @@ namespace TeldaVan.Controls
                 // without saving.
                 if (result == null)
                     e.Cancel = true;
-                // Runs for every answer, including a cancelled close, so the model drops its
-                // pending-change state.
+                // Runs for every answer, including a cancelled close; the document stays modified
+                // until it is saved, so the next close asks again.
                 document.AllowDiscardChanges();
             }
             // Once the close is cancelled, the connection warning is skipped so the user is not

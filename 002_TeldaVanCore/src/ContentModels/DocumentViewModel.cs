@@ -43,7 +43,11 @@ namespace TeldaVan.Core.ContentModels
             NotifyChanged("HeaderText");
         }
 
-        public void AllowDiscardChanges() => Unmodify();
+        // Called after the save prompt whatever the answer. IsModified stays until a save succeeds,
+        // so a cancelled close or a failed save asks again on the next close or at exit.
+        public void AllowDiscardChanges()
+        {
+        }
 
         public virtual bool SaveToFile() => true;
 

@@ -301,7 +301,6 @@ namespace TeldaVan.Core.MainWindow
                 bool? result = Injecting.Dialog.ConfirmWithCancel("Save changes of file " + document.HeaderText + "?");
                 if (result == null || (result == true && !document.SaveToFile()))
                     return false;
-                document.AllowDiscardChanges();
             }
             return true;
         }
