@@ -36,14 +36,12 @@ namespace DbShell.Excel
         }
     }
 
-    public class Sheet : ITabularDataSource, ITabularDataTarget
+    public class Sheet : ITabularDataSource
     {
         public string Name { get; set; }
         public string SheetName { get; set; }
 
         public ICdlReader CreateReader(IShellContext context) => ((ExcelModel)context.GetVariable(Name)).CreateReader(SheetName);
-
-        public ICdlWriter CreateWriter(TableInfo rowFormat, IShellContext context) => ((ExcelModel)context.GetVariable(Name)).CreateWriter(SheetName, rowFormat);
 
         public override string ToString() => Name + "/" + SheetName;
     }
@@ -54,7 +52,6 @@ namespace DbShell.Excel.ExcelModels
     public class ExcelModel
     {
         private readonly OfficeOpenXml.ExcelPackage _package;
-        private bool _modified;
 
         private ExcelModel(string path)
         {
@@ -84,24 +81,7 @@ namespace DbShell.Excel.ExcelModels
 
         internal ICdlReader CreateReader(string sheet) => new SheetReader(_package.Workbook.Worksheets[sheet], GetSheetStructure(sheet));
 
-        internal ICdlWriter CreateWriter(string sheet, TableInfo format)
-        {
-            var ws = _package.Workbook.Worksheets[sheet];
-            if (ws != null)
-                _package.Workbook.Worksheets.Delete(ws);
-            ws = _package.Workbook.Worksheets.Add(sheet);
-            for (int i = 0; i < format.ColumnCount; i++)
-                ws.Cells[1, i + 1].Value = format.Columns[i].Name;
-            _modified = true;
-            return new SheetWriter(ws);
-        }
-
-        public void Close()
-        {
-            if (_modified)
-                _package.Save();
-            _package.Dispose();
-        }
+        public void Close() => _package.Dispose();
 
         private class SheetReader : ICdlReader
         {
@@ -118,33 +98,6 @@ namespace DbShell.Excel.ExcelModels
             public int FieldCount => Structure.ColumnCount;
             public object this[int index] => _sheet.Cells[_row, index + 1].Value;
             public bool Read() => _sheet.Dimension != null && ++_row <= _sheet.Dimension.End.Row;
-
-            public void Dispose()
-            {
-            }
-        }
-
-        private class SheetWriter : ICdlWriter
-        {
-            private readonly OfficeOpenXml.ExcelWorksheet _sheet;
-            private int _row = 1;
-
-            public SheetWriter(OfficeOpenXml.ExcelWorksheet sheet)
-            {
-                _sheet = sheet;
-            }
-
-            public void Write(ICdlRecord row)
-            {
-                _row++;
-                for (int i = 0; i < row.FieldCount; i++)
-                {
-                    var cell = _sheet.Cells[_row, i + 1];
-                    cell.Value = row[i];
-                    if (row[i] is DateTime)
-                        cell.Style.Numberformat.Format = "yyyy-mm-dd hh:mm:ss";
-                }
-            }
 
             public void Dispose()
             {

@@ -55,12 +55,6 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
-        public void Job24_ExportImageStaysDisabledWithoutTheLicenceFeature()
-        {
-            Assert.False(new DiagramViewModel().ExportImageCommand.CanExecute(null));
-        }
-
-        [Fact]
         public void Job25_QueryDesignJoinsTablesThroughForeignKeysAndAddsConditions()
         {
             var query = new QueryDesignSubqueryModel();

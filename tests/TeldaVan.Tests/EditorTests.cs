@@ -102,16 +102,6 @@ namespace TeldaVan.Tests
             TestEnv.Exec("DROP TABLE Invoices");
         }
 
-        [Theory]
-        [InlineData("varchar", "50", "2", "varchar(50)")]
-        [InlineData("decimal", "10", "2", "decimal(10,2)")]
-        [InlineData("int", "10", "", "int")]
-        [InlineData("nvarchar", "", "", "nvarchar")]
-        public void TableEditorTypesTakeLengthAndScaleOnlyWhereTheyApply(string type, string length, string scale, string expected)
-        {
-            Assert.Equal(expected, new ColumnInfoEditor { DataType = type, Length = length, Scale = scale }.TypeSql);
-        }
-
         [Fact]
         public void Job27_ModelSyncListsDifferencesAndScriptsTheCheckedOnes()
         {

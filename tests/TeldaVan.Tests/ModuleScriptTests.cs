@@ -12,8 +12,13 @@ using Xunit;
 
 namespace TeldaVan.Tests
 {
-    public class ModuleScriptTests
+    [Collection("Core")]
+    public class ModuleScriptTests : IDisposable
     {
+        static string ScriptFile => Path.Combine(ModuleManager.BaseModulesPath, "test.dbsh");
+        readonly bool _madeFolder = !Directory.Exists(ModuleManager.BaseModulesPath);
+        readonly int _keywordSets = ModuleManager.Instance.KeywordSets.Count, _generators = ModuleManager.Instance.SqlGenerators.Count;
+
         const string Script = @"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
   <KeywordSet AddonId='test.keywords' UseInCompletion='True' CompletionPriority='1'>WHERE
   SELECT
@@ -27,7 +32,7 @@ FROM</KeywordSet>
         public void ModuleScriptsRegisterKeywordsAndGenerateSqlForSuitableObjects()
         {
             Directory.CreateDirectory(ModuleManager.BaseModulesPath);
-            File.WriteAllText(Path.Combine(ModuleManager.BaseModulesPath, "test.dbsh"), Script);
+            File.WriteAllText(ScriptFile, Script);
 
             TeldaVanKeywordsProvider.Initialize();
             CoreLoader.Load();
@@ -47,6 +52,16 @@ FROM</KeywordSet>
             var sql = new StringWriter();
             generator.GenerateSql(sql, table, new SqliteDatabaseFactory().CreateDumper(new StringWriter()), context);
             Assert.Equal("SELECT * FROM Orders", sql.ToString());
+        }
+
+        // The script, its folder and what it registered leave with the test.
+        public void Dispose()
+        {
+            File.Delete(ScriptFile);
+            if (_madeFolder)
+                Directory.Delete(ModuleManager.BaseModulesPath);
+            ModuleManager.Instance.KeywordSets.RemoveRange(_keywordSets, ModuleManager.Instance.KeywordSets.Count - _keywordSets);
+            ModuleManager.Instance.SqlGenerators.RemoveRange(_generators, ModuleManager.Instance.SqlGenerators.Count - _generators);
         }
     }
 }

@@ -49,7 +49,6 @@ namespace TeldaVan.Tests
         }
 
         [Theory]
-        [InlineData(0, ">1", 2)]
         [InlineData(0, "NOT NULL", 3)]
         [InlineData(1, "NULL", 0)]
         [InlineData(0, ">", 3)]

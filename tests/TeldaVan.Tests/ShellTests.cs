@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using DbShell.Common;
 using DbShell.Core.Runtime;
@@ -49,6 +51,19 @@ namespace TeldaVan.Tests
             DatabaseProject.Open(ProjectFile);
             DatabaseProject.Instance.AddProjectItem(new DatabaseProjectItem(DatabaseProject.Instance) { Name = "test.con", ConnectionString = "Data Source=" + DbFile });
             Task.Run(() => DatabaseConnection.Switch(DatabaseProject.Instance.GetItems<DatabaseProjectItem>().Single())).Wait();
+            var queue = UiWork; // the thread must not wait for this type's initialisation
+            new Thread(() => { foreach (var work in queue.GetConsumingEnumerable()) work(); }) { IsBackground = true }.Start();
+            OnUi(() => MainWindowModel.Instance.GetType());
+        }
+
+        // The program's UI thread: it makes the main window model, and scripts run there (CoreLoader, menus).
+        static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+
+        public static void OnUi(Action action)
+        {
+            var task = new Task(action);
+            UiWork.Add(task.RunSynchronously);
+            task.GetAwaiter().GetResult();
         }
 
         public static void Init()
@@ -129,14 +144,22 @@ namespace TeldaVan.Tests
         public void Job01_StartupOpensTheProjectAndConnectsTheNamedConnection()
         {
             var model = MainWindowModel.Instance;
+            var opened = DatabaseProject.Instance;
+            DatabaseProjectItem connected = null;
+            var token = new object();
+            Messenger.Default.Register<ConnectionStateChanged>(token, m => connected = m.ProjectItem);
             model.OpenProjectOnStartup = TestEnv.ProjectFile;
             model.OpenConnectionOnStartup = "test";
             model.BackstageVisible = true;
 
             model.OnWindowStartup();
+            Messenger.Default.Unregister(token);
 
+            // TestEnv had opened the project and the connection already: start-up must open them anew.
+            Assert.NotSame(opened, DatabaseProject.Instance);
             Assert.Equal(TestEnv.Folder, DatabaseProject.Instance.ProjectFolder);
-            Assert.Equal("test.con", DatabaseConnection.CurrentItem.Name);
+            Assert.Same(DatabaseProject.Instance, connected.Project);
+            Assert.Equal("test.con", connected.Name);
             Assert.False(model.BackstageVisible);
         }
 
@@ -199,15 +222,12 @@ namespace TeldaVan.Tests
         public void Job44_ScriptOpensSqlAndJobWindows()
         {
             var model = MainWindowModel.Instance;
-            // The test thread stands for the UI thread that the model was made on, as CoreLoader runs scripts there.
-            typeof(MainWindowModel).GetField("_dispatcher", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(model, System.Windows.Threading.Dispatcher.CurrentDispatcher);
             var script = (IRunnable)ShellLoader.LoadString(@"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
   <OpenSqlWindow>SELECT * FROM Orders WHERE Id = @(1 + 1)</OpenSqlWindow>
   <OpenJobWindow />
 </Module>");
 
-            TestEnv.RunScript(script);
+            TestEnv.OnUi(() => TestEnv.RunScript(script));
 
             var sql = model.AllDocuments.OfType<SqlViewModel>().Last();
             Assert.Equal("SELECT * FROM Orders WHERE Id = 2", sql.Document.Text);

@@ -343,14 +343,6 @@ namespace TeldaVan.Core.GridView
 
         public void ToggleColumnManagerVisibility() => IsColumnManagerVisible = !IsColumnManagerVisible;
 
-        public void SetAllColumnsVisible(bool visible)
-        {
-            BatchChangingColumnVisibility = true;
-            DisplayColumns?.ForEach(x => x.IsColumnVisible = visible);
-            BatchChangingColumnVisibility = false;
-            Messenger.Default.Send(new ColumnVisibilityBatchFinished { Model = this });
-        }
-
         public void Highlight(DmlfConditionBase condition)
         {
             HighlightCondition = condition;

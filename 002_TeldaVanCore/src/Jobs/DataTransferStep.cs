@@ -56,14 +56,9 @@ namespace TeldaVan.Core.Jobs
 
     public class FileDataTransferTarget : DataTransferTarget
     {
-        readonly FileTargetTablespaceModel _target;
-
         public FileDataTransferTarget(DataTransferMapping mapping, FileTargetTablespaceModel target) : base(mapping)
         {
-            _target = target;
         }
-
-        public string FileName => _target.GetOutputFileName(Mapping.OutputName);
     }
 
     public class FileSectionTarget : DataTransferTarget
