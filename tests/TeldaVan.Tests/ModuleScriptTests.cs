@@ -12,8 +12,14 @@ using Xunit;
 
 namespace TeldaVan.Tests
 {
-    public class ModuleScriptTests
+    [Collection("Core")]
+    public class ModuleScriptTests : IDisposable
     {
+        static string ScriptFile => Path.Combine(ModuleManager.BaseModulesPath, "test.dbsh");
+        readonly bool _madeFolder = !Directory.Exists(ModuleManager.BaseModulesPath);
+        readonly int _keywordSets = ModuleManager.Instance.KeywordSets.Count, _generators = ModuleManager.Instance.SqlGenerators.Count,
+            _formats = ModuleManager.Instance.SaveTableFormats.Count;
+
         const string Script = @"<Module xmlns='clr-namespace:TeldaVan.Core.DbShellApi;assembly=TeldaVan.Core'>
   <KeywordSet AddonId='test.keywords' UseInCompletion='True' CompletionPriority='1'>WHERE
   SELECT
@@ -27,7 +33,7 @@ FROM</KeywordSet>
         public void ModuleScriptsRegisterKeywordsAndGenerateSqlForSuitableObjects()
         {
             Directory.CreateDirectory(ModuleManager.BaseModulesPath);
-            File.WriteAllText(Path.Combine(ModuleManager.BaseModulesPath, "test.dbsh"), Script);
+            File.WriteAllText(ScriptFile, Script);
 
             TeldaVanKeywordsProvider.Initialize();
             CoreLoader.Load();
@@ -69,6 +75,17 @@ FROM</KeywordSet>
             Assert.False(guarded.SuitableFor(column, context));
             Assert.True(either.SuitableFor(column, context));
             Assert.False(either.SuitableFor(table, context));
+        }
+
+        // The script, its folder and what it registered leave with the test.
+        public void Dispose()
+        {
+            File.Delete(ScriptFile);
+            if (_madeFolder)
+                Directory.Delete(ModuleManager.BaseModulesPath);
+            ModuleManager.Instance.KeywordSets.RemoveRange(_keywordSets, ModuleManager.Instance.KeywordSets.Count - _keywordSets);
+            ModuleManager.Instance.SqlGenerators.RemoveRange(_generators, ModuleManager.Instance.SqlGenerators.Count - _generators);
+            ModuleManager.Instance.SaveTableFormats.RemoveRange(_formats, ModuleManager.Instance.SaveTableFormats.Count - _formats);
         }
     }
 }
