@@ -53,6 +53,13 @@ namespace TeldaVan.Core.ContentModels
 
         public virtual bool SaveToFile() => true;
 
+        // Asks whether to save the changes; false when the user cancels or the save fails.
+        public bool ConfirmSaveChanges()
+        {
+            bool? result = Injecting.Dialog.ConfirmWithCancel("Save changes of file " + HeaderText + "?");
+            return result == false || (result == true && SaveToFile());
+        }
+
         public virtual string GetCloseConnectionWarning() => null;
 
         public virtual void Open()

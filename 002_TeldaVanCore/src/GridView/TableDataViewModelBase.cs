@@ -141,8 +141,7 @@ namespace TeldaVan.Core.GridView
         // as when the document is closed; false when the user cancels.
         bool ConfirmDropEdits()
         {
-            bool? save = IsModified ? Injecting.Dialog.ConfirmWithCancel("Save changes of file " + HeaderText + "?") : false;
-            if (save == null || (save == true && !SaveToFile())) return false;
+            if (IsModified && !ConfirmSaveChanges()) return false;
             if (IsModified) Unmodify();
             return true;
         }

@@ -316,8 +316,7 @@ namespace TeldaVan.Core.MainWindow
         {
             foreach (var document in AllDocuments.Where(x => x.IsModified).ToList())
             {
-                bool? result = Injecting.Dialog.ConfirmWithCancel("Save changes of file " + document.HeaderText + "?");
-                if (result == null || (result == true && !document.SaveToFile()))
+                if (!document.ConfirmSaveChanges())
                     return false;
             }
             return true;
