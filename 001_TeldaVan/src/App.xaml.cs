@@ -25,6 +25,9 @@ using System.Reflection;
 using DbShell.Core.RazorModels;
 using DbShell.Common;
 using TeldaVan.Core.Project;
+using TeldaVan.Core.Diagrams;
+using TeldaVan.QueryDesign;
+using GalaSoft.MvvmLight.Messaging;
 
 
 namespace TeldaVan
@@ -56,8 +59,8 @@ namespace TeldaVan
 			Injecting.Container.RegisterType<IDialogService, DialogService>();
 			DataGridCopyBehaviour.Initialize();
 			// Query-design tables are placed and joined also before the first designer view exists.
-			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Core.Diagrams.PlaceQueryDesignTablesMessage>(typeof(QueryDesign.LayoutEngine), QueryDesign.LayoutEngine.HandlePlaceTables);
-			GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<Core.Diagrams.QueryDesignPlaceReferencesMessage>(typeof(QueryDesign.LayoutEngine), QueryDesign.LayoutEngine.HandlePlaceReferences);
+			Messenger.Default.Register<PlaceQueryDesignTablesMessage>(typeof(LayoutEngine), LayoutEngine.HandlePlaceTables);
+			Messenger.Default.Register<QueryDesignPlaceReferencesMessage>(typeof(LayoutEngine), LayoutEngine.HandlePlaceReferences);
 
 			this.DispatcherUnhandledException += App_DispatcherUnhandledException;
 			// Runs before the ".dbm" check below, so a project file given as the first argument
