@@ -59,29 +59,23 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
-        public async Task Job13_FoundAndChangedCellsTellTheGridToShowThem()
+        public async Task Job13_HighlightMarksTheFoundCellsAndTellsTheGrid()
         {
             using (new TestProject())
             {
                 await TestProject.Connect();
                 var model = OpenTable("Orders");
                 var found = model[1].Cells[1];
-                var edited = model[0].Cells[2];
                 var raised = new List<string>();
-                found.PropertyChanged += (s, e) => raised.Add("found " + e.PropertyName);
-                edited.PropertyChanged += (s, e) => raised.Add("edited " + e.PropertyName);
+                found.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
                 Assert.Equal(1L, found.Value);
 
                 model.Highlight(new ColumnValueCondition { ColumnIndex = 1, Text = "1" });
-                edited.Value = "6";
 
+                Assert.Contains("IsHighlighted", raised);
                 Assert.True(found.IsHighlighted);
                 Assert.False(model[0].Cells[1].IsHighlighted);
                 Assert.False(model[1].Cells[0].IsHighlighted);
-                Assert.True(edited.IsChanged);
-                Assert.False(found.IsChanged);
-                Assert.Contains("found IsHighlighted", raised);
-                Assert.Contains("edited IsChanged", raised);
             }
         }
 

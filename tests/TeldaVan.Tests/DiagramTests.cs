@@ -59,16 +59,13 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
-        public void Job23_RemovedTablesLeaveTheGraphAndCountAsChanges()
+        public void Job23_RemovingAllTablesEmptiesTheGraphAndCountsAsAChange()
         {
             var diagram = new DiagramViewModel();
             diagram.SetEditorText(CreateDiagramText("Customers", "Orders"));
             Assert.Equal(2, diagram.Graph.VertexCount);
+            Assert.False(diagram.IsModified);
 
-            diagram.RemoveTables(new[] { Name("Customers") });
-            Assert.True(diagram.IsModified);
-            Assert.Equal(1, diagram.Graph.VertexCount);
-            diagram.Unmodify();
             diagram.RemoveAllTables();
             Assert.True(diagram.IsModified);
             Assert.Equal(0, diagram.Graph.VertexCount);

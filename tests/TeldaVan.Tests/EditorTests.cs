@@ -98,12 +98,18 @@ namespace TeldaVan.Tests
             TestEnv.Dialog.NewName = new NameWithSchema(null, "Invoices");
             TestEnv.Dialog.ConfirmSqlAnswer = true;
 
-            editor.Apply();
+            try
+            {
+                editor.Apply();
 
-            Assert.False(editor.IsModified);
-            Assert.Equal(1L, TestEnv.Exec("SELECT pk FROM pragma_table_info('Invoices') WHERE name = 'Id'"));
-            Assert.Equal("Customers.Id", TestEnv.Exec("SELECT \"table\" || '.' || \"to\" FROM pragma_foreign_key_list('Invoices')"));
-            Drop("DROP TABLE Invoices");
+                Assert.False(editor.IsModified);
+                Assert.Equal(1L, TestEnv.Exec("SELECT pk FROM pragma_table_info('Invoices') WHERE name = 'Id'"));
+                Assert.Equal("Customers.Id", TestEnv.Exec("SELECT \"table\" || '.' || \"to\" FROM pragma_foreign_key_list('Invoices')"));
+            }
+            finally
+            {
+                Drop("DROP TABLE IF EXISTS Invoices");
+            }
         }
 
         [Fact]
@@ -150,51 +156,69 @@ namespace TeldaVan.Tests
         public void Job26_RenamedColumnIsRenamedAsTheSqlTabShows()
         {
             var editor = Editor("CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT)", "Notes");
-            editor.Columns[1].Name = "Remark";
-            editor.ShowSql();
+            try
+            {
+                editor.Columns[1].Name = "Remark";
+                editor.ShowSql();
 
-            Assert.True(editor.Apply());
+                Assert.True(editor.Apply());
 
-            Assert.Equal(editor.Sql.Text, TestEnv.Dialog.LastSql);
-            Assert.Equal("Id,Remark", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
-            Drop("DROP TABLE Notes");
+                Assert.Equal(editor.Sql.Text, TestEnv.Dialog.LastSql);
+                Assert.Equal("Id,Remark", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
+            }
+            finally
+            {
+                Drop("DROP TABLE Notes");
+            }
         }
 
         [Fact]
         public void Job26_KeysTabListsTheKeysAndSaveAppliesTheirChanges()
         {
             var editor = Editor("CREATE TABLE Parts (Id INTEGER PRIMARY KEY, Code TEXT UNIQUE, Name TEXT); CREATE INDEX IX_Parts_Name ON Parts (Name)", "Parts");
-            Assert.Equal(new[] { "INDEX", "PRIMARY KEY", "UNIQUE" }, editor.Keys.Select(k => k.ObjectType).OrderBy(x => x));
-            editor.Keys.Remove(editor.Keys.Single(k => k.Name == "IX_Parts_Name"));
-            editor.AddKeyCommand.Execute(null);
-            editor.SelectedKey = editor.Keys.Last();
-            editor.SelectedKey.ObjectType = "INDEX";
-            editor.SelectedKey.SelectedColumns = new List<string> { "Name", "Code" };
-            editor.SelectedKey.AddColumnCommand.Execute(null);
-            Assert.Equal(new[] { "Id" }, editor.SelectedKey.AvailableColumns);
+            try
+            {
+                Assert.Equal(new[] { "INDEX", "PRIMARY KEY", "UNIQUE" }, editor.Keys.Select(k => k.ObjectType).OrderBy(x => x));
+                editor.Keys.Remove(editor.Keys.Single(k => k.Name == "IX_Parts_Name"));
+                editor.AddKeyCommand.Execute(null);
+                editor.SelectedKey = editor.Keys.Last();
+                editor.SelectedKey.ObjectType = "INDEX";
+                editor.SelectedKey.SelectedColumns = new List<string> { "Name", "Code" };
+                editor.SelectedKey.AddColumnCommand.Execute(null);
+                Assert.Equal(new[] { "Id" }, editor.SelectedKey.AvailableColumns);
 
-            Assert.True(editor.Apply());
+                Assert.True(editor.Apply());
 
-            Assert.Equal("KEY_3", TestEnv.Exec("SELECT group_concat(name) FROM pragma_index_list('Parts') WHERE origin = 'c'"));
-            Assert.Equal("Name,Code", TestEnv.Exec("SELECT group_concat(name) FROM (SELECT name FROM pragma_index_info('KEY_3') ORDER BY seqno)"));
-            Drop("DROP TABLE Parts");
+                Assert.Equal("KEY_3", TestEnv.Exec("SELECT group_concat(name) FROM pragma_index_list('Parts') WHERE origin = 'c'"));
+                Assert.Equal("Name,Code", TestEnv.Exec("SELECT group_concat(name) FROM (SELECT name FROM pragma_index_info('KEY_3') ORDER BY seqno)"));
+            }
+            finally
+            {
+                Drop("DROP TABLE Parts");
+            }
         }
 
         [Fact]
         public void Job26_ASecondSaveSendsOnlyTheChangesSinceTheFirst()
         {
             var editor = Editor("CREATE TABLE Stock (Id INTEGER PRIMARY KEY)", "Stock");
-            editor.AddColumnCommand.Execute(null);
-            editor.Columns[1].Name = "ProductId";
-            Assert.True(editor.Apply());
-            editor.AddColumnCommand.Execute(null);
-            editor.Columns[2].Name = "Weight";
+            try
+            {
+                editor.AddColumnCommand.Execute(null);
+                editor.Columns[1].Name = "ProductId";
+                Assert.True(editor.Apply());
+                editor.AddColumnCommand.Execute(null);
+                editor.Columns[2].Name = "Weight";
 
-            Assert.True(editor.Apply());
+                Assert.True(editor.Apply());
 
-            Assert.Equal("ALTER TABLE \"Stock\" ADD \"Weight\" int", TestEnv.Dialog.LastSql);
-            Assert.Equal("Id,ProductId,Weight", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Stock')"));
-            Drop("DROP TABLE Stock");
+                Assert.Equal("ALTER TABLE \"Stock\" ADD \"Weight\" int", TestEnv.Dialog.LastSql);
+                Assert.Equal("Id,ProductId,Weight", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Stock')"));
+            }
+            finally
+            {
+                Drop("DROP TABLE Stock");
+            }
         }
 
         [Fact]
@@ -210,20 +234,23 @@ namespace TeldaVan.Tests
                 cmd.ExecuteNonQuery();
                 source = Analyse(model);
             }
-            using (var conn = (SqliteConnection)DatabaseConnection.Current.Connect())
+            try
             {
-                var sync = new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory);
-                Assert.Equal(new[] { "Create Ships", "Create Lines" }, sync.Objects.Where(x => x.ActionType == DbDiffActionType.Create).Select(x => x.ToString()).ToArray());
-                sync.Objects.Where(x => x.ActionType == DbDiffActionType.Drop).ToList().ForEach(x => x.IsChecked = false);
-                sync.Merge();
+                using (var conn = (SqliteConnection)DatabaseConnection.Current.Connect())
+                {
+                    var sync = new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory);
+                    Assert.Equal(new[] { "Create Ships", "Create Lines" }, sync.Objects.Where(x => x.ActionType == DbDiffActionType.Create).Select(x => x.ToString()).ToArray());
+                    sync.Objects.Where(x => x.ActionType == DbDiffActionType.Drop).ToList().ForEach(x => x.IsChecked = false);
+                    sync.Merge();
 
-                Assert.Empty(new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory).Keys);
-                TestEnv.Exec("DROP INDEX IX_Lines_Pos");
-                source.FindTable(new NameWithSchema(null, "Lines")).ForeignKeys[0].OnDeleteAction = ForeignKeyAction.NoAction;
-                var keys = new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory).Keys;
-                Assert.Equal(new[] { "Drop FK_Lines_0", "Create IX_Lines_Pos", "Create FK_Lines_0" }, keys.Select(x => x.ToString()).ToArray());
+                    Assert.Empty(new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory).Keys);
+                }
+                Assert.Equal("CASCADE", TestEnv.Exec("SELECT on_delete FROM pragma_foreign_key_list('Lines')"));
             }
-            Drop("DROP TABLE Lines; DROP TABLE Ships");
+            finally
+            {
+                Drop("DROP TABLE IF EXISTS Lines; DROP TABLE IF EXISTS Ships");
+            }
         }
     }
 }

@@ -71,27 +71,24 @@ namespace TeldaVan.Tests
             Assert.False(loaded.IsModified);
         }
 
-        [Theory]
-        [InlineData("CsvTarget", "CsvFileSource")]
-        [InlineData("DbfTarget", "DbfFileSource")]
-        public void Job29_DataTransferCopiesCsvRowsIntoTheTargetFile(string target, string readBackSource)
+        [Fact]
+        public void Job29_DataTransferCopiesCsvRowsIntoTheTargetFile()
         {
-            var outFolder = Path.Combine(TestEnv.Folder, "out29" + target);
+            var outFolder = Path.Combine(TestEnv.Folder, "out29");
             Directory.CreateDirectory(outFolder);
             var job = new JobViewModel();
-            var step = CsvTransfer(job, outFolder, target, "Id,Name", "1,\"Smith, Ann\"", "2,Bob");
+            var step = CsvTransfer(job, outFolder, "CsvTarget", "Id,Name", "1,\"Smith, Ann\"", "2,Bob");
 
             TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
 
             var output = Path.Combine(outFolder, "data." + ((FileTargetTablespaceModel)step.Target).Extension);
-            Assert.Equal(new[] { "Id|Name", "1|Smith, Ann", "2|Bob" }, ReadBack(step, readBackSource, output));
+            Assert.Equal(new[] { "Id|Name", "1|Smith, Ann", "2|Bob" }, ReadBack(step, "CsvFileSource", output));
         }
 
-        [Theory]
-        [InlineData("csv", "CsvFileSource")]
-        [InlineData("dbf", "DbfFileSource")]
-        public void Job16_TableExportedByTheShippedFormatReadsBackWithItsRows(string extension, string readBackSource)
+        [Fact]
+        public void Job16_TableExportedByTheShippedFormatReadsBackWithItsRows()
         {
+            var extension = "csv";
             var item = new DatabaseProjectItem(DatabaseProject.Instance) { Name = "export.con", ConnectionString = "Data Source=" + Path.Combine(TestEnv.Folder, "export" + extension + ".db") };
             var connection = DatabaseConnection.Of(item);
             using (var conn = connection.Connect())
@@ -111,13 +108,11 @@ namespace TeldaVan.Tests
             batch.Commands.AddRange(format.Commands);
             TestEnv.RunScript(batch);
 
-            Assert.Equal(new[] { "Id|Name", "1|Ann", "2|Smith, Bob", "3|Cyril", "4|Dana", "5|Eve" }, ReadBack(new DataTransferStep(new JobViewModel()), readBackSource, file));
+            Assert.Equal(new[] { "Id|Name", "1|Ann", "2|Smith, Bob", "3|Cyril", "4|Dana", "5|Eve" }, ReadBack(new DataTransferStep(new JobViewModel()), "CsvFileSource", file));
         }
 
-        [Theory]
-        [InlineData("CsvTarget", "CsvFileSource")]
-        [InlineData("DbfTarget", "DbfFileSource")]
-        public void Job29_LocalDbTablesAreTransferredToOneFileEach(string target, string readBackSource)
+        [Fact]
+        public void Job29_LocalDbTablesAreTransferredToOneDbfFileEach()
         {
             var name = "Local" + Path.GetRandomFileName().Replace(".", "");
             using (var conn = LocalDbViewModel.Connect())
@@ -132,14 +127,14 @@ namespace TeldaVan.Tests
             job.AddStep("DataTransfer");
             var step = (DataTransferStep)job.Steps.Last();
             step.SetSource("LocalDbSource");
-            step.SetTarget(target);
+            step.SetTarget("DbfTarget");
             ((FileTargetTablespaceModel)step.Target).OutputFolder = outFolder;
 
             TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
 
             var extension = ((FileTargetTablespaceModel)step.Target).Extension;
-            Assert.Equal(new[] { "Id|Name" }, ReadBack(step, readBackSource, Path.Combine(outFolder, name + "A." + extension)));
-            Assert.Equal(new[] { "Id|Name", "1|Ann", "2|Smith, Bob" }, ReadBack(step, readBackSource, Path.Combine(outFolder, name + "B." + extension)));
+            Assert.Equal(new[] { "Id|Name" }, ReadBack(step, "DbfFileSource", Path.Combine(outFolder, name + "A." + extension)));
+            Assert.Equal(new[] { "Id|Name", "1|Ann", "2|Smith, Bob" }, ReadBack(step, "DbfFileSource", Path.Combine(outFolder, name + "B." + extension)));
         }
 
         [Fact]

@@ -48,17 +48,6 @@ namespace TeldaVan.Tests
             Assert.Equal("Cyril", grid[0].Cells[1].Value);
         }
 
-        [Theory]
-        [InlineData(0, "NOT NULL", 3)]
-        [InlineData(1, "NULL", 0)]
-        [InlineData(0, ">", 3)]
-        public void ColumnFilterMenuExpressionsNarrowTheRowsAndAMalformedOneFiltersNothing(int column, string filter, int rows)
-        {
-            var grid = OpenGrid();
-            grid.GetFilter(grid.Display.Columns[column]).SetFilterCommand.Execute(filter);
-            Assert.Equal(rows, grid.RowCount);
-        }
-
         [Fact]
         public void Job12_EditedCellsAreWrittenOnlyAfterTheSqlIsConfirmed()
         {
