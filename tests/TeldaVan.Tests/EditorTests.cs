@@ -225,5 +225,51 @@ namespace TeldaVan.Tests
             }
             Drop("DROP TABLE Lines; DROP TABLE Ships");
         }
+
+        [Fact]
+        public void Job27_SyncDropsTheIndexBeforeTheColumnItUses()
+        {
+            TestEnv.Exec("CREATE TABLE Clients (Id INTEGER PRIMARY KEY, Legacy TEXT); CREATE INDEX IX_Clients_Legacy ON Clients (Legacy)");
+            try
+            {
+                using (var conn = (SqliteConnection)DatabaseConnection.Current.Connect())
+                {
+                    var source = Analyse(conn);
+                    var clients = source.FindTable(new NameWithSchema(null, "Clients"));
+                    clients.Columns.RemoveAll(c => c.Name == "Legacy");
+                    clients.Indexes.RemoveAll(k => k.Name == "IX_Clients_Legacy");
+                    var sync = new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory);
+                    Assert.StartsWith("DROP INDEX", sync.Script.Text);
+
+                    sync.Merge();
+
+                    Assert.Equal("Id", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Clients')"));
+                    Assert.Empty(new ModelSyncViewModel(source, Analyse(conn), DatabaseConnection.CurrentFactory).Keys);
+                }
+            }
+            finally
+            {
+                Drop("DROP TABLE Clients");
+            }
+        }
+
+        [Fact]
+        public void Job26_DeletingAColumnDropsTheIndexThatUsesIt()
+        {
+            var editor = Editor("CREATE TABLE Suppliers (Id INTEGER PRIMARY KEY, Phone TEXT); CREATE INDEX IX_Suppliers_Phone ON Suppliers (Phone)", "Suppliers");
+            try
+            {
+                editor.Columns.Remove(editor.Columns.Single(c => c.Name == "Phone"));
+
+                Assert.True(editor.Apply());
+
+                Assert.Equal("Id", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Suppliers')"));
+                Assert.Equal(0L, TestEnv.Exec("SELECT count(*) FROM pragma_index_list('Suppliers') WHERE origin = 'c'"));
+            }
+            finally
+            {
+                Drop("DROP TABLE Suppliers");
+            }
+        }
     }
 }

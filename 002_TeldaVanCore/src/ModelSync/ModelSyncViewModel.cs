@@ -93,7 +93,7 @@ namespace TeldaVan.Core.ModelSync
         public List<ModelSyncDiffItem> Keys { get; } = new List<ModelSyncDiffItem>();
         public TextDocument Script { get; } = new TextDocument();
 
-        IEnumerable<ModelSyncDiffItem> CheckedItems => Objects.Concat(Columns).Concat(Keys).Where(x => x.IsChecked);
+        IEnumerable<ModelSyncDiffItem> CheckedItems => Keys.Where(x => x.ActionType == DbDiffActionType.Drop).Concat(Objects).Concat(Columns).Concat(Keys.Where(x => x.ActionType != DbDiffActionType.Drop)).Where(x => x.IsChecked);
 
         ModelSyncDiffItem Item(DbDiffActionType action, object name, string sql)
         {

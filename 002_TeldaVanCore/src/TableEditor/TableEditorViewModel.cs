@@ -200,10 +200,12 @@ namespace TeldaVan.Core.TableEditor
             }
             var res = new List<string>();
             var inlineFks = newFks.Where(f => Columns.Any(c => c.Original == null && c.Name == f.ColumnName)).ToList();
-            var changedKeys = Keys.Where(k => k.Original == null || k.Name != k.Original.Name || sql.Definition(KeyOf(k)) != sql.Definition(k.Original)).ToList();
-            foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o)))
+            var dropped = Table.Columns.Where(o => Columns.All(c => c.Original != o)).Select(o => o.Name).ToList();
+            var keys = Keys.Where(k => k.Columns.All(c => !dropped.Contains(c.Name))).ToList();
+            var changedKeys = keys.Where(k => k.Original == null || k.Name != k.Original.Name || sql.Definition(KeyOf(k)) != sql.Definition(k.Original)).ToList();
+            foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o) || o.Columns.Any(dropped.Contains)))
                 res.Add(sql.DropConstraint(name, fk.Name));
-            foreach (var key in Table.Indexes.Where(o => Keys.Except(changedKeys).All(k => k.Original != o)))
+            foreach (var key in Table.Indexes.Where(o => keys.Except(changedKeys).All(k => k.Original != o)))
                 res.Add(sql.DropKey(name, key));
             foreach (var column in Table.Columns.Where(o => Columns.All(c => c.Original != o)))
                 res.Add(sql.DropColumn(name, column.Name));
