@@ -287,6 +287,7 @@ namespace TeldaVan.Tests
             try
             {
                 editor.Columns.Remove(editor.Columns.Single(c => c.Name == "Phone"));
+                Assert.True(editor.IsModified);
 
                 Assert.True(editor.Apply());
 

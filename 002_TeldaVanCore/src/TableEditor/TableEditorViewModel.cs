@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
 using DbShell.Driver.Common.Structure;
@@ -99,6 +100,9 @@ namespace TeldaVan.Core.TableEditor
             _connection = connection;
             RelatedConnection = connection?.Item;
             Load(table);
+            // A row deleted in a grid is a change, as an added one is (Add).
+            foreach (var list in new INotifyCollectionChanged[] { Columns, ForeignKeys, Keys, Checks })
+                list.CollectionChanged += (s, e) => { if (e.Action == NotifyCollectionChangedAction.Remove) Modify(); };
             AddColumnCommand = new RelayCommand(x => Add(Columns, new ColumnInfoEditor { Name = "column" + (Columns.Count + 1), DataType = "int" }));
             AddForeignKeyCommand = new RelayCommand(x => Add(ForeignKeys, new ForeignKeyEditor { Name = "FK_" + (ForeignKeys.Count + 1) }));
             AddKeyCommand = new RelayCommand(x => Add(Keys, new IndexOrKeyEditor(this) { Name = "KEY_" + (Keys.Count + 1) }));
