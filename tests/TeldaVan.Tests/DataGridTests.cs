@@ -224,16 +224,19 @@ namespace TeldaVan.Tests
             {
                 await TestProject.Connect();
                 var sql = new SqlViewModel();
-                sql.SetEditorText("SELECT Id AS x, Total FROM Orders");
+                sql.SetEditorText("SELECT o.Id, o.Total, c.Id, c.Name FROM Orders o JOIN Customers c ON c.Id = o.CustomerId");
                 sql.Execute();
                 var result = sql.Result;
                 result.WantData();
+                Assert.Equal(new[] { "Id", "Total", "Id", "Name" }, result.Display.Columns.Select(c => c.Name).ToArray());
 
                 result.SetSort(result.Display.Columns[1], true);
                 Assert.Equal(new object[] { 12L, 11L, 10L }, result.Cast<CdlRowWrapper>().Select(r => r.Cells[0].Value).ToArray());
-                result.SqlFilter = "x > 10";
-                result.GetFilter(result.Display.Columns[1]).SetFilterCommand.Execute("<9");
-                Assert.Equal(11L, result.Cast<CdlRowWrapper>().Single().Cells[0].Value);
+                result.SetSort(result.Display.Columns[2], false);
+                Assert.Equal(new object[] { 1L, 2L, 2L }, result.Cast<CdlRowWrapper>().Select(r => r.Cells[2].Value).ToArray());
+                result.SqlFilter = "Total < 9";
+                result.GetFilter(result.Display.Columns[2]).SetFilterCommand.Execute("2");
+                Assert.Equal(10L, result.Cast<CdlRowWrapper>().Single().Cells[0].Value);
                 result.Close();
             }
         }

@@ -75,7 +75,7 @@ namespace TeldaVan.Core.Filtering
 
         DmlfConditionBase GetCondition()
         {
-            var column = new DmlfColumnRefExpression { ColumnName = Column.Name };
+            var column = new DmlfColumnRefExpression { ColumnName = Column.UniquePath };
             if (_interval == null) return ParseFilterExpression(FilterExpressionType, column, FilterText);
             var res = new DmlfAndCondition();
             res.Conditions.Add(new DmlfRelationCondition { LeftExpr = column, Relation = ">=", RightExpr = new DmlfLiteralExpression { Value = _interval.Item1 } });

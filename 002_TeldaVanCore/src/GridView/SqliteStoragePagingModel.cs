@@ -31,7 +31,10 @@ namespace TeldaVan.Core.GridView
             if (!schema)
                 return base.ReadRows(skip, take, false).Select(r => r.Select((v, i) => v is string s && AllColumns[i].CommonType is DbTypeDatetime
                     && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray()).ToList();
-            AllColumns = _storage.Structure.Columns.Select((c, i) => new DisplayColumn { Name = c.Name, Expr = QuoteName(c.Name), ResultIndex = i, CommonType = c.CommonType }).ToList();
+            // The view names a repeated column apart (e.g. "Id:1"); the title stays the query's name.
+            base.ReadRows(0, 0, true);
+            var paths = AllColumns.Select(c => c.Name).ToList();
+            AllColumns = _storage.Structure.Columns.Select((c, i) => new DisplayColumn { Name = c.Name, UniquePath = paths[i], Expr = QuoteName(paths[i]), ResultIndex = i, CommonType = c.CommonType }).ToList();
             return new List<object[]>();
         }
 

@@ -7,11 +7,14 @@ namespace TeldaVan.Core.GridView
     // One column as the grid shows it; ResultIndex is its position in the loaded rows.
     public class DisplayColumn
     {
+        string _uniquePath;
+
         public string Name { get; set; }
         public string Expr { get; set; }
         public int? ResultIndex { get; set; }
         public DbTypeBase CommonType { get; set; }
-        public string UniquePath => Name;
+        // The column's name among the rows read; the name unless that repeats.
+        public string UniquePath { get { return _uniquePath ?? Name; } set { _uniquePath = value; } }
         public bool IsReadOnly { get; set; }
     }
 
