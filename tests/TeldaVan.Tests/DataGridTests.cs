@@ -205,7 +205,12 @@ namespace TeldaVan.Tests
                 orders[0].Cells[2].Value = "1";
                 orders.SetSort(orders.Display.Columns[2], true);
                 orders.SetColumnLayout(new List<string> { orders.AllColumns[0].UniquePath });
+                var total = orders.GetFilter(orders.Display.Columns[2]);
+                total.SetFilterCommand.Execute("<6");
+                orders.SqlFilter = "Id > 11";
                 Assert.Empty(orders.CurrentSort);
+                Assert.Null(total.FilterText);
+                Assert.Null(orders.SqlFilter);
                 Assert.Equal(3, orders.Display.Columns.Count);
                 Assert.Equal("1", orders[0].Cells[2].Value);
 
@@ -213,7 +218,7 @@ namespace TeldaVan.Tests
                 orders.SqlFilter = "Id > 10";
                 Assert.False(orders.IsModified);
                 Assert.Equal(new object[] { 7.0, 9.0 }, orders.Cast<CdlRowWrapper>().Select(r => r.Cells[2].Value).ToArray());
-                Assert.Equal(3, project.Dialog.Calls.Count(c => c == "ConfirmWithCancel"));
+                Assert.Equal(5, project.Dialog.Calls.Count(c => c == "ConfirmWithCancel"));
             }
         }
 

@@ -16,8 +16,8 @@ namespace TeldaVan.Core.Filtering
     public class ColumnFilterModel : ViewModelBase
     {
         readonly TableDataViewModelBase _model;
-        string _filterText;
-        Tuple<DateTime, DateTime> _interval;
+        string _filterText, _loadedText;
+        Tuple<DateTime, DateTime> _interval, _loadedInterval;
 
         public ColumnFilterModel(TableDataViewModelBase model, DisplayColumn column)
         {
@@ -71,6 +71,19 @@ namespace TeldaVan.Core.Filtering
             FilterText = null;
             _interval = Tuple.Create(from, to);
             _model.UpdateIfChangedFilters();
+        }
+
+        // The filter the grid's rows were last read with; a change cancelled in the save question returns to it.
+        internal void MarkLoaded()
+        {
+            _loadedText = _filterText;
+            _loadedInterval = _interval;
+        }
+
+        internal void RestoreLoaded()
+        {
+            FilterText = _loadedText;
+            _interval = _loadedInterval;
         }
 
         DmlfConditionBase GetCondition()

@@ -28,7 +28,7 @@ namespace TeldaVan.Core.GridView
         readonly List<int> _loadedPages = new List<int>();
         readonly Dictionary<string, ColumnFilterModel> _filters = new Dictionary<string, ColumnFilterModel>();
         List<string> _columnLayout;
-        string _sqlFilter, _loadedFilter;
+        string _sqlFilter, _loadedFilter, _loadedSqlFilter;
         bool _isSearching, _stopSearch, _isColumnManagerVisible;
         protected int? _checkedKeyIndex;
 
@@ -151,6 +151,8 @@ namespace TeldaVan.Core.GridView
             if (!ConfirmDropEdits()) return;
             _loadedPages.Clear();
             _loadedFilter = FilterKey;
+            _loadedSqlFilter = SqlFilter;
+            foreach (var filter in _filters.Values) filter.MarkLoaded();
             _rows = Enumerable.Range(0, ReadRowCount()).Select(i => new CdlRowWrapper(this, i)).ToList();
             CurrentRow = null;
             Selection = new CdlSelectedCollection();
@@ -175,7 +177,14 @@ namespace TeldaVan.Core.GridView
         public void UpdateIfChangedFilters()
         {
             if (Display == null || _loadedFilter == FilterKey) return;
-            Reload();
+            if (ConfirmDropEdits()) Reload();
+            else
+            {
+                // Cancel keeps the rows and the filters they were read with.
+                _sqlFilter = _loadedSqlFilter;
+                NotifyChanged("SqlFilter");
+                foreach (var filter in _filters.Values) filter.RestoreLoaded();
+            }
             Messenger.Default.Send(new ResetFilterIconsMessage { Model = this });
         }
 
