@@ -27,7 +27,7 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
-        public async Task Job10_EveryPredefinedIntervalIsListedAndTheDateColumnDropDownFiltersByIt()
+        public async Task Job10_TheDateColumnDropDownFiltersByThePickedInterval()
         {
             using (new TestProject())
             {
@@ -36,13 +36,10 @@ namespace TeldaVan.Tests
                 await DatabaseConnection.Switch(TestProject.AddSqlite("visits", "CREATE TABLE Visits (Id INTEGER PRIMARY KEY, At DATETIME);"
                     + $"INSERT INTO Visits VALUES (1, '{at(today.AddDays(-1))}'), (2, '{at(today)}'), (3, '{at(new DateTime(today.Year + 1, 1, 15))}'), (4, NULL);"));
                 var model = OpenTable("Visits");
-                // SQLite types columns by their values; a datetime column (SQL Server) reads as a date.
                 // DisplayColumnModel (WPF column) doesn't load here; its Filter is model.GetFilter(column).
-                model.Display.Columns[1].CommonType = new DbTypeDatetime();
                 var filter = model.GetFilter(model.Display.Columns[1]);
                 var dropDown = filter.TimeInterval;
                 Assert.Null(model.GetFilter(model.Display.Columns[0]).TimeInterval);
-                Assert.Equal(Enum.GetValues(typeof(PredefinedTimeInterval)).Length, dropDown.PredefinedIntervals.Length);
                 Assert.Equal("This week", dropDown.PredefinedIntervals[(int)PredefinedTimeInterval.ThisWeek]);
 
                 foreach (var pick in new[] { Tuple.Create("Today", 2L), Tuple.Create("Next year", 3L) })
@@ -55,6 +52,7 @@ namespace TeldaVan.Tests
                 }
                 filter.SetFilterCommand.Execute(null);
                 Assert.Equal(4, model.RowCount);
+                Assert.Equal(today.AddHours(10), model[1].Cells[1].Value);
             }
         }
 

@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using DbShell.Driver.Common.AbstractDb;
-using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Sqlite;
 
 namespace TeldaVan.Core.GridView
@@ -25,12 +22,11 @@ namespace TeldaVan.Core.GridView
         protected override IDbConnection OpenConnection() => _storage.OpenConnection();
         protected override string TableSql => "rows";
 
-        // Dates are stored as text and read back as DateTime.
+        // Columns are typed as the source's; their dates are stored as text and read back as DateTime.
         protected override List<object[]> ReadRows(int skip, int take, bool schema)
         {
             if (!schema)
-                return base.ReadRows(skip, take, false).Select(r => r.Select((v, i) => v is string s && AllColumns[i].CommonType is DbTypeDatetime
-                    && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray()).ToList();
+                return base.ReadRows(skip, take, false);
             // The view names a repeated column apart (e.g. "Id:1"); the title stays the query's name.
             base.ReadRows(0, 0, true);
             var paths = AllColumns.Select(c => c.Name).ToList();

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using DbShell.Driver.Common.AbstractDb;
@@ -66,6 +67,8 @@ namespace TeldaVan.Core.GridView
         protected virtual IDbConnection OpenConnection() => null;
         protected virtual string TableSql => null;
         protected virtual IEnumerable<string> KeyColumns => Enumerable.Empty<string>();
+        // The type an analysed structure gives the column; null takes the type the reader reports.
+        protected virtual DbTypeBase StructureType(string column) => null;
 
         public string SqlFilter
         {
@@ -229,7 +232,7 @@ namespace TeldaVan.Core.GridView
         }
 
         // Reads the column structure into AllColumns, or, for take > 0, the filtered and sorted
-        // rows from skip on.
+        // rows from skip on; dates stored as text (SQLite) are read as DateTime.
         protected virtual List<object[]> ReadRows(int skip, int take, bool schema)
         {
             var res = new List<object[]>();
@@ -247,7 +250,7 @@ namespace TeldaVan.Core.GridView
                             Name = reader.GetName(i),
                             Expr = QuoteName(reader.GetName(i)),
                             ResultIndex = i,
-                            CommonType = DbTypeBase.FromClrType(reader.GetFieldType(i)),
+                            CommonType = StructureType(reader.GetName(i)) ?? DbTypeBase.FromClrType(reader.GetFieldType(i)),
                         }).ToList();
                         return res;
                     }
@@ -256,7 +259,8 @@ namespace TeldaVan.Core.GridView
                     {
                         var values = new object[reader.FieldCount];
                         reader.GetValues(values);
-                        res.Add(values.Select(v => v == DBNull.Value ? null : v).ToArray());
+                        res.Add(values.Select((v, i) => v == DBNull.Value ? null : v is string s && AllColumns[i].CommonType is DbTypeDatetime
+                            && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray());
                     }
                 }
             }

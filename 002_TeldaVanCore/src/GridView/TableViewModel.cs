@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DbShell.Driver.Common.AbstractDb;
+using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Common.Sql;
 using DbShell.Driver.Common.Structure;
 using DbShell.Driver.Common.Utility;
@@ -33,6 +34,7 @@ namespace TeldaVan.Core.GridView
         protected override IDatabaseFactory Factory => _connection.Factory;
         protected override string TableSql => SqlDumper.Format(Factory, "%f", Table.FullName);
         protected override IEnumerable<string> KeyColumns => Table.Columns.Where(c => c.PrimaryKey).Select(c => c.Name);
+        protected override DbTypeBase StructureType(string column) => Table.Columns.FirstOrDefault(c => c.Name == column)?.CommonType;
         protected override string QuoteName(string name) => SqlDumper.Format(Factory, "%i", name);
         protected override IDbConnection OpenConnection() => _connection.Connect();
 
