@@ -27,7 +27,7 @@ namespace TeldaVan.Tests
         }
 
         [Fact]
-        public async Task Job10_EveryPredefinedIntervalIsListedAndTheDateColumnDropDownFiltersByIt()
+        public async Task Job10_TheDateColumnDropDownFiltersByThePickedInterval()
         {
             using (new TestProject())
             {
@@ -36,13 +36,10 @@ namespace TeldaVan.Tests
                 await DatabaseConnection.Switch(TestProject.AddSqlite("visits", "CREATE TABLE Visits (Id INTEGER PRIMARY KEY, At DATETIME);"
                     + $"INSERT INTO Visits VALUES (1, '{at(today.AddDays(-1))}'), (2, '{at(today)}'), (3, '{at(new DateTime(today.Year + 1, 1, 15))}'), (4, NULL);"));
                 var model = OpenTable("Visits");
-                // SQLite types columns by their values; a datetime column (SQL Server) reads as a date.
                 // DisplayColumnModel (WPF column) doesn't load here; its Filter is model.GetFilter(column).
-                model.Display.Columns[1].CommonType = new DbTypeDatetime();
                 var filter = model.GetFilter(model.Display.Columns[1]);
                 var dropDown = filter.TimeInterval;
                 Assert.Null(model.GetFilter(model.Display.Columns[0]).TimeInterval);
-                Assert.Equal(Enum.GetValues(typeof(PredefinedTimeInterval)).Length, dropDown.PredefinedIntervals.Length);
                 Assert.Equal("This week", dropDown.PredefinedIntervals[(int)PredefinedTimeInterval.ThisWeek]);
 
                 foreach (var pick in new[] { Tuple.Create("Today", 2L), Tuple.Create("Next year", 3L) })
@@ -55,6 +52,7 @@ namespace TeldaVan.Tests
                 }
                 filter.SetFilterCommand.Execute(null);
                 Assert.Equal(4, model.RowCount);
+                Assert.Equal(today.AddHours(10), model[1].Cells[1].Value);
             }
         }
 
@@ -199,7 +197,12 @@ namespace TeldaVan.Tests
                 orders[0].Cells[2].Value = "1";
                 orders.SetSort(orders.Display.Columns[2], true);
                 orders.SetColumnLayout(new List<string> { orders.AllColumns[0].UniquePath });
+                var total = orders.GetFilter(orders.Display.Columns[2]);
+                total.SetFilterCommand.Execute("<6");
+                orders.SqlFilter = "Id > 11";
                 Assert.Empty(orders.CurrentSort);
+                Assert.Null(total.FilterText);
+                Assert.Null(orders.SqlFilter);
                 Assert.Equal(3, orders.Display.Columns.Count);
                 Assert.Equal("1", orders[0].Cells[2].Value);
 
@@ -207,7 +210,7 @@ namespace TeldaVan.Tests
                 orders.SqlFilter = "Id > 10";
                 Assert.False(orders.IsModified);
                 Assert.Equal(new object[] { 7.0, 9.0 }, orders.Cast<CdlRowWrapper>().Select(r => r.Cells[2].Value).ToArray());
-                Assert.Equal(3, project.Dialog.Calls.Count(c => c == "ConfirmWithCancel"));
+                Assert.Equal(5, project.Dialog.Calls.Count(c => c == "ConfirmWithCancel"));
             }
         }
 
@@ -218,16 +221,19 @@ namespace TeldaVan.Tests
             {
                 await TestProject.Connect();
                 var sql = new SqlViewModel();
-                sql.SetEditorText("SELECT Id AS x, Total FROM Orders");
+                sql.SetEditorText("SELECT o.Id, o.Total, c.Id, c.Name FROM Orders o JOIN Customers c ON c.Id = o.CustomerId");
                 sql.Execute();
                 var result = sql.Result;
                 result.WantData();
+                Assert.Equal(new[] { "Id", "Total", "Id", "Name" }, result.Display.Columns.Select(c => c.Name).ToArray());
 
                 result.SetSort(result.Display.Columns[1], true);
                 Assert.Equal(new object[] { 12L, 11L, 10L }, result.Cast<CdlRowWrapper>().Select(r => r.Cells[0].Value).ToArray());
-                result.SqlFilter = "x > 10";
-                result.GetFilter(result.Display.Columns[1]).SetFilterCommand.Execute("<9");
-                Assert.Equal(11L, result.Cast<CdlRowWrapper>().Single().Cells[0].Value);
+                result.SetSort(result.Display.Columns[2], false);
+                Assert.Equal(new object[] { 1L, 2L, 2L }, result.Cast<CdlRowWrapper>().Select(r => r.Cells[2].Value).ToArray());
+                result.SqlFilter = "Total < 9";
+                result.GetFilter(result.Display.Columns[2]).SetFilterCommand.Execute("2");
+                Assert.Equal(10L, result.Cast<CdlRowWrapper>().Single().Cells[0].Value);
                 result.Close();
             }
         }

@@ -16,8 +16,8 @@ namespace TeldaVan.Core.Filtering
     public class ColumnFilterModel : ViewModelBase
     {
         readonly TableDataViewModelBase _model;
-        string _filterText;
-        Tuple<DateTime, DateTime> _interval;
+        string _filterText, _loadedText;
+        Tuple<DateTime, DateTime> _interval, _loadedInterval;
 
         public ColumnFilterModel(TableDataViewModelBase model, DisplayColumn column)
         {
@@ -73,9 +73,22 @@ namespace TeldaVan.Core.Filtering
             _model.UpdateIfChangedFilters();
         }
 
+        // The filter the grid's rows were last read with; a change cancelled in the save question returns to it.
+        internal void MarkLoaded()
+        {
+            _loadedText = _filterText;
+            _loadedInterval = _interval;
+        }
+
+        internal void RestoreLoaded()
+        {
+            FilterText = _loadedText;
+            _interval = _loadedInterval;
+        }
+
         DmlfConditionBase GetCondition()
         {
-            var column = new DmlfColumnRefExpression { ColumnName = Column.Name };
+            var column = new DmlfColumnRefExpression { ColumnName = Column.UniquePath };
             if (_interval == null) return ParseFilterExpression(FilterExpressionType, column, FilterText);
             var res = new DmlfAndCondition();
             res.Conditions.Add(new DmlfRelationCondition { LeftExpr = column, Relation = ">=", RightExpr = new DmlfLiteralExpression { Value = _interval.Item1 } });

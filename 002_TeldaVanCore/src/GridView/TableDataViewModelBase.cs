@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using DbShell.Driver.Common.AbstractDb;
@@ -28,7 +29,7 @@ namespace TeldaVan.Core.GridView
         readonly List<int> _loadedPages = new List<int>();
         readonly Dictionary<string, ColumnFilterModel> _filters = new Dictionary<string, ColumnFilterModel>();
         List<string> _columnLayout;
-        string _sqlFilter, _loadedFilter;
+        string _sqlFilter, _loadedFilter, _loadedSqlFilter;
         bool _isSearching, _stopSearch, _isColumnManagerVisible;
         protected int? _checkedKeyIndex;
 
@@ -66,6 +67,8 @@ namespace TeldaVan.Core.GridView
         protected virtual IDbConnection OpenConnection() => null;
         protected virtual string TableSql => null;
         protected virtual IEnumerable<string> KeyColumns => Enumerable.Empty<string>();
+        // The type an analysed structure gives the column; null takes the type the reader reports.
+        protected virtual DbTypeBase StructureType(string column) => null;
 
         public string SqlFilter
         {
@@ -151,6 +154,8 @@ namespace TeldaVan.Core.GridView
             if (!ConfirmDropEdits()) return;
             _loadedPages.Clear();
             _loadedFilter = FilterKey;
+            _loadedSqlFilter = SqlFilter;
+            foreach (var filter in _filters.Values) filter.MarkLoaded();
             _rows = Enumerable.Range(0, ReadRowCount()).Select(i => new CdlRowWrapper(this, i)).ToList();
             CurrentRow = null;
             Selection = new CdlSelectedCollection();
@@ -175,7 +180,14 @@ namespace TeldaVan.Core.GridView
         public void UpdateIfChangedFilters()
         {
             if (Display == null || _loadedFilter == FilterKey) return;
-            Reload();
+            if (ConfirmDropEdits()) Reload();
+            else
+            {
+                // Cancel keeps the rows and the filters they were read with.
+                _sqlFilter = _loadedSqlFilter;
+                NotifyChanged("SqlFilter");
+                foreach (var filter in _filters.Values) filter.RestoreLoaded();
+            }
             Messenger.Default.Send(new ResetFilterIconsMessage { Model = this });
         }
 
@@ -220,7 +232,7 @@ namespace TeldaVan.Core.GridView
         }
 
         // Reads the column structure into AllColumns, or, for take > 0, the filtered and sorted
-        // rows from skip on.
+        // rows from skip on; dates stored as text (SQLite) are read as DateTime.
         protected virtual List<object[]> ReadRows(int skip, int take, bool schema)
         {
             var res = new List<object[]>();
@@ -238,7 +250,7 @@ namespace TeldaVan.Core.GridView
                             Name = reader.GetName(i),
                             Expr = QuoteName(reader.GetName(i)),
                             ResultIndex = i,
-                            CommonType = DbTypeBase.FromClrType(reader.GetFieldType(i)),
+                            CommonType = StructureType(reader.GetName(i)) ?? DbTypeBase.FromClrType(reader.GetFieldType(i)),
                         }).ToList();
                         return res;
                     }
@@ -247,7 +259,8 @@ namespace TeldaVan.Core.GridView
                     {
                         var values = new object[reader.FieldCount];
                         reader.GetValues(values);
-                        res.Add(values.Select(v => v == DBNull.Value ? null : v).ToArray());
+                        res.Add(values.Select((v, i) => v == DBNull.Value ? null : v is string s && AllColumns[i].CommonType is DbTypeDatetime
+                            && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray());
                     }
                 }
             }
