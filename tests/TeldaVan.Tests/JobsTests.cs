@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DbShell.Core;
 using DbShell.Core.Runtime;
 using DbShell.Driver.Sqlite;
@@ -233,6 +234,33 @@ namespace TeldaVan.Tests
                 TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
 
                 Assert.Equal(new[] { "1|Ann", "2|Bob" }, Query(shop, "SELECT Id, Name FROM People ORDER BY Id"));
+            }
+        }
+
+        [Fact]
+        public async Task Job28_TableDroppedByASqlScriptStepIsCreatedAgainByALaterTransfer()
+        {
+            using (new TestProject())
+            {
+                var shop = TestProject.AddSqlite("shop", "CREATE TABLE people (Id INTEGER, Name TEXT)");
+                await DatabaseConnection.Switch(shop);
+                var job = new JobViewModel();
+                job.AddStep("SqlScript");
+                var script = (SqlScriptStep)job.Steps[0];
+                script.DatabaseModel.Connection = shop;
+                script.Document.Text = "DROP TABLE people";
+                var csv = Path.Combine(DatabaseProject.Instance.ProjectFolder, "people.csv");
+                File.WriteAllLines(csv, new[] { "Id,Name", "1,Ann", "2,Bob" });
+                job.AddStep("DataTransfer");
+                var step = (DataTransferStep)job.Steps[1];
+                step.SetSource("CsvFileSource");
+                step.Source.AddFiles(new[] { csv });
+                step.SetTarget("TableTarget");
+                ((TableTargetTablespace)step.Target).DatabaseModel.Connection = shop;
+
+                TestEnv.RunScript(job.GenerateDbShellSafe(job.GenerateDbShell));
+
+                Assert.Equal(new[] { "1|Ann", "2|Bob" }, Query(shop, "SELECT Id, Name FROM people ORDER BY Id"));
             }
         }
 

@@ -156,6 +156,8 @@ namespace TeldaVan.Core.Jobs
                     }
                 }
             }
+            // The script may have changed the structure: later elements analyse the connection anew.
+            context.PutDatabaseInfoCache(context.Replace(Connection), null);
             context.Info("SQL script executed");
         }
     }
