@@ -92,6 +92,7 @@ namespace TeldaVan.Controls
             if (kept != null)
             {
                 e.Content = kept;
+                model.Tools.Add(kept);
                 return;
             }
             var widgets = DataWidgetProjectItem.GetWidgetsFor(model.Target, WidgetUsage.ToolPane);
@@ -105,6 +106,8 @@ namespace TeldaVan.Controls
                 // The holder is added to Panes only here, so Panes lists just the restored panes
                 // that matched a widget.
                 model.Panes.Add(holder);
+                // In Tools the dock takes the pane away again when another browser is shown.
+                model.Tools.Add(holder);
 
             }
         }
