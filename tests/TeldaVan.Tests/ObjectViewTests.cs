@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
 using DbShell.Driver.Common.Structure;
+using GalaSoft.MvvmLight.Messaging;
 using TeldaVan.Core.GridView;
+using TeldaVan.Core.Messages;
 using TeldaVan.Core.ObjectView;
 using TeldaVan.Core.Project;
 using Xunit;
@@ -119,6 +121,38 @@ namespace TeldaVan.Tests
             Assert.Equal(panes, browser.Tools);
             Assert.Equal(panes, browser.Panes);
             browser.Close();
+        }
+
+        [Fact]
+        public void Job36_SavedWidgetIsReloadedByOpenBrowsersWhileAModelWithoutTargetIsRegistered()
+        {
+            var widget = new DataWidgetProjectItem(DatabaseProject.Instance) { Name = "saved36.dawi" };
+            widget.Definition.Target = new ObjectViewTarget { TableName = new NameWithSchema(null, "Customers") };
+            widget.Content = "SELECT * FROM Orders";
+            var extensionReader = new ObjectBrowserModel(null, null);
+            ObjectBrowserModel browser = null;
+            try
+            {
+                DatabaseProject.Instance.AddProjectItem(widget);
+                DatabaseProject.Instance.UpdateProject();
+                browser = new ObjectBrowserModel(new ObjectViewTarget { TableName = new NameWithSchema(null, "Customers") }, new[] { "1" });
+                browser.DispatchLoadLayout();
+                var holder = browser.Panes.Single(x => x.Name == "saved36.dawi");
+                var pane = holder.Pane;
+
+                // WidgetDesignerModel.SaveToFile sends this once the files are written (its base shows a WPF save dialog, which Mono can't load).
+                TestEnv.OnUi(() => Messenger.Default.Send(new WidgetDefinitionChanged { ItemNameLower = "saved36.dawi" }));
+
+                Assert.NotSame(pane, holder.Pane);
+            }
+            finally
+            {
+                browser?.Close();
+                extensionReader.Close();
+                File.Delete(widget.FullPath);
+                File.Delete(widget.FullPath + ".sql");
+                DatabaseProject.Instance.UpdateProject();
+            }
         }
 
         [Fact]

@@ -296,6 +296,9 @@ namespace TeldaVan.Core.ObjectView
 
         void ReloadWidget(WidgetDefinitionChanged msg)
         {
+            // A model made with no target (to read the extension, or refused by the licence) has no widgets.
+            if (Target == null)
+                return;
             var widget = DataWidgetProjectItem.GetWidgetsFor(Target, WidgetUsage.ToolPane).FirstOrDefault(w => w.Name?.ToLower() == msg.ItemNameLower);
             foreach (var holder in Panes.Where(h => widget != null && h.Widget.Name?.ToLower() == msg.ItemNameLower))
             {
