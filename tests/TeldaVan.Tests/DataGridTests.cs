@@ -237,5 +237,34 @@ namespace TeldaVan.Tests
                 result.Close();
             }
         }
+    
+
+        [Fact]
+        public void Job15_CellDataToolShowsTheCurrentCellWhileVisible()
+        {
+            TestEnv.Init();
+            var cellData = (CellDataViewModel)MainWindowModel.Instance.ToolsByName["CellData"];
+            var grid = OpenTable("Customers");
+            try
+            {
+                // The control reports its visibility; the grid's selection change (grid_SelectedCellsChanged) sets the current cell.
+                cellData.ControlVisible = true;
+                grid.CurrentRow = grid[1];
+                grid.CurrentColumn = 1;
+                grid.SetSelection(new CdlSelectedCollection(), false);
+                Assert.Equal("Bob", cellData.Text);
+                Assert.Equal("42 6F 62", cellData.HexText);
+
+                cellData.ControlVisible = false;
+                grid.CurrentRow = grid[2];
+                grid.SetSelection(new CdlSelectedCollection(), false);
+                Assert.Equal("Bob", cellData.Text);
+            }
+            finally
+            {
+                cellData.ControlVisible = false;
+                grid.Close();
+            }
+        }
     }
 }

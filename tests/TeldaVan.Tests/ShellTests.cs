@@ -235,5 +235,37 @@ namespace TeldaVan.Tests
             model.ClosedDocument(sql);
             model.ClosedDocument(model.ActiveDocument);
         }
+    
+
+        [Fact]
+        public void Job04_ProjectFilesOpenFromTheFilesToolAndByDropOnce()
+        {
+            var model = MainWindowModel.Instance;
+            var file = Path.Combine(TestEnv.Folder, "drop.sql");
+            File.WriteAllText(file, "SELECT 4");
+            try
+            {
+                // Activating the window re-reads the project's files; double-click in the Files tool runs DefaultAction.
+                model.DispatchAppActivate();
+                model.FilesViewModel.ViewCollection.Single(x => x.DisplayName == "drop").DefaultAction();
+                var doc = Assert.IsType<SqlViewModel>(model.ActiveDocument);
+                Assert.Equal("SELECT 4", doc.Document.Text);
+                Assert.False(doc.IsModified);
+
+                // The window accepts a drop by the lower-cased extension and opens each file; an open file is activated again.
+                Assert.True(model.AllowedExtension(".sql"));
+                Assert.False(model.AllowedExtension(".txt"));
+                model.ActiveDocument = null;
+                model.OpenFile(file);
+                Assert.Same(doc, model.ActiveDocument);
+                Assert.Single(model.AllDocuments.OfType<SqlViewModel>(), x => x.FileName == file);
+                model.ClosedDocument(doc);
+            }
+            finally
+            {
+                File.Delete(file);
+                model.DispatchAppActivate();
+            }
+        }
     }
 }
