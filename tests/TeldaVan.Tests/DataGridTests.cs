@@ -237,7 +237,6 @@ namespace TeldaVan.Tests
                 result.Close();
             }
         }
-    
 
         [Fact]
         public void Job15_CellDataToolShowsTheCurrentCellWhileVisible()

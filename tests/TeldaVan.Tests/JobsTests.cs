@@ -1,14 +1,19 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DbShell.Core;
 using DbShell.Core.Runtime;
 using DbShell.Driver.Sqlite;
+using Microsoft.Data.Sqlite;
 using OfficeOpenXml;
 using TeldaVan.Core.DbShellApi;
+using TeldaVan.Core.DialogModels;
 using TeldaVan.Core.GridView;
 using TeldaVan.Core.Jobs;
+using TeldaVan.Core.ListModels;
 using TeldaVan.Core.LocalDb;
+using TeldaVan.Core.MainWindow;
 using TeldaVan.Core.Project;
 using TeldaVan.Core.ProjectItems;
 using Xunit;
@@ -287,6 +292,42 @@ namespace TeldaVan.Tests
 
             Assert.Null(step.Target.CreateDbShelTarget(new DataTransferMapping { InputName = "in.csv" }, errors, new CopyTable()));
             Assert.Equal("Output name not defined for input in.csv", errors.Single());
+        }
+
+        [Fact]
+        public void Job31_StoppedProcessReportsCancelingAndEndsWithoutCopying()
+        {
+            var csv = Path.Combine(TestEnv.Folder, "people31.csv");
+            File.WriteAllLines(csv, new[] { "Id,Name", "1,Ann", "2,Bob" });
+            var script = new DbshViewModel();
+            script.Document.Text = "<CopyTable xmlns='urn:dbshell-script'><CopyTable.Source><CsvFile Name='people31.csv' /></CopyTable.Source>"
+                + "<CopyTable.Target><Table Name='Copied31' /></CopyTable.Target></CopyTable>";
+            // The write lock this connection holds keeps the script waiting to create its table until it closes.
+            var holder = new SqliteConnection("Data Source=" + TestEnv.DbFile + ";Pooling=False");
+            try
+            {
+                holder.Open();
+                new SqliteCommand("BEGIN IMMEDIATE", holder).ExecuteNonQuery();
+                TestEnv.OnUi(() => script.RunCommand.Execute(null));
+                var process = ((ProcessesViewModel)MainWindowModel.Instance.ToolsByName["Processes"]).Processes.Last();
+                Thread.Sleep(200);
+                Assert.True(process.StopExecutionEnabled());
+
+                process.StopExecutionCommand.Execute(null);
+
+                Assert.Equal("Canceling", process.StatusText);
+                Assert.False(process.StopExecutionEnabled());
+                holder.Close();
+                TestProject.WaitFor(() => process.StatusText != "Canceling");
+                Assert.Equal("Error", process.StatusText);
+                Assert.Equal(0L, TestEnv.Exec("SELECT count(*) FROM Copied31"));
+            }
+            finally
+            {
+                holder.Dispose();
+                File.Delete(csv);
+                TestEnv.Exec("DROP TABLE IF EXISTS Copied31");
+            }
         }
     }
 }

@@ -235,7 +235,6 @@ namespace TeldaVan.Tests
             model.ClosedDocument(sql);
             model.ClosedDocument(model.ActiveDocument);
         }
-    
 
         [Fact]
         public void Job04_ProjectFilesOpenFromTheFilesToolAndByDropOnce()
@@ -265,6 +264,30 @@ namespace TeldaVan.Tests
             {
                 File.Delete(file);
                 model.DispatchAppActivate();
+            }
+        }
+
+        [Fact]
+        public void Job30_ScriptWindowRunsItsScriptAsAProcessOnTheCurrentConnection()
+        {
+            var file = Path.Combine(TestEnv.Folder, "customers30.csv");
+            var script = new DbshViewModel();
+            script.Document.Text = "<CopyTable xmlns='urn:dbshell-script'><CopyTable.Source><Table Name='Customers' /></CopyTable.Source>"
+                + "<CopyTable.Target><CsvFile Name='customers30.csv' /></CopyTable.Target></CopyTable>";
+            try
+            {
+                // The ribbon's "Run script" runs the active document's RunCommand on the UI thread.
+                TestEnv.OnUi(() => script.RunCommand.Execute(null));
+
+                var process = ((ProcessesViewModel)MainWindowModel.Instance.ToolsByName["Processes"]).Processes.Last();
+                Assert.Equal(script.HeaderText, process.Name);
+                TestProject.WaitFor(() => process.StatusText != "Executing");
+                Assert.Equal("Finished", process.StatusText);
+                Assert.Equal(new[] { "Id,Name", "1,Ann", "2,Bob", "3,Cyril" }, File.ReadAllLines(file));
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }

@@ -80,7 +80,7 @@ namespace TeldaVan.Core.DialogModels
             _runner.Abort();
             _wasCanceled = true;
             DispatchLogMessage("Process canceled", ExecutableMessageType.Error);
-            DoNotifyChangedStatus();
+            InvokeChangedStatus();
         }
 
         [PopupMenuEnabled("Stop execution")]
@@ -141,7 +141,6 @@ namespace TeldaVan.Core.DialogModels
         {
             // Unsubscribed first so late output cannot be logged after the finish messages.
             _runner.OutputMessage -= runner_OutputMessage;
-            _isExecuting = false;
             _executeFinished = DateTime.Now;
 
             if (_runner.Error != null)
@@ -159,6 +158,8 @@ namespace TeldaVan.Core.DialogModels
                 }
                 _isError = true;
             }           
+            // Cleared once _isError is known, so a failed run never reads "Finished" meanwhile.
+            _isExecuting = false;
             // _runner is cleared, so StopExecutionEnabled and anything else that uses it must
             // check for null.
             _runner.Dispose();
@@ -226,7 +227,7 @@ namespace TeldaVan.Core.DialogModels
         {
             // Queued at ApplicationIdle priority, so it runs after pending input and rendering and
             // never blocks the caller.
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, action);
+            _dispatcherTimer.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, action);
         }
         
         protected void StartTimer()

@@ -120,7 +120,7 @@ namespace TeldaVan.Core.DialogModels
             {
                 // The follow-up parse waits for application idle, so fast typing collapses into
                 // one reparse.
-                System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new System.Action(this.ChangedData));
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new System.Action(this.ChangedData));
             }
         }
 
