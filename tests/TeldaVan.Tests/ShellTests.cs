@@ -235,5 +235,60 @@ namespace TeldaVan.Tests
             model.ClosedDocument(sql);
             model.ClosedDocument(model.ActiveDocument);
         }
+
+        [Fact]
+        public void Job04_ProjectFilesOpenFromTheFilesToolAndByDropOnce()
+        {
+            var model = MainWindowModel.Instance;
+            var file = Path.Combine(TestEnv.Folder, "drop.sql");
+            File.WriteAllText(file, "SELECT 4");
+            try
+            {
+                // Activating the window re-reads the project's files; double-click in the Files tool runs DefaultAction.
+                model.DispatchAppActivate();
+                model.FilesViewModel.ViewCollection.Single(x => x.DisplayName == "drop").DefaultAction();
+                var doc = Assert.IsType<SqlViewModel>(model.ActiveDocument);
+                Assert.Equal("SELECT 4", doc.Document.Text);
+                Assert.False(doc.IsModified);
+
+                // The window accepts a drop by the lower-cased extension and opens each file; an open file is activated again.
+                Assert.True(model.AllowedExtension(".sql"));
+                Assert.False(model.AllowedExtension(".txt"));
+                model.ActiveDocument = null;
+                model.OpenFile(file);
+                Assert.Same(doc, model.ActiveDocument);
+                Assert.Single(model.AllDocuments.OfType<SqlViewModel>(), x => x.FileName == file);
+                model.ClosedDocument(doc);
+            }
+            finally
+            {
+                File.Delete(file);
+                model.DispatchAppActivate();
+            }
+        }
+
+        [Fact]
+        public void Job30_ScriptWindowRunsItsScriptAsAProcessOnTheCurrentConnection()
+        {
+            var file = Path.Combine(TestEnv.Folder, "customers30.csv");
+            var script = new DbshViewModel();
+            script.Document.Text = "<CopyTable xmlns='urn:dbshell-script'><CopyTable.Source><Table Name='Customers' /></CopyTable.Source>"
+                + "<CopyTable.Target><CsvFile Name='customers30.csv' /></CopyTable.Target></CopyTable>";
+            try
+            {
+                // The ribbon's "Run script" runs the active document's RunCommand on the UI thread.
+                TestEnv.OnUi(() => script.RunCommand.Execute(null));
+
+                var process = ((ProcessesViewModel)MainWindowModel.Instance.ToolsByName["Processes"]).Processes.Last();
+                Assert.Equal(script.HeaderText, process.Name);
+                TestProject.WaitFor(() => process.StatusText != "Executing");
+                Assert.Equal("Finished", process.StatusText);
+                Assert.Equal(new[] { "Id,Name", "1,Ann", "2,Bob", "3,Cyril" }, File.ReadAllLines(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
