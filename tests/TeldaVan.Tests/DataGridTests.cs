@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DbShell.Driver.Common.CommonTypeSystem;
 using GalaSoft.MvvmLight.Messaging;
 using DbShell.Driver.Common.DmlFramework;
 using TeldaVan.Core.GridView;
