@@ -158,11 +158,15 @@ namespace TeldaVan.Tests
             var editor = Editor("CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT)", "Notes");
             try
             {
+                Assert.False(editor.IsModified);
+                // Typing a new name in the Columns grid is a change the tab shows until it is saved.
                 editor.Columns[1].Name = "Remark";
+                Assert.Equal("Notes *", editor.HeaderText);
                 editor.ShowSql();
 
                 Assert.True(editor.Apply());
 
+                Assert.False(editor.IsModified);
                 Assert.Equal(editor.Sql.Text, TestEnv.Dialog.LastSql);
                 Assert.Equal("Id,Remark", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
             }

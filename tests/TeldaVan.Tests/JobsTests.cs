@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using DbShell.Core;
 using DbShell.Core.Runtime;
@@ -333,8 +332,7 @@ namespace TeldaVan.Tests
                 new SqliteCommand("BEGIN IMMEDIATE", holder).ExecuteNonQuery();
                 TestEnv.OnUi(() => script.RunCommand.Execute(null));
                 var process = ((ProcessesViewModel)MainWindowModel.Instance.ToolsByName["Processes"]).Processes.Last();
-                Thread.Sleep(200);
-                Assert.True(process.StopExecutionEnabled());
+                TestProject.WaitFor(() => process.StopExecutionEnabled());
 
                 process.StopExecutionCommand.Execute(null);
 

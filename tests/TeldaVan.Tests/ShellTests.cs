@@ -258,10 +258,11 @@ namespace TeldaVan.Tests
                 model.OpenFile(file);
                 Assert.Same(doc, model.ActiveDocument);
                 Assert.Single(model.AllDocuments.OfType<SqlViewModel>(), x => x.FileName == file);
-                model.ClosedDocument(doc);
             }
             finally
             {
+                foreach (var doc in model.AllDocuments.OfType<SqlViewModel>().Where(x => x.FileName == file).ToList())
+                    model.ClosedDocument(doc);
                 File.Delete(file);
                 model.DispatchAppActivate();
             }

@@ -13,14 +13,26 @@ using TeldaVan.Core.Utility;
 
 namespace TeldaVan.Core.TableEditor
 {
-    public class ColumnInfoEditor : ViewModelBase
+    // A row of the editor's grids: once it is in the editor, a changed value marks the document modified.
+    public class TableEditorRow : ViewModelBase
+    {
+        public TableEditorViewModel Owner { get; set; }
+
+        protected void Set<T>(ref T field, T value)
+        {
+            if (!Equals(field, value)) Owner?.Modify();
+            field = value;
+        }
+    }
+
+    public class ColumnInfoEditor : TableEditorRow
     {
         public ColumnInfo Original { get; set; }
-        public string Name { get; set; }
-        public string DataType { get; set; }
-        public string Length { get; set; }
-        public string Scale { get; set; }
-        public bool NotNull { get; set; }
+        public string Name { get; set => Set(ref field, value); }
+        public string DataType { get; set => Set(ref field, value); }
+        public string Length { get; set => Set(ref field, value); }
+        public string Scale { get; set => Set(ref field, value); }
+        public bool NotNull { get; set => Set(ref field, value); }
         public bool IsComputed { get; set; }
         public bool IsLengthEnabled => DataType != null && (DataType.ToLower().Contains("char") || DataType.ToLower().Contains("binary") || IsScaleEnabled);
         public bool IsScaleEnabled => DataType != null && (DataType.ToLower() == "decimal" || DataType.ToLower() == "numeric");
@@ -28,21 +40,21 @@ namespace TeldaVan.Core.TableEditor
         public string TypeSql => DataType + (IsLengthEnabled && !string.IsNullOrEmpty(Length) ? "(" + Length + (IsScaleEnabled && !string.IsNullOrEmpty(Scale) ? "," + Scale : "") + ")" : "");
     }
 
-    public class ForeignKeyEditor
+    public class ForeignKeyEditor : TableEditorRow
     {
         public ForeignKeyInfo Original { get; set; }
-        public string Name { get; set; }
-        public string ColumnName { get; set; }
-        public string RefTableName { get; set; }
-        public string RefColumnName { get; set; }
-        public ForeignKeyAction OnDeleteAction { get; set; }
-        public ForeignKeyAction OnUpdateAction { get; set; }
+        public string Name { get; set => Set(ref field, value); }
+        public string ColumnName { get; set => Set(ref field, value); }
+        public string RefTableName { get; set => Set(ref field, value); }
+        public string RefColumnName { get; set => Set(ref field, value); }
+        public ForeignKeyAction OnDeleteAction { get; set => Set(ref field, value); }
+        public ForeignKeyAction OnUpdateAction { get; set => Set(ref field, value); }
     }
 
-    public class CheckEditor
+    public class CheckEditor : TableEditorRow
     {
-        public string Name { get; set; }
-        public string Definition { get; set; }
+        public string Name { get; set => Set(ref field, value); }
+        public string Definition { get; set => Set(ref field, value); }
     }
 
     public class IndexOrKeyColumnEditor
@@ -51,7 +63,7 @@ namespace TeldaVan.Core.TableEditor
         public override string ToString() => Name;
     }
 
-    public class IndexOrKeyEditor : ViewModelBase
+    public class IndexOrKeyEditor : TableEditorRow
     {
         readonly TableEditorViewModel _owner;
 
@@ -73,8 +85,8 @@ namespace TeldaVan.Core.TableEditor
         }
 
         public IndexInfo Original { get; set; }
-        public string Name { get; set; }
-        public string ObjectType { get; set; } = "PRIMARY KEY";
+        public string Name { get; set => Set(ref field, value); }
+        public string ObjectType { get; set => Set(ref field, value); } = "PRIMARY KEY";
         public ObservableCollection<IndexOrKeyColumnEditor> Columns { get; } = new ObservableCollection<IndexOrKeyColumnEditor>();
         public IEnumerable<string> AvailableColumns => _owner.Columns.Select(c => c.Name).Where(n => Columns.All(k => k.Name != n)).ToList();
         public List<string> SelectedColumns { get; set; }
@@ -99,10 +111,14 @@ namespace TeldaVan.Core.TableEditor
         {
             _connection = connection;
             RelatedConnection = connection?.Item;
-            Load(table);
-            // A row deleted in a grid is a change, as an added one is (Add).
+            // A row deleted in a grid is a change, as an added one is (Add); an added row reports its edits.
             foreach (var list in new INotifyCollectionChanged[] { Columns, ForeignKeys, Keys, Checks })
-                list.CollectionChanged += (s, e) => { if (e.Action == NotifyCollectionChangedAction.Remove) Modify(); };
+                list.CollectionChanged += (s, e) =>
+                {
+                    if (e.Action == NotifyCollectionChangedAction.Remove) Modify();
+                    foreach (TableEditorRow row in e.NewItems ?? new TableEditorRow[0]) row.Owner = this;
+                };
+            Load(table);
             AddColumnCommand = new RelayCommand(x => Add(Columns, new ColumnInfoEditor { Name = "column" + (Columns.Count + 1), DataType = "int" }));
             AddForeignKeyCommand = new RelayCommand(x => Add(ForeignKeys, new ForeignKeyEditor { Name = "FK_" + (ForeignKeys.Count + 1) }));
             AddKeyCommand = new RelayCommand(x => Add(Keys, new IndexOrKeyEditor(this) { Name = "KEY_" + (Keys.Count + 1) }));
@@ -111,7 +127,7 @@ namespace TeldaVan.Core.TableEditor
         }
 
         public TableInfo Table { get; private set; }
-        public override string HeaderText => Table?.FullName.ToString() ?? "New table";
+        public override string HeaderText => (Table?.FullName.ToString() ?? "New table") + (IsModified ? " *" : "");
         public override DocumentConnectionMode ConnectionMode => DocumentConnectionMode.SingleConnection;
         public ObservableCollection<ColumnInfoEditor> Columns { get; } = new ObservableCollection<ColumnInfoEditor>();
         public ObservableCollection<ForeignKeyEditor> ForeignKeys { get; } = new ObservableCollection<ForeignKeyEditor>();
@@ -238,7 +254,11 @@ namespace TeldaVan.Core.TableEditor
             var name = Table?.FullName ?? Injecting.Dialog.NameWithSchemaWindow("Name of the new table", null);
             if (name == null) return false;
             var commands = GetSqlCommands(name);
-            if (commands.Count == 0) return true;
+            if (commands.Count == 0)
+            {
+                Unmodify();
+                return true;
+            }
             if (!Injecting.Dialog.ConfirmSql(string.Join(";\n", commands), _connection)) return false;
             using (var conn = _connection.Connect())
             {
