@@ -31,25 +31,29 @@ namespace TeldaVan.Tests
             using (new TestProject())
             {
                 var today = DateTime.Today;
-                Func<DateTime, string> at = d => d.AddHours(10).ToString("yyyy-MM-dd HH:mm:ss");
-                await DatabaseConnection.Switch(TestProject.AddSqlite("visits", "CREATE TABLE Visits (Id INTEGER PRIMARY KEY, At DATETIME);"
-                    + $"INSERT INTO Visits VALUES (1, '{at(today.AddDays(-1))}'), (2, '{at(today)}'), (3, '{at(new DateTime(today.Year + 1, 1, 15))}'), (4, NULL);"));
+                Func<DateTime, string> dayAndTime = d => d.ToString("yyyy-MM-dd") + "', '" + d.AddHours(10).ToString("yyyy-MM-dd HH:mm:ss");
+                await DatabaseConnection.Switch(TestProject.AddSqlite("visits", "CREATE TABLE Visits (Id INTEGER PRIMARY KEY, At DATETIME, Day DATE);"
+                    + $"INSERT INTO Visits (Id, Day, At) VALUES (1, '{dayAndTime(today.AddDays(-1))}'), (2, '{dayAndTime(today)}'), (3, '{dayAndTime(new DateTime(today.Year + 1, 1, 15))}'), (4, NULL, NULL);"));
                 var model = OpenTable("Visits");
-                // DisplayColumnModel (WPF column) doesn't load here; its Filter is model.GetFilter(column).
-                var filter = model.GetFilter(model.Display.Columns[1]);
-                var dropDown = filter.TimeInterval;
                 Assert.Null(model.GetFilter(model.Display.Columns[0]).TimeInterval);
-                Assert.Equal("This week", dropDown.PredefinedIntervals[(int)PredefinedTimeInterval.ThisWeek]);
-
-                foreach (var pick in new[] { Tuple.Create("Today", 2L), Tuple.Create("Next year", 3L) })
+                // DisplayColumnModel (WPF column) doesn't load here; its Filter is model.GetFilter(column).
+                // Day holds 'yyyy-MM-dd' text: a day's rows are those SQL gives for it.
+                foreach (var filter in model.Display.Columns.Skip(1).Select(model.GetFilter))
                 {
-                    dropDown.Opened();
-                    dropDown.SelectedIntervalTypeIndex = Array.IndexOf(dropDown.PredefinedIntervals, pick.Item1);
-                    dropDown.Closed();
-                    Assert.Equal(1, model.RowCount);
-                    Assert.Equal(pick.Item2, model[0].Cells[0].Value);
+                    var dropDown = filter.TimeInterval;
+                    Assert.Equal("This week", dropDown.PredefinedIntervals[(int)PredefinedTimeInterval.ThisWeek]);
+                    foreach (var pick in new[] { Tuple.Create("Today", 2L), Tuple.Create("Next year", 3L) })
+                    {
+                        dropDown.Opened();
+                        dropDown.SelectedIntervalTypeIndex = Array.IndexOf(dropDown.PredefinedIntervals, pick.Item1);
+                        dropDown.Closed();
+                        Assert.Equal(1, model.RowCount);
+                        Assert.Equal(pick.Item2, model[0].Cells[0].Value);
+                    }
+                    filter.SetFilterCommand.Execute(today.ToString("yyyy-MM-dd"));
+                    Assert.Equal(2L, model.Cast<CdlRowWrapper>().Single().Cells[0].Value);
+                    filter.SetFilterCommand.Execute(null);
                 }
-                filter.SetFilterCommand.Execute(null);
                 Assert.Equal(4, model.RowCount);
                 Assert.Equal(today.AddHours(10), model[1].Cells[1].Value);
             }
@@ -170,19 +174,27 @@ namespace TeldaVan.Tests
         {
             using (var project = new TestProject())
             {
-                await TestProject.Connect();
-                var customers = OpenTable("Customers");
-                customers[0].Cells[1].Value = "O'Neil, Ann";
-                customers[1].Cells[1].Value = "Bobby";
+                // No key: the values read find each row, dates in the text form they are stored in.
+                await DatabaseConnection.Switch(TestProject.AddSqlite("visits", "CREATE TABLE Visits (Who TEXT, Day DATE, At DATETIME);"
+                    + "INSERT INTO Visits VALUES ('Ann', '2026-01-05', '2024-05-03T10:00:00'), ('Bob', '2026-01-06', '2026-01-01 10:00:00');"));
+                var visits = OpenTable("Visits");
+                visits[0].Cells[0].Value = "O'Neil, Ann";
+                visits[1].Cells[0].Value = "Bobby";
                 string text = null;
                 project.Dialog.Answers["ConfirmSql"] = args => { text = (string)args[0]; return false; };
-                Assert.False(customers.SaveToFile());
+                Assert.False(visits.SaveToFile());
 
                 var sql = new SqlViewModel();
                 sql.SetEditorText(text);
                 sql.Execute();
                 Assert.Equal("Command executed", sql.Message);
-                Assert.Equal(new[] { "O'Neil, Ann", "Bobby" }, OpenTable("Customers").Cast<CdlRowWrapper>().Select(r => r.Cells[1].Value).ToArray());
+                visits = OpenTable("Visits");
+                Assert.Equal(new[] { "O'Neil, Ann", "Bobby" }, visits.Cast<CdlRowWrapper>().Select(r => r.Cells[0].Value).ToArray());
+
+                project.Dialog.Answers["ConfirmSql"] = args => true;
+                visits[0].Cells[0].Value = "Ann";
+                Assert.True(visits.SaveToFile());
+                Assert.Equal("Ann", visits[0].Cells[0].Value);
             }
         }
 

@@ -102,7 +102,7 @@ namespace TeldaVan.Core.Filtering
         {
             var cond = factory == null ? null : GetCondition();
             if (cond == null) return null;
-            var dumper = new ParameterSqlDumper(factory, cmd);
+            var dumper = new ParameterSqlDumper(factory, cmd) { ValueForm = Column.StoredForm };
             cond.GenSql(dumper);
             return "(" + dumper.Sql + ")";
         }

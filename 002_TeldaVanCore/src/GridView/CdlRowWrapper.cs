@@ -21,6 +21,7 @@ namespace TeldaVan.Core.GridView
 
         public int RowIndex { get; }
         internal object[] Data { get; set; }
+        internal object[] Stored { get; set; }
         public Dictionary<int, object> Changes { get; } = new Dictionary<int, object>();
         public Action<object> CellsChangedAction { get; set; }
         public object CellsChangedActionArg { get; set; }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DbShell.Driver.Common.CommonTypeSystem;
 using DbShell.Driver.Common.DmlFramework;
 
@@ -16,6 +18,9 @@ namespace TeldaVan.Core.GridView
         // The column's name among the rows read; the name unless that repeats.
         public string UniquePath { get { return _uniquePath ?? Name; } set { _uniquePath = value; } }
         public bool IsReadOnly { get; set; }
+        // A DATE column keeping its dates as 'yyyy-MM-dd' text (SQLite): a date at midnight goes to it in that form.
+        public bool IsDateText { get; set; }
+        public object StoredForm(object value) => IsDateText && value is DateTime d && d.TimeOfDay == TimeSpan.Zero ? d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : value;
     }
 
     public class DisplaySelect

@@ -67,7 +67,8 @@ namespace TeldaVan.Core.GridView
         protected virtual IDbConnection OpenConnection() => null;
         protected virtual string TableSql => null;
         protected virtual IEnumerable<string> KeyColumns => Enumerable.Empty<string>();
-        // The type an analysed structure gives the column; null takes the type the reader reports.
+        // The type an analysed structure gives a column the reader reports as text (dates kept as text
+        // in SQLite); null takes the type the reader reports.
         protected virtual DbTypeBase StructureType(string column) => null;
 
         public string SqlFilter
@@ -212,7 +213,12 @@ namespace TeldaVan.Core.GridView
         {
             var data = ReadRows(page * PageSize, PageSize, false);
             foreach (var row in PageRows(page))
-                row.Data = row.RowIndex - page * PageSize < data.Count ? data[row.RowIndex - page * PageSize] : new object[AllColumns.Count];
+            {
+                // The values as stored find the row on save; dates stored as text (SQLite) are read as DateTime.
+                row.Stored = row.RowIndex - page * PageSize < data.Count ? data[row.RowIndex - page * PageSize] : new object[AllColumns.Count];
+                row.Data = row.Stored.Select((v, i) => v is string s && AllColumns[i].CommonType is DbTypeDatetime
+                    && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray();
+            }
             _loadedPages.Add(page);
             if (_loadedPages.Count <= KeptPages) return;
             foreach (var old in _loadedPages.Where(p => p != page).ToList())
@@ -227,12 +233,12 @@ namespace TeldaVan.Core.GridView
 
         void UnloadPage(int page)
         {
-            foreach (var row in PageRows(page).Where(r => r.Changes.Count == 0)) row.Data = null;
+            foreach (var row in PageRows(page).Where(r => r.Changes.Count == 0)) row.Data = row.Stored = null;
             _loadedPages.Remove(page);
         }
 
         // Reads the column structure into AllColumns, or, for take > 0, the filtered and sorted
-        // rows from skip on; dates stored as text (SQLite) are read as DateTime.
+        // rows from skip on, as they are stored.
         protected virtual List<object[]> ReadRows(int skip, int take, bool schema)
         {
             var res = new List<object[]>();
@@ -250,7 +256,8 @@ namespace TeldaVan.Core.GridView
                             Name = reader.GetName(i),
                             Expr = QuoteName(reader.GetName(i)),
                             ResultIndex = i,
-                            CommonType = StructureType(reader.GetName(i)) ?? DbTypeBase.FromClrType(reader.GetFieldType(i)),
+                            CommonType = (reader.GetFieldType(i) == typeof(string) ? StructureType(reader.GetName(i)) : null) ?? DbTypeBase.FromClrType(reader.GetFieldType(i)),
+                            IsDateText = reader.GetFieldType(i) == typeof(string) && string.Equals(reader.GetDataTypeName(i), "DATE", StringComparison.OrdinalIgnoreCase),
                         }).ToList();
                         return res;
                     }
@@ -259,8 +266,7 @@ namespace TeldaVan.Core.GridView
                     {
                         var values = new object[reader.FieldCount];
                         reader.GetValues(values);
-                        res.Add(values.Select((v, i) => v == DBNull.Value ? null : v is string s && AllColumns[i].CommonType is DbTypeDatetime
-                            && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt) ? dt : v).ToArray());
+                        res.Add(values.Select(v => v == DBNull.Value ? null : v).ToArray());
                     }
                 }
             }
@@ -328,10 +334,10 @@ namespace TeldaVan.Core.GridView
         {
             var used = new List<int>();
             Func<object, string> param = v => { used.Add(values.Count); values.Add(v); return "@p" + (values.Count - 1); };
-            var set = row.Changes.Select(c => AllColumns[c.Key].Expr + " = " + param(c.Value)).ToList();
+            var set = row.Changes.Select(c => AllColumns[c.Key].Expr + " = " + param(AllColumns[c.Key].StoredForm(c.Value))).ToList();
             var keys = KeyColumns.ToList();
-            var where = AllColumns.Where(c => !(c.CommonType is DbTypeBlob) && (keys.Count == 0 || keys.Contains(c.Name))).Select(c => row.Data[c.ResultIndex.Value] == null
-                ? c.Expr + " IS NULL" : c.Expr + " = " + param(row.Data[c.ResultIndex.Value])).ToList();
+            var where = AllColumns.Where(c => !(c.CommonType is DbTypeBlob) && (keys.Count == 0 || keys.Contains(c.Name))).Select(c => row.Stored[c.ResultIndex.Value] == null
+                ? c.Expr + " IS NULL" : c.Expr + " = " + param(row.Stored[c.ResultIndex.Value])).ToList();
             return Tuple.Create("UPDATE " + TableSql + " SET " + string.Join(", ", set) + " WHERE " + string.Join(" AND ", where)
                 + ";\n/* " + string.Join(", ", used.Select(i => "@p" + i + " = " + SqlDumper.Format(Factory, "%v", values[i]))) + " */", used);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Text;
 using DbShell.Driver.Common.AbstractDb;
@@ -20,6 +21,8 @@ namespace TeldaVan.Core.Sql
         }
 
         public StringBuilder Sql { get; } = new StringBuilder();
+        // The form each value is bound in, e.g. the one its column stores.
+        public Func<object, object> ValueForm { get; set; } = v => v;
 
         public void Put(string format, params object[] args)
         {
@@ -31,7 +34,7 @@ namespace TeldaVan.Core.Sql
                 if (format[i + 1] == 'v')
                 {
                     var name = "@f" + _cmd.Parameters.Count;
-                    TableDataViewModelBase.AddParameter(_cmd, name, args[arg++]);
+                    TableDataViewModelBase.AddParameter(_cmd, name, ValueForm(args[arg++]));
                     Sql.Append(name);
                 }
                 else Sql.Append(SqlDumper.Format(_factory, format.Substring(i, 2), args[arg++]));
