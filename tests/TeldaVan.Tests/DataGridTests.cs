@@ -191,10 +191,16 @@ namespace TeldaVan.Tests
                 visits = OpenTable("Visits");
                 Assert.Equal(new[] { "O'Neil, Ann", "Bobby" }, visits.Cast<CdlRowWrapper>().Select(r => r.Cells[0].Value).ToArray());
 
+                // A date picked into the DATE column is saved by OK in the text form its rows hold.
                 project.Dialog.Answers["ConfirmSql"] = args => true;
-                visits[0].Cells[0].Value = "Ann";
+                visits[1].Cells[1].Value = new DateTime(2026, 2, 1);
                 Assert.True(visits.SaveToFile());
-                Assert.Equal("Ann", visits[0].Cells[0].Value);
+                using (var conn = DatabaseConnection.Current.Connect())
+                using (var cmd = conn.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT Day FROM Visits WHERE Who = 'Bobby'";
+                    Assert.Equal("2026-02-01", cmd.ExecuteScalar());
+                }
             }
         }
 

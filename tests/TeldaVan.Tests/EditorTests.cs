@@ -155,11 +155,12 @@ namespace TeldaVan.Tests
         [Fact]
         public void Job26_RenamedColumnIsRenamedAsTheSqlTabShows()
         {
-            var editor = Editor("CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT)", "Notes");
+            var editor = Editor("CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT, CustomerId INTEGER REFERENCES Customers (Id))", "Notes");
             try
             {
+                // Typing a new name in the Columns grid is a change the tab shows until it is saved; the loaded name is none.
+                editor.Columns[1].Name = "Note";
                 Assert.False(editor.IsModified);
-                // Typing a new name in the Columns grid is a change the tab shows until it is saved.
                 editor.Columns[1].Name = "Remark";
                 Assert.Equal("Notes *", editor.HeaderText);
                 editor.ShowSql();
@@ -168,7 +169,20 @@ namespace TeldaVan.Tests
 
                 Assert.False(editor.IsModified);
                 Assert.Equal(editor.Sql.Text, TestEnv.Dialog.LastSql);
-                Assert.Equal("Id,Remark", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
+                Assert.Equal("Id,Remark,CustomerId", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
+
+                // Renamed to and fro: nothing to run, and the save clears the mark.
+                editor.Columns[1].Name = "Note";
+                editor.Columns[1].Name = "Remark";
+                Assert.True(editor.IsModified);
+                Assert.True(editor.Apply());
+                Assert.False(editor.IsModified);
+
+                // A changed On delete drops the foreign key and adds it again.
+                editor.ForeignKeys[0].OnDeleteAction = ForeignKeyAction.Cascade;
+                editor.ShowSql();
+                Assert.Equal("ALTER TABLE \"Notes\" DROP CONSTRAINT \"FK_Notes_0\";\nALTER TABLE \"Notes\" ADD CONSTRAINT \"FK_Notes_0\" FOREIGN KEY (\"CustomerId\")"
+                    + " REFERENCES \"Customers\" (\"Id\") ON DELETE CASCADE ON UPDATE NO ACTION", editor.Sql.Text);
             }
             finally
             {

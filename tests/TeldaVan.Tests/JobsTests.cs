@@ -333,6 +333,8 @@ namespace TeldaVan.Tests
                 TestEnv.OnUi(() => script.RunCommand.Execute(null));
                 var process = ((ProcessesViewModel)MainWindowModel.Instance.ToolsByName["Processes"]).Processes.Last();
                 TestProject.WaitFor(() => process.StopExecutionEnabled());
+                // Stop is enabled before the script's thread runs; a stop before it starts ends the run at once.
+                System.Threading.Thread.Sleep(500);
 
                 process.StopExecutionCommand.Execute(null);
 

@@ -28,11 +28,16 @@ namespace TeldaVan.Core.TableEditor
     public class ColumnInfoEditor : TableEditorRow
     {
         public ColumnInfo Original { get; set; }
-        public string Name { get; set => Set(ref field, value); }
-        public string DataType { get; set => Set(ref field, value); }
-        public string Length { get; set => Set(ref field, value); }
-        public string Scale { get; set => Set(ref field, value); }
-        public bool NotNull { get; set => Set(ref field, value); }
+        string _name;
+        public string Name { get { return _name; } set { Set(ref _name, value); } }
+        string _dataType;
+        public string DataType { get { return _dataType; } set { Set(ref _dataType, value); } }
+        string _length;
+        public string Length { get { return _length; } set { Set(ref _length, value); } }
+        string _scale;
+        public string Scale { get { return _scale; } set { Set(ref _scale, value); } }
+        bool _notNull;
+        public bool NotNull { get { return _notNull; } set { Set(ref _notNull, value); } }
         public bool IsComputed { get; set; }
         public bool IsLengthEnabled => DataType != null && (DataType.ToLower().Contains("char") || DataType.ToLower().Contains("binary") || IsScaleEnabled);
         public bool IsScaleEnabled => DataType != null && (DataType.ToLower() == "decimal" || DataType.ToLower() == "numeric");
@@ -43,18 +48,26 @@ namespace TeldaVan.Core.TableEditor
     public class ForeignKeyEditor : TableEditorRow
     {
         public ForeignKeyInfo Original { get; set; }
-        public string Name { get; set => Set(ref field, value); }
-        public string ColumnName { get; set => Set(ref field, value); }
-        public string RefTableName { get; set => Set(ref field, value); }
-        public string RefColumnName { get; set => Set(ref field, value); }
-        public ForeignKeyAction OnDeleteAction { get; set => Set(ref field, value); }
-        public ForeignKeyAction OnUpdateAction { get; set => Set(ref field, value); }
+        string _name;
+        public string Name { get { return _name; } set { Set(ref _name, value); } }
+        string _columnName;
+        public string ColumnName { get { return _columnName; } set { Set(ref _columnName, value); } }
+        string _refTableName;
+        public string RefTableName { get { return _refTableName; } set { Set(ref _refTableName, value); } }
+        string _refColumnName;
+        public string RefColumnName { get { return _refColumnName; } set { Set(ref _refColumnName, value); } }
+        ForeignKeyAction _onDeleteAction;
+        public ForeignKeyAction OnDeleteAction { get { return _onDeleteAction; } set { Set(ref _onDeleteAction, value); } }
+        ForeignKeyAction _onUpdateAction;
+        public ForeignKeyAction OnUpdateAction { get { return _onUpdateAction; } set { Set(ref _onUpdateAction, value); } }
     }
 
     public class CheckEditor : TableEditorRow
     {
-        public string Name { get; set => Set(ref field, value); }
-        public string Definition { get; set => Set(ref field, value); }
+        string _name;
+        public string Name { get { return _name; } set { Set(ref _name, value); } }
+        string _definition;
+        public string Definition { get { return _definition; } set { Set(ref _definition, value); } }
     }
 
     public class IndexOrKeyColumnEditor
@@ -85,8 +98,10 @@ namespace TeldaVan.Core.TableEditor
         }
 
         public IndexInfo Original { get; set; }
-        public string Name { get; set => Set(ref field, value); }
-        public string ObjectType { get; set => Set(ref field, value); } = "PRIMARY KEY";
+        string _name;
+        public string Name { get { return _name; } set { Set(ref _name, value); } }
+        string _objectType = "PRIMARY KEY";
+        public string ObjectType { get { return _objectType; } set { Set(ref _objectType, value); } }
         public ObservableCollection<IndexOrKeyColumnEditor> Columns { get; } = new ObservableCollection<IndexOrKeyColumnEditor>();
         public IEnumerable<string> AvailableColumns => _owner.Columns.Select(c => c.Name).Where(n => Columns.All(k => k.Name != n)).ToList();
         public List<string> SelectedColumns { get; set; }
@@ -190,7 +205,7 @@ namespace TeldaVan.Core.TableEditor
         {
             var fk = new ForeignKeyInfo { Name = f.Name, RefTableName = NameWithSchema.Parse(f.RefTableName), OnDeleteAction = f.OnDeleteAction, OnUpdateAction = f.OnUpdateAction };
             fk.Columns.Add(f.ColumnName);
-            fk.RefColumns.Add(f.RefColumnName ?? RefKey(f));
+            fk.RefColumns.Add(f.RefTableName == f.Original?.RefTableName?.ToString() ? f.RefColumnName : RefKey(f));
             return fk;
         }
 
@@ -209,7 +224,9 @@ namespace TeldaVan.Core.TableEditor
         {
             var sql = new TableSqlWriter(_connection.Factory);
             var checks = Checks.Select(c => sql.Format("^constraint %i ^check (%s)", c.Name, c.Definition)).ToList();
-            var newFks = ForeignKeys.Where(f => f.Original == null && f.RefTableName != null).ToList();
+            var changedFks = ForeignKeys.Where(f => f.Original != null && (f.Name != f.Original.Name || f.ColumnName != f.Original.Columns.FirstOrDefault() || f.RefTableName != f.Original.RefTableName?.ToString()
+                || f.RefColumnName != f.Original.RefColumns.FirstOrDefault() || f.OnDeleteAction != f.Original.OnDeleteAction || f.OnUpdateAction != f.Original.OnUpdateAction)).ToList();
+            var newFks = ForeignKeys.Where(f => (f.Original == null || changedFks.Contains(f)) && f.RefTableName != null).ToList();
             if (Table == null)
             {
                 var table = new TableInfo { FullName = name };
@@ -223,7 +240,7 @@ namespace TeldaVan.Core.TableEditor
             var dropped = Table.Columns.Where(o => Columns.All(c => c.Original != o)).Select(o => o.Name).ToList();
             var keys = Keys.Where(k => k.Columns.All(c => !dropped.Contains(c.Name))).ToList();
             var changedKeys = keys.Where(k => k.Original == null || k.Name != k.Original.Name || sql.Definition(KeyOf(k)) != sql.Definition(k.Original)).ToList();
-            foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o) || o.Columns.Any(dropped.Contains)))
+            foreach (var fk in Table.ForeignKeys.Where(o => ForeignKeys.All(f => f.Original != o) || changedFks.Any(f => f.Original == o) || o.Columns.Any(dropped.Contains)))
                 res.Add(sql.DropConstraint(name, fk.Name));
             foreach (var key in Table.Indexes.Where(o => keys.Except(changedKeys).All(k => k.Original != o)))
                 res.Add(sql.DropKey(name, key));
