@@ -155,7 +155,8 @@ namespace TeldaVan.Tests
         [Fact]
         public void Job26_RenamedColumnIsRenamedAsTheSqlTabShows()
         {
-            var editor = Editor("CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT, CustomerId INTEGER REFERENCES Customers (Id))", "Notes");
+            var editor = Editor("CREATE TABLE Ps (X INTEGER, Y INTEGER, PRIMARY KEY (X, Y));"
+                + "CREATE TABLE Notes (Id INTEGER PRIMARY KEY, Note TEXT, A INTEGER, B INTEGER, FOREIGN KEY (A, B) REFERENCES Ps (X, Y))", "Notes");
             try
             {
                 // Typing a new name in the Columns grid is a change the tab shows until it is saved; the loaded name is none.
@@ -169,7 +170,7 @@ namespace TeldaVan.Tests
 
                 Assert.False(editor.IsModified);
                 Assert.Equal(editor.Sql.Text, TestEnv.Dialog.LastSql);
-                Assert.Equal("Id,Remark,CustomerId", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
+                Assert.Equal("Id,Remark,A,B", TestEnv.Exec("SELECT group_concat(name) FROM pragma_table_info('Notes')"));
 
                 // Renamed to and fro: nothing to run, and the save clears the mark.
                 editor.Columns[1].Name = "Note";
@@ -178,15 +179,15 @@ namespace TeldaVan.Tests
                 Assert.True(editor.Apply());
                 Assert.False(editor.IsModified);
 
-                // A changed On delete drops the foreign key and adds it again.
+                // A changed On delete drops the foreign key and adds it again with all its columns.
                 editor.ForeignKeys[0].OnDeleteAction = ForeignKeyAction.Cascade;
                 editor.ShowSql();
-                Assert.Equal("ALTER TABLE \"Notes\" DROP CONSTRAINT \"FK_Notes_0\";\nALTER TABLE \"Notes\" ADD CONSTRAINT \"FK_Notes_0\" FOREIGN KEY (\"CustomerId\")"
-                    + " REFERENCES \"Customers\" (\"Id\") ON DELETE CASCADE ON UPDATE NO ACTION", editor.Sql.Text);
+                Assert.Equal("ALTER TABLE \"Notes\" DROP CONSTRAINT \"FK_Notes_0\";\nALTER TABLE \"Notes\" ADD CONSTRAINT \"FK_Notes_0\" FOREIGN KEY (\"A\", \"B\")"
+                    + " REFERENCES \"Ps\" (\"X\", \"Y\") ON DELETE CASCADE ON UPDATE NO ACTION", editor.Sql.Text);
             }
             finally
             {
-                Drop("DROP TABLE Notes");
+                Drop("DROP TABLE Notes; DROP TABLE Ps");
             }
         }
 

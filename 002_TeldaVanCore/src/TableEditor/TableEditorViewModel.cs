@@ -204,8 +204,12 @@ namespace TeldaVan.Core.TableEditor
         ForeignKeyInfo ForeignKeyOf(ForeignKeyEditor f)
         {
             var fk = new ForeignKeyInfo { Name = f.Name, RefTableName = NameWithSchema.Parse(f.RefTableName), OnDeleteAction = f.OnDeleteAction, OnUpdateAction = f.OnUpdateAction };
-            fk.Columns.Add(f.ColumnName);
-            fk.RefColumns.Add(f.RefTableName == f.Original?.RefTableName?.ToString() ? f.RefColumnName : RefKey(f));
+            // A loaded key whose column and referenced table stay keeps all its columns; a left-out referenced
+            // column (SQLite's "REFERENCES Bins") is the referenced table's key.
+            var sameRef = f.RefTableName == f.Original?.RefTableName?.ToString() && !string.IsNullOrEmpty(f.RefColumnName);
+            var kept = f.Original != null && f.ColumnName == f.Original.Columns.FirstOrDefault() && f.RefTableName == f.Original.RefTableName?.ToString();
+            fk.Columns.AddRange(kept ? f.Original.Columns : new List<string> { f.ColumnName });
+            fk.RefColumns.AddRange(kept && sameRef ? f.Original.RefColumns : sameRef ? new List<string> { f.RefColumnName } : RefKey(f, fk.Columns.Count));
             return fk;
         }
 
@@ -216,7 +220,7 @@ namespace TeldaVan.Core.TableEditor
             return key;
         }
 
-        string RefKey(ForeignKeyEditor fk) => _connection.Analysed?.FindTable(NameWithSchema.Parse(fk.RefTableName))?.Columns.FirstOrDefault(c => c.PrimaryKey)?.Name;
+        IEnumerable<string> RefKey(ForeignKeyEditor fk, int count) => _connection.Analysed?.FindTable(NameWithSchema.Parse(fk.RefTableName))?.Columns.Where(c => c.PrimaryKey).Select(c => c.Name).Take(count) ?? new string[1];
 
         // One statement per change. A foreign key on a new column goes into its ADD COLUMN, which
         // also SQLite accepts; a changed key is dropped and added again.
