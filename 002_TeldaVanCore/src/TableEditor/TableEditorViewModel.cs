@@ -206,10 +206,11 @@ namespace TeldaVan.Core.TableEditor
             var fk = new ForeignKeyInfo { Name = f.Name, RefTableName = NameWithSchema.Parse(f.RefTableName), OnDeleteAction = f.OnDeleteAction, OnUpdateAction = f.OnUpdateAction };
             // A loaded key whose column and referenced table stay keeps all its columns; a left-out referenced
             // column (SQLite's "REFERENCES Bins") is the referenced table's key.
-            var sameRef = f.RefTableName == f.Original?.RefTableName?.ToString() && !string.IsNullOrEmpty(f.RefColumnName);
-            var kept = f.Original != null && f.ColumnName == f.Original.Columns.FirstOrDefault() && f.RefTableName == f.Original.RefTableName?.ToString();
+            var sameTable = f.RefTableName == f.Original?.RefTableName?.ToString();
+            var kept = sameTable && f.Original != null && f.ColumnName == f.Original.Columns.FirstOrDefault();
+            var refColumn = sameTable && !string.IsNullOrEmpty(f.RefColumnName);
             fk.Columns.AddRange(kept ? f.Original.Columns : new List<string> { f.ColumnName });
-            fk.RefColumns.AddRange(kept && sameRef ? f.Original.RefColumns : sameRef ? new List<string> { f.RefColumnName } : RefKey(f, fk.Columns.Count));
+            fk.RefColumns.AddRange(kept && refColumn ? f.Original.RefColumns : refColumn ? new List<string> { f.RefColumnName } : RefKey(f, fk.Columns.Count));
             return fk;
         }
 
