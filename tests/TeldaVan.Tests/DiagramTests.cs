@@ -83,9 +83,11 @@ namespace TeldaVan.Tests
         {
             using (var project = new TestProject())
             {
-                await DatabaseConnection.Switch(TestProject.AddSqlite("diagram", "CREATE TABLE Products (Id INTEGER PRIMARY KEY); CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Total REAL);"));
+                await DatabaseConnection.Switch(TestProject.AddSqlite("diagram", "CREATE TABLE Products (Id INTEGER PRIMARY KEY, ParentId INTEGER REFERENCES Products); CREATE TABLE Orders (Id INTEGER PRIMARY KEY, Total REAL);"));
                 var diagram = new DiagramViewModel();
                 diagram.AddTables(new[] { Name("Orders"), Name("Products") });
+                Assert.Equal("Products", diagram.References.Single().FromTable.TableName);
+                Assert.Empty(diagram.AvailableTableNames);
                 var documents = MainWindowModel.Instance.AllDocuments;
                 documents.Add(diagram);
                 try
@@ -99,9 +101,18 @@ namespace TeldaVan.Tests
                     project.Dialog.Answers["ConfirmSql"] = args => true;
                     Assert.True(editor.Apply());
 
-                    TestProject.WaitFor(() => diagram.References.Count == 1);
+                    TestProject.WaitFor(() => diagram.References.Count == 2);
                     Assert.Equal(new[] { "Id", "Total", "ProductId" }, diagram.Tables[0].Columns.Select(c => c.ColumnName).ToArray());
                     Assert.Equal("Products", diagram.References[0].ToTable.TableName);
+
+                    using (var conn = DatabaseConnection.Current.Connect())
+                    using (var cmd = conn.CreateCommand())
+                    {
+                        cmd.CommandText = "CREATE TABLE Extra (Id INTEGER)";
+                        cmd.ExecuteNonQuery();
+                    }
+                    DatabaseConnection.Current.RequestAnalysis(true);
+                    Assert.Equal(new[] { Name("Extra") }, diagram.AvailableTableNames);
                 }
                 finally
                 {

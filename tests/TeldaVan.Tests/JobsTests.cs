@@ -344,6 +344,9 @@ namespace TeldaVan.Tests
                 TestProject.WaitFor(() => process.StatusText != "Canceling");
                 Assert.Equal("Error", process.StatusText);
                 Assert.Equal(0L, TestEnv.Exec("SELECT count(*) FROM Copied31"));
+                // A Stop click queued before the finish re-checked the command does nothing.
+                process.StopExecutionCommand.Execute(null);
+                Assert.Equal("Error", process.StatusText);
             }
             finally
             {

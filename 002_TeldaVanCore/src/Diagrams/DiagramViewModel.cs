@@ -322,10 +322,11 @@ namespace TeldaVan.Core.Diagrams
 				DoAddReference(fk);
 			}
 			// Incoming references are also linked here, so other tables that point at the new one
-			// get their edges.
+			// get their edges; a reference to itself was linked as outgoing.
 			foreach (ForeignKeyInfo fk in dt.Structure.GetReferences())
 			{
-				DoAddReference(fk);
+				if (fk.OwnerTable.FullName != table)
+					DoAddReference(fk);
 			}
 		}
 
@@ -513,6 +514,7 @@ namespace TeldaVan.Core.Diagrams
 			RemoveTableContent();
 			LoadTableContent();
 			ChangedGraph();
+			NotifyChangedTables();
 		}
 
 		public override string GetContentKey(bool includeConnection)

@@ -76,7 +76,10 @@ namespace TeldaVan.Core.DialogModels
         public void StopExecution()
         {
             // Only flags the cancel; _isExecuting stays true, so the status reads "Canceling"
-            // until the runner reports it has finished.
+            // until the runner reports it has finished. A click queued before the finish cleared
+            // the runner does nothing.
+            if (!StopExecutionEnabled())
+                return;
             _runner.Abort();
             _wasCanceled = true;
             DispatchLogMessage("Process canceled", ExecutableMessageType.Error);

@@ -272,6 +272,21 @@ namespace TeldaVan.Core.Maps
                     Next();
                 }
             }
+            if (Current == 'e' || Current == 'E')
+            {
+                sb.Append(Current);
+                Next();
+                if (Current == '-' || Current == '+')
+                {
+                    sb.Append(Current);
+                    Next();
+                }
+                while (Char.IsDigit(Current))
+                {
+                    sb.Append(Current);
+                    Next();
+                }
+            }
             // Invariant culture makes '.' the decimal separator whatever the user's locale. An
             // empty or lone "-" token throws FormatException here rather than a parse error.
             return double.Parse(sb.ToString(), CultureInfo.InvariantCulture);

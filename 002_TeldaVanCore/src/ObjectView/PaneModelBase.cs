@@ -119,6 +119,7 @@ namespace TeldaVan.Core.ObjectView
             }
             catch (SqlException err)
             {
+                ErrorMessage = err.Message;
                 DispatchSqlException(err);
             }
             catch (Exception err)

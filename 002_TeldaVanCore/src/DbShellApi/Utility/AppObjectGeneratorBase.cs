@@ -20,8 +20,8 @@ namespace TeldaVan.Core.DbShellApi.Utility
                                                                                var tp = Type.GetType(type);
                                                                                // The type name is resolved with Type.GetType, so it
                                                                                // must be resolvable from here, usually
-                                                                               // assembly-qualified.
-                                                                               return tp.IsInstanceOfType(obj);
+                                                                               // assembly-qualified; an unresolved name gives false.
+                                                                               return tp != null && tp.IsInstanceOfType(obj);
                                                                            }));
 
             // A result that is not a bool counts as false.
