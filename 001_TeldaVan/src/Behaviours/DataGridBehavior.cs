@@ -46,8 +46,9 @@ namespace TeldaVan.Behaviours
 				
 			} else {
 
-				// This clears every command binding on the grid, including ones not added here.
-				lv.CommandBindings.Clear();
+				// Only the Copy binding added above is removed; the grid's other bindings stay.
+				foreach (var binding in lv.CommandBindings.OfType<CommandBinding>().Where(b => b.Command == ApplicationCommands.Copy).ToList())
+					lv.CommandBindings.Remove(binding);
 
 				lv.SelectionChanged -= lv_SelectionChanged;
 				lv.MouseDoubleClick -= lv_MouseDoubleClick;

@@ -212,6 +212,9 @@ namespace TeldaVan.Controls
             var trRow = grid.Items[_lastCurrentRow.RowIndex];
             DataGridCellInfo info = new DataGridCellInfo(trRow, col);
             grid.CurrentCell = info;
+            // A row scrolled out of view has no container until it is brought back into view.
+            grid.ScrollIntoView(trRow, col);
+            grid.UpdateLayout();
 
             var row = (DataGridRow) grid.ItemContainerGenerator.ContainerFromItem(
                 grid.Items[_lastCurrentRow.RowIndex]);

@@ -85,6 +85,8 @@ namespace TeldaVan.Controls
                 var txt = cbx.GetVisualChild<TextBox>();
                 txt.Text = _pressText;
                 txt.SelectionStart = _pressText.Length;
+                // Applied once, so a combo opened later without typing keeps its value.
+                _pressText = null;
             }
         }
 

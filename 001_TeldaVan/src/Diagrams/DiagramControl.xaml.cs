@@ -103,6 +103,10 @@ namespace TeldaVan.Diagrams
             // The zoom transform is removed during rendering so the picture is taken at unscaled
             // size, then restored afterwards.
             var savedTransform = control.LayoutTransform;
+            // A control not laid out yet has no size, and RenderTargetBitmap rejects a zero size, so
+            // no picture is made.
+            if (control.ActualWidth < 1 || control.ActualHeight < 1)
+                return;
 
             control.LayoutTransform = null;
             Size savedSize = new Size(control.ActualWidth, control.ActualHeight);
@@ -111,8 +115,6 @@ namespace TeldaVan.Diagrams
             control.Measure(savedSize);
             control.Arrange(new Rect(savedSize));
 
-            // A zero ActualWidth or ActualHeight here gives a zero-sized bitmap size, which
-            // RenderTargetBitmap rejects.
             var bitmap = new RenderTargetBitmap( (int)savedSize.Width, (int)savedSize.Height, 96d, 96d, PixelFormats.Default);
 
 
@@ -439,7 +441,7 @@ namespace TeldaVan.Diagrams
         }
 
         /// <summary>
-        /// Unlike the control's own filter, this one accepts tables from any connection.
+        /// Like the control's own filter, only tables on the diagram's connection are accepted.
         /// </summary>
         TableAppObject[] ExtractTables(IDataObject obj)
         {
@@ -451,7 +453,7 @@ namespace TeldaVan.Diagrams
             var result = new List<TableAppObject>();
             foreach (var item in arr)
             {
-                if (item is TableAppObject)
+                if (item is TableAppObject && ((TableAppObject)item).IsOnSameConnection(Model))
                 {
                     result.Add((TableAppObject)item);                    
                 }
@@ -474,12 +476,13 @@ namespace TeldaVan.Diagrams
         }
 
         /// <summary>
-        /// Drop point is taken relative to this zoom control, not the inner graph layout.
+        /// Drop point is taken relative to the zoomed content, the graph layout, so tables land at
+        /// the matching graph coordinates.
         /// </summary>
         protected override void OnDrop(DragEventArgs e)
         {
             base.OnDrop(e);           
-            Model.AddTables(ExtractTables(e.Data),e.GetPosition(this));
+            Model.AddTables(ExtractTables(e.Data),e.GetPosition((IInputElement)Content));
             e.Handled = true;
         }
 
